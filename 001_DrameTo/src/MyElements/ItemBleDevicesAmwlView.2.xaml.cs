@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace DrameTo.MyElements
+{
+    public partial class ItemBleDevicesAmwlView : ContentView, IItemBleLsView
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace DrameTo.MyElements
+{
+  public partial class ItemBleDevicesLswlView : ItemBleDevicesBaseView, IItemBleLsView
+  {
+  }
+}

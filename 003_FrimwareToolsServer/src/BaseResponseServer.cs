@@ -1,0 +1,34 @@
+namespace FrimwareTools.Server
+{
+    public class BaseResponseServer
+    {
+        /// <summary>
+        /// The parameterless constructor describes success: no error flags and an empty message.
+        /// </summary>
+        internal BaseResponseServer()
+        {
+            Message = string.Empty;
+            IsError = false;
+            IsErrorServer = false;
+        }
+
+        /// <summary>
+        /// Every error result sets IsError; isErrorServer tells whether the server reported the
+        /// failure rather than the client.
+        /// </summary>
+        internal BaseResponseServer(string message, TypeServerError typeError, bool isErrorServer)
+        {
+            Message = message;
+            IsError = true;
+            TypeError = typeError;
+            IsErrorServer = isErrorServer;
+        }
+
+        public bool IsErrorServer { get; private set; }
+        public TypeServerError TypeError { get; private set; }
+
+        public bool IsError { get; private set; }
+
+        public string Message { get; private set; }
+    }
+}
