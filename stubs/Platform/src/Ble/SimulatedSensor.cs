@@ -58,6 +58,7 @@ namespace Plugin.BLE.Simulation
       bool _moving;
       int _vibration;
       Action<byte[]> _notify;
+      Action _lost;
 
       internal bool IsAngle => Family == "AMWL";
 
@@ -194,12 +195,13 @@ namespace Plugin.BLE.Simulation
 
       // ---- the link ----
 
-      internal void Connect(Action<byte[]> notify)
+      internal void Connect(Action<byte[]> notify, Action lost)
       {
          lock (_lock)
          {
             _rx.Clear();
             _notify = notify;
+            _lost = lost;
          }
       }
 
@@ -207,6 +209,14 @@ namespace Plugin.BLE.Simulation
       {
          lock (_lock)
             _notify = null;
+      }
+
+      /// <summary>The sensor drops the link itself (as a reset does); the phone sees it lost.</summary>
+      internal void DropLink()
+      {
+         Action lost = _lost;
+         Disconnect();
+         lost?.Invoke();
       }
 
       /// <summary>Takes what the phone wrote, byte by byte; a whole frame with a right checksum is answered.</summary>
