@@ -54,7 +54,7 @@ namespace Plugin.BLE.Simulation
       readonly object _lock = new object();
       readonly List<byte> _rx = new List<byte>();
       Random _random;
-      double _lastFill, _temperature0, _roll0, _tangage0, _vbat0, _zeroRoll, _zeroTangage;
+      double _lastFill, _fill0, _temperature0, _roll0, _tangage0, _vbat0, _zeroRoll, _zeroTangage;
       bool _moving;
       int _vibration;
       Action<byte[]> _notify;
@@ -67,7 +67,7 @@ namespace Plugin.BLE.Simulation
       internal void Start()
       {
          _random = new Random((int)Serial);
-         _lastFill = Fill;
+         _lastFill = _fill0 = Fill;
          _temperature0 = Temperature;
          _roll0 = Roll;
          _tangage0 = Tangage;
@@ -83,7 +83,7 @@ namespace Plugin.BLE.Simulation
             _lastFill = Fill;
             if (_random.NextDouble() < 0.02)
                _moving = !_moving;
-            Fill = Math.Clamp(Fill + (_random.NextDouble() - 0.5) * (_moving ? 0.01 : 0.0004), 0, 1);
+            Fill = Math.Clamp(Drift(Fill, _fill0, _moving ? 0.01 : 0.0004, 0.05), 0, 1);
             Temperature = Drift(Temperature, _temperature0, 0.1, 2);
             Roll = Drift(Roll, _roll0, 0.2, 2);
             Tangage = Drift(Tangage, _tangage0, 0.2, 2);
