@@ -1,7 +1,183 @@
-// Stand-in for Android's Android.Content.Context (Android can't run here): the members the project calls.
+// Stand-in for Android.Content, Android.Content.PM, Android.Content.Res, Android.Util and Android.Manifest
+// (Android can't run here): the context of the simulated device, its folders, assets, screen metrics,
+// permissions and intents.
+using System.Collections.Generic;
+using Android.Content.PM;
+
 namespace Android.Content
 {
    public class Context : Java.Lang.Object
    {
+      /// <summary>
+      /// The simulated device's data folder: DRAMETO_ANDROID_DATA, else DrameTo.Android in the temp folder.
+      /// </summary>
+      public static string DataRoot { get; set; } = System.Environment.GetEnvironmentVariable("DRAMETO_ANDROID_DATA")
+         ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DrameTo.Android");
+
+      /// <summary>
+      /// Permissions the user granted to the app.
+      /// </summary>
+      public static HashSet<string> GrantedPermissions { get; } = new HashSet<string>();
+
+      /// <summary>
+      /// Intents this context started, oldest first.
+      /// </summary>
+      public List<Intent> StartedActivities { get; } = new List<Intent>();
+
+      public Res.AssetManager Assets { get; set; } = new Res.AssetManager(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Assets"));
+
+      public Res.Resources Resources { get; } = new Res.Resources();
+
+      public Java.IO.File CacheDir => Folder("cache");
+
+      public Java.IO.File FilesDir => Folder("files");
+
+      static Java.IO.File Folder(string name)
+      {
+         string path = System.IO.Path.Combine(DataRoot, name);
+         System.IO.Directory.CreateDirectory(path);
+         return new Java.IO.File(path);
+      }
+
+      public Permission CheckSelfPermission(string permission) =>
+         GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
+
+      public Permission CheckCallingOrSelfPermission(string permission) => CheckSelfPermission(permission);
+
+      public virtual void StartActivity(Intent intent)
+      {
+         StartedActivities.Add(intent);
+         System.Console.WriteLine($"[android] start activity {intent.Action} {intent.Data}");
+      }
+   }
+
+   public class Intent : Java.Lang.Object
+   {
+      public Intent()
+      {
+      }
+
+      public Intent(string action)
+      {
+         Action = action;
+      }
+
+      public Intent(string action, Android.Net.Uri uri)
+      {
+         Action = action;
+         Data = uri;
+      }
+
+      public const string ActionView = "android.intent.action.VIEW";
+
+      public string Action { get; set; }
+
+      public Android.Net.Uri Data { get; set; }
+   }
+}
+
+namespace Android.Net
+{
+   public class Uri : Java.Lang.Object
+   {
+      readonly string _text;
+
+      Uri(string text)
+      {
+         _text = text;
+      }
+
+      public static Uri Parse(string text) => new Uri(text);
+
+      public override string ToString() => _text;
+   }
+}
+
+namespace Android.Content.PM
+{
+   public enum Permission
+   {
+      Denied = -1,
+      Granted = 0
+   }
+
+   [System.Flags]
+   public enum ConfigChanges
+   {
+      Orientation = 0x80,
+      ScreenSize = 0x400
+   }
+
+   public enum ScreenOrientation
+   {
+      Unspecified = -1,
+      Landscape = 0,
+      Portrait = 1
+   }
+}
+
+namespace Android.Content.Res
+{
+   /// <summary>
+   /// The app's assets: files under a folder (Assets beside the program).
+   /// </summary>
+   public class AssetManager : Java.Lang.Object
+   {
+      public AssetManager(string root)
+      {
+         Root = root;
+      }
+
+      public string Root { get; }
+
+      public System.IO.Stream Open(string fileName) => System.IO.File.OpenRead(System.IO.Path.Combine(Root, fileName));
+   }
+
+   public class Resources : Java.Lang.Object
+   {
+      public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+   }
+}
+
+namespace Android.Util
+{
+   /// <summary>
+   /// Screen of the simulated device: DRAMETO_ANDROID_DENSITY pixels per dp (default 3).
+   /// </summary>
+   public class DisplayMetrics : Java.Lang.Object
+   {
+      public float Density { get; set; } =
+         float.TryParse(System.Environment.GetEnvironmentVariable("DRAMETO_ANDROID_DENSITY"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float density) ? density : 3f;
+
+      /// <summary>
+      /// Pixels per sp; the user's font scale is 1, so it equals Density.
+      /// </summary>
+      public float ScaledDensity => Density;
+   }
+}
+
+namespace Android
+{
+   public static class Manifest
+   {
+      public static class Permission
+      {
+         public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+         public const string BluetoothConnect = "android.permission.BLUETOOTH_CONNECT";
+         public const string BluetoothScan = "android.permission.BLUETOOTH_SCAN";
+         public const string Nfc = "android.permission.NFC";
+         public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+      }
+   }
+
+   /// <summary>
+   /// Android's framework resource ids (android.R).
+   /// </summary>
+   public static class Resource
+   {
+      public static class Color
+      {
+         public const int Transparent = 17170445;
+      }
    }
 }

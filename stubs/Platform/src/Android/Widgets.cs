@@ -1,0 +1,256 @@
+// Stand-in for Android.Widget, Android.Text and AndroidX.AppCompat.Widget (Android can't run here): text
+// views, lists, switches and toasts that keep what was set on them and raise their change events.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Views;
+
+namespace Android.Text
+{
+   public class TextChangedEventArgs : EventArgs
+   {
+      public TextChangedEventArgs(string text, int start, int beforeCount, int afterCount)
+      {
+         Text = text;
+         Start = start;
+         BeforeCount = beforeCount;
+         AfterCount = afterCount;
+      }
+
+      public string Text { get; }
+      public int Start { get; }
+      public int BeforeCount { get; }
+      public int AfterCount { get; }
+   }
+}
+
+namespace Android.Widget
+{
+   public class TextView : View
+   {
+      string _text = "";
+
+      public TextView(Context context) : base(context)
+      {
+         // 14 sp, Android's default text size.
+         Paint.TextSize = 14 * (context?.Resources.DisplayMetrics.ScaledDensity ?? 1f);
+      }
+
+      public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
+
+      public Paint Paint { get; } = new Paint();
+
+      public string Text
+      {
+         get => _text;
+         set
+         {
+            string old = _text;
+            _text = value ?? "";
+            if (old != _text)
+            {
+               TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(_text, 0, old.Length, _text.Length));
+            }
+         }
+      }
+
+      public GravityFlags Gravity { get; set; } = GravityFlags.Left;
+
+      public Color CurrentTextColor { get; private set; } = Color.Black;
+
+      public Typeface Typeface => Paint.Typeface;
+
+      public TypefaceStyle TypefaceStyle { get; private set; }
+
+      public int Lines { get; private set; } = -1;
+
+      public bool IsSingleLine { get; private set; }
+
+      public void SetTextColor(Color color)
+      {
+         CurrentTextColor = color;
+      }
+
+      public void SetTypeface(Typeface typeface, TypefaceStyle style)
+      {
+         Paint.Typeface = typeface ?? Typeface.Default;
+         TypefaceStyle = style;
+      }
+
+      public void SetLines(int lines)
+      {
+         Lines = lines;
+      }
+
+      public void SetSingleLine(bool singleLine)
+      {
+         IsSingleLine = singleLine;
+      }
+   }
+
+   public class EditText : TextView
+   {
+      public EditText(Context context) : base(context)
+      {
+         Focusable = true;
+         FocusableInTouchMode = true;
+      }
+   }
+
+   public class LinearLayout : ViewGroup
+   {
+      public LinearLayout(Context context) : base(context)
+      {
+      }
+
+      public Orientation Orientation { get; set; }
+   }
+
+   public enum Orientation
+   {
+      Horizontal = 0,
+      Vertical = 1
+   }
+
+   /// <summary>
+   /// What a ListView shows: rows made on demand.
+   /// </summary>
+   public interface IListAdapter
+   {
+      int Count { get; }
+
+      View GetView(int position, View convertView, ViewGroup parent);
+   }
+
+   public class ListView : ViewGroup
+   {
+      public ListView(Context context) : base(context)
+      {
+      }
+
+      public IListAdapter Adapter { get; set; }
+
+      /// <summary>
+      /// Drawable behind a pressed row; the platform's list selector at first.
+      /// </summary>
+      public Drawable Selector { get; set; } = new StateListDrawable();
+
+      public Color CacheColorHint { get; set; } = Color.Black;
+
+      /// <summary>
+      /// Selector from a resource: a framework colour id gives a drawable of that colour.
+      /// </summary>
+      public void SetSelector(int resID)
+      {
+         Selector = resID == Android.Resource.Color.Transparent ? new ColorDrawable(Color.Transparent) : new Drawable();
+      }
+   }
+
+   /// <summary>
+   /// The platform's default list selector (a drawable per pressed/focused state).
+   /// </summary>
+   public class StateListDrawable : Drawable
+   {
+   }
+
+   public class CompoundButton : View
+   {
+      bool _checked;
+
+      public CompoundButton(Context context) : base(context)
+      {
+      }
+
+      public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+      public bool Checked
+      {
+         get => _checked;
+         set
+         {
+            if (_checked != value)
+            {
+               _checked = value;
+               CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
+         }
+      }
+
+      /// <summary>
+      /// What a tap by the user does.
+      /// </summary>
+      public void Toggle()
+      {
+         Checked = !Checked;
+      }
+
+      public class CheckedChangeEventArgs : EventArgs
+      {
+         public CheckedChangeEventArgs(bool isChecked)
+         {
+            IsChecked = isChecked;
+         }
+
+         public bool IsChecked { get; }
+      }
+   }
+
+   public enum ToastLength
+   {
+      Short = 0,
+      Long = 1
+   }
+
+   /// <summary>
+   /// A toast is written to the console when shown and kept in Shown.
+   /// </summary>
+   public class Toast : Java.Lang.Object
+   {
+      public static List<string> Shown { get; } = new List<string>();
+
+      Toast(string text, ToastLength duration)
+      {
+         Text = text;
+         Duration = duration;
+      }
+
+      public string Text { get; }
+
+      public ToastLength Duration { get; }
+
+      public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
+
+      public void Show()
+      {
+         Shown.Add(Text);
+         Console.WriteLine("[toast] " + Text);
+      }
+   }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+   public class SwitchCompat : Android.Widget.CompoundButton
+   {
+      public SwitchCompat(Context context) : base(context)
+      {
+      }
+
+      public Drawable ThumbDrawable { get; private set; } = new Drawable();
+
+      public Drawable TrackDrawable { get; } = new Drawable();
+
+      /// <summary>
+      /// Id of the thumb drawable resource set last; 0 for the default thumb.
+      /// </summary>
+      public int ThumbResource { get; private set; }
+
+      public void SetThumbResource(int resId)
+      {
+         ThumbResource = resId;
+         ThumbDrawable = new Drawable();
+      }
+   }
+}
