@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(XamarinCustomRenderers.CollectionViewExtended), typeof(XamarinCustomRenderers.Droid.CollectionViewExtendedRenderer))]
 namespace XamarinCustomRenderers.Droid;
 
 using Android.Content;

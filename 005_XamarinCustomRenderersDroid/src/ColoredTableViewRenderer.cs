@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(XamarinCustomRenderers.ColoredTableView), typeof(XamarinCustomRenderers.Droid.ColoredTableViewRenderer))]
 namespace XamarinCustomRenderers.Droid
 {
     using Android.Content;

@@ -6,6 +6,7 @@ using Android.Webkit;
 using Java.Interop;
 using Uri = System.Uri;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(XamarinCustomRenderers.HybridWebView), typeof(XamarinCustomRenderers.Droid.HybridWebViewRenderer))]
 namespace XamarinCustomRenderers.Droid
 {
     public class HybridWebViewRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<HybridWebView, WebView>, IHybridWebView

@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(XamarinCustomRenderers.ListViewExtended), typeof(XamarinCustomRenderers.Droid.ListViewExtendedRenderer))]
 namespace XamarinCustomRenderers.Droid;
 
 using Android.Content;

@@ -7,6 +7,7 @@ using Xamarin.Forms.Platform.Android;
 using XamarinCustomRenderers;
 using XamarinCustomRenderers.Droid;
 
+[assembly: ExportRenderer(typeof(RoundBorderDatePicker), typeof(RoundBorderDatePickerRendererDroid))]
 namespace XamarinCustomRenderers.Droid
 {
     public class RoundBorderDatePickerRendererDroid : DatePickerRenderer
@@ -20,6 +21,15 @@ namespace XamarinCustomRenderers.Droid
 
         public static void InitRenderer()
         {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<DatePicker> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement is IDateTimePickerValidated element)
+            {
+                _helper = new RoundBorderHelper(Control, element);
+            }
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -27,7 +27,7 @@ namespace XamarinCustomRenderers.Droid
             UpdateBorder();
         }
 
-        private void _control_TextChanged(object sender, TextChangedEventArgs e)
+        private void _control_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
         {
             // Text width in pixels plus horizontal padding, e.g. 150 px text with 15 px padding on
             // each side gives 180.

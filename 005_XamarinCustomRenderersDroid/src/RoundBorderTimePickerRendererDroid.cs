@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using XamarinCustomRenderers;
 using XamarinCustomRenderers.Droid;
 
+[assembly: ExportRenderer(typeof(RoundBorderTimePicker), typeof(RoundBorderTimePickerRendererDroid))]
 namespace XamarinCustomRenderers.Droid
 {
     public class RoundBorderTimePickerRendererDroid : TimePickerRenderer
@@ -20,6 +21,15 @@ namespace XamarinCustomRenderers.Droid
         static public void InitRenderer()
         {
 
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<TimePicker> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement is IDateTimePickerValidated element)
+            {
+                _helper = new RoundBorderHelper(Control, element);
+            }
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)

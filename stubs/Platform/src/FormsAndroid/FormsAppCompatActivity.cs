@@ -1,0 +1,95 @@
+// Stand-in for FormsAppCompatActivity and Platform of Xamarin.Forms.Platform.Android (Android can't run here):
+// the activity that runs a Forms application through its lifecycle, and the lookup of a control's renderer.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Xamarin.Forms.Internals;
+using AContext = global::Android.Content.Context;
+using ABundle = global::Android.OS.Bundle;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Entry), typeof(Xamarin.Forms.Platform.Android.EntryRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.DatePicker), typeof(Xamarin.Forms.Platform.Android.DatePickerRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TimePicker), typeof(Xamarin.Forms.Platform.Android.TimePickerRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(Xamarin.Forms.Platform.Android.ListViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TableView), typeof(Xamarin.Forms.Platform.Android.TableViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.CollectionView), typeof(Xamarin.Forms.Platform.Android.CollectionViewRenderer))]
+
+namespace Xamarin.Forms.Platform.Android
+{
+   public class FormsAppCompatActivity : global::Android.App.Activity
+   {
+      Application _application;
+      bool _started;
+
+      public static int TabLayoutResource { get; set; }
+
+      public static int ToolbarResource { get; set; }
+
+      /// <summary>
+      /// The application loaded into this activity.
+      /// </summary>
+      public Application Application => _application;
+
+      protected void LoadApplication(Application application)
+      {
+         _application = application ?? throw new ArgumentNullException(nameof(application));
+         Application.SetCurrentApplication(application);
+      }
+
+      /// <summary>
+      /// The application starts at the first resume and resumes at the later ones.
+      /// </summary>
+      protected override void OnResume()
+      {
+         base.OnResume();
+         if (_application == null)
+         {
+            return;
+         }
+         if (_started)
+         {
+            _application.SendResume();
+         }
+         else
+         {
+            _started = true;
+            _application.SendStart();
+         }
+      }
+
+      protected override void OnPause()
+      {
+         base.OnPause();
+         if (_started)
+         {
+            _application?.SendSleep();
+         }
+      }
+   }
+
+   public static class Platform
+   {
+      static readonly HashSet<Assembly> Scanned = new HashSet<Assembly>();
+
+      /// <summary>
+      /// Makes the renderer registered for the element's type (or the nearest base type) and sets the
+      /// element on it. Renderers are taken from the [assembly: ExportRenderer] lines of every loaded
+      /// assembly.
+      /// </summary>
+      public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, AContext context)
+      {
+         lock (Scanned)
+         {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => Scanned.Add(a) && !a.IsDynamic))
+            {
+               Registrar.RegisterRenderers(assembly.GetCustomAttributes<ExportRendererAttribute>().ToArray<HandlerAttribute>());
+            }
+         }
+         var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context)
+            ?? throw new InvalidOperationException("No renderer for " + element.GetType().Name);
+         renderer.SetElement(element);
+         return renderer;
+      }
+   }
+}
