@@ -319,7 +319,13 @@ namespace Android.Webkit
                }
                return (System.IO.File.ReadAllText(uri.LocalPath), 200, null);
             }
-            using var response = Http.Send(new HttpRequestMessage(HttpMethod.Get, uri) { Headers = { { "Cookie", CookieManager.Instance.GetCookie(url) ?? "" } } });
+            var request = new HttpRequestMessage(HttpMethod.Get, uri);
+            string cookie = CookieManager.Instance.GetCookie(url);
+            if (cookie != null)
+            {
+               request.Headers.Add("Cookie", cookie);
+            }
+            using var response = Http.Send(request);
             return (new System.IO.StreamReader(response.Content.ReadAsStream()).ReadToEnd(), (int)response.StatusCode, null);
          }
          catch (UriFormatException)

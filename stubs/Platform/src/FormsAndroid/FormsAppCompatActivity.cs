@@ -26,11 +26,6 @@ namespace Xamarin.Forms.Platform.Android
 
       public static int ToolbarResource { get; set; }
 
-      /// <summary>
-      /// The application loaded into this activity.
-      /// </summary>
-      public Application Application => _application;
-
       protected void LoadApplication(Application application)
       {
          _application = application ?? throw new ArgumentNullException(nameof(application));
