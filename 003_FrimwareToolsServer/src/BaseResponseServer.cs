@@ -13,8 +13,8 @@ namespace FrimwareTools.Server
         }
 
         /// <summary>
-        /// Every error result sets IsError; isErrorServer tells whether the server reported the
-        /// failure rather than the client.
+        /// Every error result sets IsError; isErrorServer tells that no answer came from the server
+        /// (unreachable, or the exchange broke off); an error the server answered with leaves it false.
         /// </summary>
         internal BaseResponseServer(string message, TypeServerError typeError, bool isErrorServer)
         {
