@@ -24,7 +24,7 @@ namespace FrimwareTools.Server
     /// </summary>
     public class LoaderFw
     {
-        public const string ServerSetting = "DRAMETO_FIRMWARE_SERVER";
+        private const string ServerSetting = "DRAMETO_FIRMWARE_SERVER";
 
         private readonly string _server = Environment.GetEnvironmentVariable(ServerSetting) ?? "localhost:5077";
 

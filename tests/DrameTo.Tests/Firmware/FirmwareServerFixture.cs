@@ -22,6 +22,7 @@ namespace DrameTo.Tests.Firmware
    /// </summary>
    public class FirmwareServerFixture : IDisposable
    {
+      public const string Setting = "DRAMETO_FIRMWARE_SERVER";
       public readonly Dictionary<string, byte[]> Images = new Dictionary<string, byte[]>();
       readonly string _folder = Path.Combine(Path.GetTempPath(), "fwserver-" + Guid.NewGuid().ToString("N"));
       readonly Process _server;
@@ -44,7 +45,7 @@ namespace DrameTo.Tests.Firmware
          string line;
          while (!(line = _server.StandardOutput.ReadLine()).StartsWith("Listening on")) { }
          _ = _server.StandardOutput.ReadToEndAsync();
-         Environment.SetEnvironmentVariable(LoaderFw.ServerSetting, "localhost:" + line.Substring(line.LastIndexOf(':') + 1));
+         Environment.SetEnvironmentVariable(Setting, "localhost:" + line.Substring(line.LastIndexOf(':') + 1));
       }
 
       string Image(string channel, string version, int length, int lengthError, uint crcError)

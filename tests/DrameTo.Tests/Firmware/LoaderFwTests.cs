@@ -71,10 +71,10 @@ namespace DrameTo.Tests.Firmware
          closed.Start();
          string port = ((IPEndPoint)closed.LocalEndpoint).Port.ToString();
          closed.Stop();
-         string server = Environment.GetEnvironmentVariable(LoaderFw.ServerSetting);
-         Environment.SetEnvironmentVariable(LoaderFw.ServerSetting, "localhost:" + port);
+         string server = Environment.GetEnvironmentVariable(FirmwareServerFixture.Setting);
+         Environment.SetEnvironmentVariable(FirmwareServerFixture.Setting, "localhost:" + port);
          LoaderFw loader = new LoaderFw();
-         Environment.SetEnvironmentVariable(LoaderFw.ServerSetting, server);
+         Environment.SetEnvironmentVariable(FirmwareServerFixture.Setting, server);
          ResultCheckAllFw all = await loader.CheckFw("LSWL-03.07", CancellationToken.None);
          ResultLoadFw load = await loader.LoadFw(TypeComand.REQUEST_FW_RELEASE, release, CancellationToken.None);
          Assert.True(all.ReleaseFw.IsErrorServer && all.BetaFw.IsErrorServer && load.IsErrorServer);
