@@ -1,5 +1,5 @@
 // Stand-in for the application's isolated storage of Xamarin.Forms.Platform.Android (where Application.Properties
-// are saved): a folder under the user's local application data, or under DRAMETO_DATA_DIR when that is set.
+// are saved): the folder "isolated" under Platform.AppDataPath.Root.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -9,16 +9,7 @@ namespace Platform.Forms
 {
    internal class FolderStorageFile : IIsolatedStorageFile
    {
-      static string Root
-      {
-         get
-         {
-            string root = Environment.GetEnvironmentVariable("DRAMETO_DATA_DIR");
-            if (string.IsNullOrEmpty(root))
-               root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DrameTo");
-            return Path.Combine(root, "isolated");
-         }
-      }
+      static string Root => Path.Combine(AppDataPath.Root, "isolated");
 
       static string Full(string path) => Path.Combine(Root, path);
 

@@ -1,0 +1,10 @@
+using System;
+
+namespace XamarinLibrary.Dependency
+{
+    public interface IManagerToast
+    {
+        [Obsolete]
+        void Toast(string text);
+    }
+}

@@ -1,0 +1,7 @@
+namespace XamarinLibrary.Dependency
+{
+    public interface IManagerVersion
+    {
+        string Version { get; }
+    }
+}
