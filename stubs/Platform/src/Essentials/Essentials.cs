@@ -11,6 +11,10 @@ namespace Xamarin.Essentials
       public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle)
       {
       }
+
+      public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+      {
+      }
    }
 
    public static class DeviceInfo
