@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using XamarinLibrary;
 using Xunit;
 
@@ -11,9 +14,15 @@ namespace DrameTo.Tests.LibraryNS
       static ControlsTests() => Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
 
       [Fact]
-      public async Task AnimatedButtonTapRunsCallbackAfterPressUnlessDisabled()
+      public async Task AnimatedButtonFromXamlTapRunsCallbackAfterPressUnlessDisabled()
       {
-         var button = new AnimatedButton { TextButton = "Write settings" };
+         var button = new AnimatedButton().LoadFromXaml(
+            "<l:AnimatedButton xmlns='http://xamarin.com/schemas/2014/forms' xmlns:l='clr-namespace:XamarinLibrary;assembly=XamarinLibraryNS'"
+            + " TextButton='Write settings'"
+            + " ImageButton='bPlay.png' ImageButtonHeight='48' FontSize='{DynamicResource ButtonFontSize}' />");
+         new ContentPage { Resources = { ["ButtonFontSize"] = 20d }, Content = button };
+         Assert.Equal(20d, button.FontSize);
+         Assert.Equal("bPlay.png", ((FileImageSource)button.ImageButton).File);
          var tapped = new TaskCompletionSource<bool>();
          int taps = 0;
          button.callback = () => { taps++; tapped.TrySetResult(true); };
@@ -61,6 +70,28 @@ namespace DrameTo.Tests.LibraryNS
          ((ITableViewController)table).Model.RowSelected(0, 0);
 
          Assert.Equal(1, runs);
+      }
+   
+      class DataFile
+      {
+         public string Name { get; set; }
+      }
+
+      [Fact]
+      public async Task SelectPopupListClosesAndHandsOverTheTappedItem()
+      {
+         var files = new[] { new DataFile { Name = "2024.03.05_LLS1_ADC.txt" }, new DataFile { Name = "2024.03.06_LLS1_FRQ.txt" } };
+         var popup = new SelectPopupList<DataFile>("Calibration tables", Color.Black, files, "Name", "Cancel", null);
+         var picked = new TaskCompletionSource<DataFile>();
+         popup.resultItemSelect = file => picked.TrySetResult(file);
+         await new ContentPage().Navigation.PushPopupAsync(popup);
+         Assert.Contains(popup, PopupNavigation.Instance.PopupStack);
+
+         ((StackLayout)popup.Content).Children.OfType<ListView>().Single().NotifyRowTapped(0, 1);
+
+         Assert.Same(picked.Task, await Task.WhenAny(picked.Task, Task.Delay(5000)));
+         Assert.Same(files[1], picked.Task.Result);
+         Assert.DoesNotContain(popup, PopupNavigation.Instance.PopupStack);
       }
    }
 }
