@@ -25,7 +25,7 @@ namespace DrameTo.Tests.LibraryNS
          var output = new StringWriter();
          UserDialogs.Output = output;
          try { show(); }
-         finally { UserDialogs.Output = Console.Out; }
+         finally { UserDialogs.Output = null; }
          return output.ToString();
       }
 

@@ -1,5 +1,5 @@
 // Stand-in for Acr.UserDialogs (not served here; no screen to show a dialog on): each dialog is written as
-// one line to Output (the console unless set), and the user's answer is taken from Answers, which the caller
+// one line to Output (the console while Output is null), and the user's answer is taken from Answers, which the caller
 // fills. With no answer queued an alert is closed with OK and any other dialog with Cancel. The answer reaches
 // the dialog's callback on the UI thread, after the call that showed the dialog has returned, as on a device.
 using System;
@@ -46,7 +46,7 @@ namespace Acr.UserDialogs
       /// <summary>Answers for the next dialogs, in order.</summary>
       public static ConcurrentQueue<DialogAnswer> Answers { get; } = new ConcurrentQueue<DialogAnswer>();
 
-      public static TextWriter Output { get; set; } = Console.Out;
+      public static TextWriter Output { get; set; }
 
       public static void Init(Android.App.Activity activity)
       {
@@ -59,7 +59,7 @@ namespace Acr.UserDialogs
 
          static void Show(string kind, string title, string message, params string[] buttons)
          {
-            Output.WriteLine($"[{kind}] {title} | {message} | " +
+            (Output ?? Console.Out).WriteLine($"[{kind}] {title} | {message} | " +
                string.Join(" / ", buttons.Where(b => !string.IsNullOrEmpty(b)).Select(b => "[" + b + "]")));
          }
 

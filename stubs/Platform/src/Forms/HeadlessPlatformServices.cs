@@ -88,7 +88,7 @@ namespace Platform.Forms
       public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
       {
          // No native control measures here: text is taken as about half its font size wide per character.
-         string text = (view as Label)?.Text ?? (view as Button)?.Text ?? (view as InputView as Entry)?.Text;
+         string text = (view as Label)?.Text ?? (view as Button)?.Text ?? (view as Entry)?.Text;
          double fontSize = (view as Label)?.FontSize ?? (view as Button)?.FontSize ?? (view as Entry)?.FontSize ?? 14;
          double width = Math.Max(1, text?.Length ?? 0) * fontSize * 0.55;
          double height = fontSize * 1.4;
