@@ -268,6 +268,8 @@ namespace Plugin.BLE.Simulation
                return Frame(CMD_READ, Read(frame));
             case CMD_WRITE:
                return Frame(CMD_WRITE, Write(frame));
+            case CMD_READ_LOG: case CMD_CLEAR_LOG: case CMD_GET_HASH: case CMD_RESET_PASSWORD:
+               return Frame(frame[7], AnswerLogs(frame));
             default:
                return null;
          }
@@ -313,6 +315,8 @@ namespace Plugin.BLE.Simulation
             written.Add(frame[offset]);
             offset += 1 + size;
          }
+         if (written.Count > 0)
+            LogWrite(frame, offset);
          Get(0x12, answer);
          foreach (byte tag in written)
          {

@@ -1,0 +1,150 @@
+// Stand-in for a sensor's event log, its hash and its password reset (part of SimulatedSensor; no sensor is
+// here). The log starts as the sensors file gives it ("log", oldest first) and grows as the sensor works: a
+// settings write with the right password adds an entry with the changed parameters, a clear leaves one entry
+// for the removal. Frames: 0xFA reads the count ([0]) or a page from a start ([1][start, 4 bytes]); 0xF2
+// clears with [password, 8 bytes][serial, 4 bytes]; 0xF1 gives the 16-byte hash; 0xF0 resets the password to
+// "testtest" for the 16-byte code support would send for this sensor ("resetCode" in the file, hex).
+// Answers start with a loader code: 0x80 done, 0x84 start past the end, 0x90 wrong password, serial or code.
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Plugin.BLE.Simulation
+{
+   public partial class SimulatedSensor
+   {
+      const byte CMD_RESET_PASSWORD = 0xF0, CMD_GET_HASH = 0xF1, CMD_CLEAR_LOG = 0xF2, CMD_READ_LOG = 0xFA;
+      const byte LDR_OK = 0x80, LDR_ADDR_ERR = 0x84, LDR_LOCKED = 0x90;
+      const int LOG_PAGE = 6;
+
+      /// <summary>The code support would send for this sensor's hash, 32 hex digits.</summary>
+      public string ResetCode = "";
+
+      public List<LogEntry> Log = new List<LogEntry>();
+
+      /// <summary>A log entry: command 2, 3, 22 firmware update (to Version), 242 log removed, 243 tare table
+      /// changed, 244 settings changed (Changes: tag and new value).</summary>
+      public class LogEntry
+      {
+         public byte Command;
+         public DateTime Time;
+         public string Version;
+         public List<long[]> Changes;
+         internal byte[] Data;
+      }
+
+      /// <summary>This sensor's 16-byte hash.</summary>
+      internal byte[] Hash => MD5.HashData(Encoding.UTF8.GetBytes($"{Name}:{Serial}"));
+
+      /// <summary>Adds an entry at the end of the log, with its data as the log sends it.</summary>
+      internal void AddLog(byte command, byte[] data)
+      {
+         Log.Add(new LogEntry { Command = command, Time = DateTime.UtcNow, Data = data });
+      }
+
+      /// <summary>Resets the password for the right code at offset; the loader code of the answer.</summary>
+      internal byte ResetPassword(byte[] code, int offset)
+      {
+         byte[] hash = Convert.FromHexString(ResetCode);
+         for (int i = 0; i < 16; i++)
+         {
+            if (hash.Length != 16 || code[offset + i] != hash[i])
+               return LDR_LOCKED;
+         }
+         Password = "testtest";
+         return LDR_OK;
+      }
+
+      List<byte> AnswerLogs(byte[] frame)
+      {
+         var b = new List<byte>();
+         switch (frame[7])
+         {
+            case CMD_GET_HASH:
+               b.AddRange(Hash);
+               break;
+            case CMD_RESET_PASSWORD:
+               b.Add(frame.Length == 25 ? ResetPassword(frame, 8) : LDR_LOCKED);
+               break;
+            case CMD_CLEAR_LOG:
+               if (frame.Length == 21 && IsPassword(frame, 8) && BitConverter.ToUInt32(frame, 16) == Serial)
+               {
+                  Log.Clear();
+                  AddLog(CMD_CLEAR_LOG, new byte[0]);
+                  b.Add(LDR_OK);
+               }
+               else
+               {
+                  b.Add(LDR_LOCKED);
+               }
+               break;
+            case CMD_READ_LOG:
+               if (frame.Length == 10 && frame[8] == 0)
+               {
+                  b.Add(LDR_OK);
+                  b.Add(0);
+                  Put(b, Log.Count, 4);
+                  break;
+               }
+               uint start = frame.Length == 14 ? BitConverter.ToUInt32(frame, 9) : uint.MaxValue;
+               if (start >= Log.Count)
+               {
+                  b.Add(LDR_ADDR_ERR);
+                  break;
+               }
+               int count = Math.Min(LOG_PAGE, Log.Count - (int)start);
+               b.Add(LDR_OK);
+               b.Add(1);
+               Put(b, start, 4);
+               b.Add((byte)count);
+               for (int i = (int)start; i < start + count; i++)
+               {
+                  byte[] data = LogData(Log[i]);
+                  b.Add(Log[i].Command);
+                  Put(b, new DateTimeOffset(Log[i].Time.ToUniversalTime()).ToUnixTimeSeconds(), 4);
+                  b.Add((byte)data.Length);
+                  b.AddRange(data);
+               }
+               break;
+         }
+         return b;
+      }
+
+      /// <summary>The entry's data: the version text, or a block per change [tag][length][value].</summary>
+      byte[] LogData(LogEntry entry)
+      {
+         if (entry.Data == null)
+         {
+            var b = new List<byte>();
+            if (entry.Version != null)
+               PutText(b, entry.Version, 16);
+            foreach (long[] change in entry.Changes ?? new List<long[]>())
+            {
+               int size = Math.Max(0, Size((byte)change[0]));
+               b.Add((byte)change[0]);
+               b.Add((byte)size);
+               Put(b, change[1], size);
+            }
+            entry.Data = b.ToArray();
+         }
+         return entry.Data;
+      }
+
+      /// <summary>Logs a settings write: each block of the frame from 16 to end; a password or PIN without its value.</summary>
+      void LogWrite(byte[] frame, int end)
+      {
+         var b = new List<byte>();
+         for (int offset = 16; offset < end; offset += 1 + Size(frame[offset]))
+         {
+            byte tag = frame[offset];
+            int size = tag == 0x12 || tag == 0x2F ? 0 : Size(tag);
+            b.Add(tag);
+            b.Add((byte)size);
+            for (int i = 0; i < size; i++)
+               b.Add(frame[offset + 1 + i]);
+         }
+         AddLog(CMD_WRITE, b.ToArray());
+      }
+   }
+}
