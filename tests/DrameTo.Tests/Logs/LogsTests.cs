@@ -78,7 +78,7 @@ namespace DrameTo.Tests.Logs
       [Fact]
       public void AWrongResetCodeIsRefusedAndTheOneSupportSendsResetsTheLostPassword()
       {
-         var (device, _) = _ble.Connect("LSWL-300452");
+         var (device, _) = _ble.Connect("TKLS-100234");
          byte[] hash = Answer<byte[]>(device, m => done => m.UpdateGetHash += (s, e) => done(e.Hash), () => BluetoothService.GetHash(device));
          Assert.Equal(16, hash.Length);
          Assert.True(_ble.Write(device, DeviceBaseParam.WritePasswordWithoutCheck("lostpass")).IsSuccess);
@@ -88,7 +88,7 @@ namespace DrameTo.Tests.Logs
          Assert.NotEqual(ELoaderCmd.lcOk, Reset("00112233445566778899AABBCCDDEEFF"));
          Assert.False(_ble.Write(device, DeviceBaseParam.OnlyCheckPass("testtest"), passwordResult: true).IsSuccess);
          // the code support would send for this sensor's hash (its resetCode in the sensors file)
-         Assert.Equal(ELoaderCmd.lcOk, Reset("7E29D40C8B1F65A3E0C94B7D2168F5C1"));
+         Assert.Equal(ELoaderCmd.lcOk, Reset("5F0C2A9E41D7B3861C4E0F7A92D3B5E8"));
          Assert.True(_ble.Write(device, DeviceBaseParam.OnlyCheckPass("testtest"), passwordResult: true).IsSuccess);
       }
    }

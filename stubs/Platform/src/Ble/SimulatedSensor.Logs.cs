@@ -1,25 +1,19 @@
-// Stand-in for a sensor's event log, its hash and its password reset (part of SimulatedSensor; no sensor is
-// here). The log starts as the sensors file gives it ("log", oldest first) and grows as the sensor works: a
-// settings write with the right password adds an entry with the changed parameters, a clear leaves one entry
-// for the removal. Frames: 0xFA reads the count ([0]) or a page from a start ([1][start, 4 bytes]); 0xF2
-// clears with [password, 8 bytes][serial, 4 bytes]; 0xF1 gives the 16-byte hash; 0xF0 resets the password to
-// "testtest" for the 16-byte code support would send for this sensor ("resetCode" in the file, hex).
-// Answers start with a loader code: 0x80 done, 0x84 start past the end, 0x90 wrong password, serial or code.
+// Stand-in for a sensor's event log (part of SimulatedSensor; no sensor is here). The log starts as the
+// sensors file gives it ("log", oldest first) and grows as the sensor works: a settings write with the right
+// password adds an entry with the changed parameters, a clear leaves one entry for the removal. Frames: 0xFA reads the count ([0]) or a page from a start ([1][start, 4 bytes]); 0xF2
+// clears with [password, 8 bytes][serial, 4 bytes]. Answers start with a loader code: 0x80 done, 0x84 start
+// past the end, 0x90 wrong password or serial. The hash (0xF1) and the password reset (0xF0) are answered here
+// too, with SimulatedSensor.Reset.cs.
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace Plugin.BLE.Simulation
 {
    public partial class SimulatedSensor
    {
-      const byte CMD_RESET_PASSWORD = 0xF0, CMD_GET_HASH = 0xF1, CMD_CLEAR_LOG = 0xF2, CMD_READ_LOG = 0xFA;
+      const byte CMD_CLEAR_LOG = 0xF2, CMD_READ_LOG = 0xFA;
       const byte LDR_OK = 0x80, LDR_ADDR_ERR = 0x84, LDR_LOCKED = 0x90;
       const int LOG_PAGE = 6;
-
-      /// <summary>The code support would send for this sensor's hash, 32 hex digits.</summary>
-      public string ResetCode = "";
 
       public List<LogEntry> Log = new List<LogEntry>();
 
@@ -34,26 +28,10 @@ namespace Plugin.BLE.Simulation
          internal byte[] Data;
       }
 
-      /// <summary>This sensor's 16-byte hash.</summary>
-      internal byte[] Hash => MD5.HashData(Encoding.UTF8.GetBytes($"{Name}:{Serial}"));
-
       /// <summary>Adds an entry at the end of the log, with its data as the log sends it.</summary>
       internal void AddLog(byte command, byte[] data)
       {
          Log.Add(new LogEntry { Command = command, Time = DateTime.UtcNow, Data = data });
-      }
-
-      /// <summary>Resets the password for the right code at offset; the loader code of the answer.</summary>
-      internal byte ResetPassword(byte[] code, int offset)
-      {
-         byte[] hash = Convert.FromHexString(ResetCode);
-         for (int i = 0; i < 16; i++)
-         {
-            if (hash.Length != 16 || code[offset + i] != hash[i])
-               return LDR_LOCKED;
-         }
-         Password = "testtest";
-         return LDR_OK;
       }
 
       List<byte> AnswerLogs(byte[] frame)
@@ -65,7 +43,7 @@ namespace Plugin.BLE.Simulation
                b.AddRange(Hash);
                break;
             case CMD_RESET_PASSWORD:
-               b.Add(frame.Length == 25 ? ResetPassword(frame, 8) : LDR_LOCKED);
+               b.Add(ResetPassword(frame));
                break;
             case CMD_CLEAR_LOG:
                if (frame.Length == 21 && IsPassword(frame, 8) && BitConverter.ToUInt32(frame, 16) == Serial)
