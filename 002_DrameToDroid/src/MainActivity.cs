@@ -17,11 +17,9 @@ using XamarinLibrary.Droid.Dependency;
 using XamarinLibraryNfc.Droid.Dependency;
 using XamarinLibraryTkls.Droid;
 using XamarinLibraryTkls.Droid.Dependency;
-using XamarinLibraryNS.Droid.Dependency;
 using XamarinLibrary.Droid;
 using System.Collections.Generic;
 using FFImageLoading.Forms.Platform;
-using XamarinLibraryTkls.Interfaces.Events;
 
 namespace DrameTo.Droid
 {

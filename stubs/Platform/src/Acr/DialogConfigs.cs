@@ -39,6 +39,9 @@ namespace Acr.UserDialogs
 
    public class AlertConfig
    {
+      /// <summary>The Android dialog theme (style resource id) of new dialogs; null keeps the app's theme.</summary>
+      public static int? DefaultAndroidStyleId { get; set; }
+      public int? AndroidStyleId { get; set; } = DefaultAndroidStyleId;
       public string Title { get; set; }
       public string Message { get; set; }
       public string OkText { get; set; } = "OK";
@@ -47,6 +50,9 @@ namespace Acr.UserDialogs
 
    public class ConfirmConfig
    {
+      /// <summary>The Android dialog theme (style resource id) of new dialogs; null keeps the app's theme.</summary>
+      public static int? DefaultAndroidStyleId { get; set; }
+      public int? AndroidStyleId { get; set; } = DefaultAndroidStyleId;
       public string Title { get; set; }
       public string Message { get; set; }
       public string OkText { get; set; } = "OK";
@@ -56,6 +62,9 @@ namespace Acr.UserDialogs
 
    public class PromptConfig
    {
+      /// <summary>The Android dialog theme (style resource id) of new dialogs; null keeps the app's theme.</summary>
+      public static int? DefaultAndroidStyleId { get; set; }
+      public int? AndroidStyleId { get; set; } = DefaultAndroidStyleId;
       public string Title { get; set; }
       public string OkText { get; set; } = "OK";
       public string CancelText { get; set; } = "Cancel";
@@ -70,6 +79,9 @@ namespace Acr.UserDialogs
 
    public class ActionSheetConfig
    {
+      /// <summary>The Android dialog theme (style resource id) of new dialogs; null keeps the app's theme.</summary>
+      public static int? DefaultAndroidStyleId { get; set; }
+      public int? AndroidStyleId { get; set; } = DefaultAndroidStyleId;
       public string Title { get; set; }
       public string Message { get; set; }
       public ActionSheetOption Cancel { get; set; }

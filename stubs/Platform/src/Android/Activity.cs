@@ -1,5 +1,5 @@
-// Stand-in for Android.App.Activity and ActivityAttribute (Android can't run here): the lifecycle a host
-// drives through the Perform* calls, and runtime permission requests answered by the simulated user.
+// Stand-in for Android.App.Activity, Application and ActivityAttribute (Android can't run here): the lifecycle a
+// host drives through the Perform* calls, and runtime permission requests answered by the simulated user.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -110,6 +110,14 @@ namespace Android.App
       /// True once the user refused the permission, as Android answers.
       /// </summary>
       public bool ShouldShowRequestPermissionRationale(string permission) => _refused.Contains(permission);
+   }
+
+   /// <summary>
+   /// The app's process; Context is its context, which outlives the activities.
+   /// </summary>
+   public class Application : Context
+   {
+      public static Context Context { get; } = new Application();
    }
 
    [AttributeUsage(AttributeTargets.Class)]

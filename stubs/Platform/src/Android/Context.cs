@@ -1,6 +1,6 @@
 // Stand-in for Android.Content, Android.Content.PM, Android.Content.Res, Android.Util and Android.Manifest
 // (Android can't run here): the context of the simulated device, its folders, assets, screen metrics,
-// permissions and intents.
+// permissions, intents, system services and the installed package.
 using System.Collections.Generic;
 using Android.Content.PM;
 
@@ -8,11 +8,9 @@ namespace Android.Content
 {
    public class Context : Java.Lang.Object
    {
-      /// <summary>
-      /// The simulated device's data folder: DRAMETO_ANDROID_DATA, else DrameTo.Android in the temp folder.
-      /// </summary>
-      public static string DataRoot { get; set; } = System.Environment.GetEnvironmentVariable("DRAMETO_ANDROID_DATA")
-         ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "DrameTo.Android");
+      public const string LocationService = "location";
+
+      public const string PowerService = "power";
 
       /// <summary>
       /// Permissions the user granted to the app.
@@ -34,10 +32,27 @@ namespace Android.Content
 
       static Java.IO.File Folder(string name)
       {
-         string path = System.IO.Path.Combine(DataRoot, name);
-         System.IO.Directory.CreateDirectory(path);
-         return new Java.IO.File(path);
+         var folder = new Java.IO.File(Platform.AppDataPath.AndroidRoot + "/" + name);
+         System.IO.Directory.CreateDirectory(folder.AbsolutePath);
+         return folder;
       }
+
+      public string PackageName => "ru.melrera.DrameTo";
+
+      /// <summary>
+      /// The installed package is the assembly of this context's class (the app's activity).
+      /// </summary>
+      public PackageManager PackageManager => new PackageManager(GetType().Assembly);
+
+      /// <summary>
+      /// The device's power and location services (one of each on the device).
+      /// </summary>
+      public Java.Lang.Object GetSystemService(string name) => name switch
+      {
+         PowerService => Android.OS.PowerManager.Device,
+         LocationService => Android.Locations.LocationManager.Device,
+         _ => null
+      };
 
       public Permission CheckSelfPermission(string permission) =>
          GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
@@ -95,6 +110,34 @@ namespace Android.Net
 
 namespace Android.Content.PM
 {
+   public class PackageManager : Java.Lang.Object
+   {
+      readonly System.Reflection.Assembly _package;
+
+      internal PackageManager(System.Reflection.Assembly package)
+      {
+         _package = package;
+      }
+
+      /// <summary>
+      /// The version name is the package assembly's version (major.minor.build).
+      /// </summary>
+      public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
+         new PackageInfo { PackageName = packageName, VersionName = _package.GetName().Version.ToString(3) };
+   }
+
+   public class PackageInfo : Java.Lang.Object
+   {
+      public string PackageName { get; set; }
+
+      public string VersionName { get; set; }
+   }
+
+   [System.Flags]
+   public enum PackageInfoFlags
+   {
+   }
+
    public enum Permission
    {
       Denied = -1,

@@ -55,13 +55,13 @@ namespace Java.Interop
 namespace Java.IO
 {
    /// <summary>
-   /// java.io.File over this machine's file system.
+   /// java.io.File over this machine's file system; the device's folders are mapped by Platform.AppDataPath.
    /// </summary>
    public class File : Java.Lang.Object
    {
       public File(string path)
       {
-         Path = path;
+         Path = Platform.AppDataPath.Map(path);
       }
 
       public string Path { get; }

@@ -1,6 +1,7 @@
-// Stand-in for the app's private Android storage /data/data/ru.melrera.DrameTo (Android can't run here): that
-// root is a folder on this machine, set by the environment variable DRAMETO_DATA_DIR, else a folder DrameTo under
-// the user's local application data. Paths under the Android root are mapped onto it; other paths stay as they are.
+// Stand-in for the storage of the Android device (Android can't run here): the app's private folder
+// /data/data/ru.melrera.DrameTo is a folder on this machine, set by the environment variable DRAMETO_DATA_DIR, else a
+// folder DrameTo under the user's local application data; the device's shared storage /storage/emulated/0 is the
+// folder "external" in it. Paths under these device folders are mapped onto it; other paths stay as they are.
 using System;
 using System.IO;
 
@@ -9,6 +10,8 @@ namespace Platform
    public static class AppDataPath
    {
       public const string AndroidRoot = "/data/data/ru.melrera.DrameTo";
+
+      public const string ExternalRoot = "/storage/emulated/0";
 
       public static string Root
       {
@@ -21,12 +24,14 @@ namespace Platform
          }
       }
 
-      public static string Map(string path)
+      public static string Map(string path) => Map(Map(path, AndroidRoot, Root), ExternalRoot, Path.Combine(Root, "external"));
+
+      static string Map(string path, string deviceFolder, string folder)
       {
-         if (path == AndroidRoot)
-            return Root;
-         if (path != null && path.StartsWith(AndroidRoot + "/", StringComparison.Ordinal))
-            return Path.Combine(Root, path.Substring(AndroidRoot.Length + 1));
+         if (path == deviceFolder)
+            return folder;
+         if (path != null && path.StartsWith(deviceFolder + "/", StringComparison.Ordinal))
+            return Path.Combine(folder, path.Substring(deviceFolder.Length + 1));
          return path;
       }
    }

@@ -71,7 +71,7 @@ namespace Plugin.Messaging
 
       public EmailMessageBuilder WithAttachment(Java.IO.File file)
       {
-         _email.Attachments.Add(Platform.AppDataPath.Map(file.AbsolutePath));
+         _email.Attachments.Add(file.AbsolutePath);
          return this;
       }
 
