@@ -1,4 +1,3 @@
-using System;
 using Android.App;
 using Android.Widget;
 using Xamarin.Forms;

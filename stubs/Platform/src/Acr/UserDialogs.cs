@@ -57,15 +57,15 @@ namespace Acr.UserDialogs
          static DialogAnswer Next(DialogButton none) =>
             Answers.TryDequeue(out var answer) ? answer : none == DialogButton.Ok ? DialogAnswer.Ok() : DialogAnswer.Cancel();
 
-         static void Show(string kind, string title, string message, params string[] buttons)
+         static void Show(string kind, int? style, string title, string message, params string[] buttons)
          {
-            (Output ?? Console.Out).WriteLine($"[{kind}] {title} | {message} | " +
+            (Output ?? Console.Out).WriteLine($"[{kind}{(style.HasValue ? ", style " + style : "")}] {title} | {message} | " +
                string.Join(" / ", buttons.Where(b => !string.IsNullOrEmpty(b)).Select(b => "[" + b + "]")));
          }
 
          public void Alert(AlertConfig config)
          {
-            Show("alert", config.Title, config.Message, config.OkText);
+            Show("alert", config.AndroidStyleId, config.Title, config.Message, config.OkText);
             Next(DialogButton.Ok);
             if (config.OnAction != null)
                UiThread.Post(config.OnAction);
@@ -73,7 +73,7 @@ namespace Acr.UserDialogs
 
          public void Confirm(ConfirmConfig config)
          {
-            Show("confirm", config.Title, config.Message, config.OkText, config.CancelText);
+            Show("confirm", config.AndroidStyleId, config.Title, config.Message, config.OkText, config.CancelText);
             bool ok = Next(DialogButton.Cancel).Button == DialogButton.Ok;
             if (config.OnAction != null)
                UiThread.Post(() => config.OnAction(ok));
@@ -81,7 +81,7 @@ namespace Acr.UserDialogs
 
          public void Prompt(PromptConfig config)
          {
-            Show("prompt " + config.InputType, config.Title, config.Text, config.OkText, config.NeutralText, config.CancelText);
+            Show("prompt " + config.InputType, config.AndroidStyleId, config.Title, config.Text, config.OkText, config.NeutralText, config.CancelText);
             var answer = Next(DialogButton.Cancel);
             if (answer.Button == DialogButton.Neutral && config.NeutralText != null)
             {
@@ -99,7 +99,7 @@ namespace Acr.UserDialogs
 
          public void ActionSheet(ActionSheetConfig config)
          {
-            Show("action sheet", config.Title, config.Message,
+            Show("action sheet", config.AndroidStyleId, config.Title, config.Message,
                config.Options.Select(o => o.Text).Append(config.Cancel?.Text).ToArray());
             var answer = Next(DialogButton.Cancel);
             var chosen = answer.Button == DialogButton.Option && answer.OptionIndex >= 0 && answer.OptionIndex < config.Options.Count
