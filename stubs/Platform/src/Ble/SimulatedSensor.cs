@@ -264,6 +264,14 @@ namespace Plugin.BLE.Simulation
       {
          switch (frame[7])
          {
+            case CMD_FW_RELEASE:
+            case CMD_FW_BETA:
+               return Frame(frame[7], AnnounceFw(frame));
+            case CMD_FW_PIECE:
+               return Frame(CMD_FW_PIECE, PieceFw(frame));
+            case CMD_RESET_DEVICE:
+               ResetDevice();
+               return null;
             case CMD_READ:
                return Frame(CMD_READ, Read(frame));
             case CMD_WRITE:
