@@ -95,8 +95,10 @@ namespace DrameTo.Tests.Ble
       });
    }
 
+   /// <summary>Also runs the firmware server, for the tests that flash a sensor and for LoaderFw's (one server for all:
+   /// its address is a process-wide setting).</summary>
    [CollectionDefinition("Ble")]
-   public class BleCollection : ICollectionFixture<BleFixture>
+   public class BleCollection : ICollectionFixture<BleFixture>, ICollectionFixture<Firmware.FirmwareServerFixture>
    {
    }
 }

@@ -9,12 +9,6 @@ using Xunit;
 
 namespace DrameTo.Tests.Firmware
 {
-   [CollectionDefinition(Name)]
-   public class FirmwareServerCollection : ICollectionFixture<FirmwareServerFixture>
-   {
-      public const string Name = "FirmwareServer";
-   }
-
    /// <summary>
    /// Runs stubs/FirmwareServer on a free local port over a folder built here, and points LoaderFw
    /// at it. LSWL has a release and a beta; the TKLS release is announced with a wrong CRC, the

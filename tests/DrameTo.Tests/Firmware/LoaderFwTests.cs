@@ -9,7 +9,7 @@ using Xunit;
 
 namespace DrameTo.Tests.Firmware
 {
-   [Collection(FirmwareServerCollection.Name)]
+   [Collection("Ble")]
    public class LoaderFwTests
    {
       readonly FirmwareServerFixture _server;

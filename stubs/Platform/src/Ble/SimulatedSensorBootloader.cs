@@ -30,7 +30,7 @@ namespace Plugin.BLE.Simulation
          if (length <= 0 || length > FLASH_SIZE)
             return LoaderReply(RSP_LEN_ERR);
          _fwVersion = Text(frame, 8, VERSION_SIZE);
-         _fwCrc = (uint)Number(frame, 12 + VERSION_SIZE);
+         _fwCrc = Number(frame, 12 + VERSION_SIZE);
          _fwImage = new byte[length];
          return LoaderReply(RSP_SUCCESS);
       }
@@ -74,6 +74,6 @@ namespace Plugin.BLE.Simulation
          return b;
       }
 
-      static long Number(byte[] f, int offset) => f[offset] | (f[offset + 1] << 8) | (f[offset + 2] << 16) | ((long)f[offset + 3] << 24);
+      static uint Number(byte[] f, int offset) => (uint)(f[offset] | (f[offset + 1] << 8) | (f[offset + 2] << 16) | (f[offset + 3] << 24));
    }
 }
