@@ -1,6 +1,7 @@
 // Stand-in for a sensor's event log (part of SimulatedSensor; no sensor is here). The log starts as the
 // sensors file gives it ("log", oldest first) and grows as the sensor works: a settings write with the right
-// password adds an entry with the changed parameters, a clear leaves one entry for the removal. Frames: 0xFA reads the count ([0]) or a page from a start ([1][start, 4 bytes]); 0xF2
+// password adds an entry with the changed parameters, a firmware update one with the version (2 release, 3
+// beta), a clear leaves one entry for the removal. Frames: 0xFA reads the count ([0]) or a page from a start ([1][start, 4 bytes]); 0xF2
 // clears with [password, 8 bytes][serial, 4 bytes]. Answers start with a loader code: 0x80 done, 0x84 start
 // past the end, 0x90 wrong password or serial. The hash (0xF1) and the password reset (0xF0) are answered here
 // too, with SimulatedSensor.Reset.cs.
@@ -14,6 +15,8 @@ namespace Plugin.BLE.Simulation
       const byte CMD_CLEAR_LOG = 0xF2, CMD_READ_LOG = 0xFA;
       const byte LDR_OK = 0x80, LDR_ADDR_ERR = 0x84, LDR_LOCKED = 0x90;
       const int LOG_PAGE = 6;
+
+      bool _fwBeta;
 
       public List<LogEntry> Log = new List<LogEntry>();
 
@@ -107,6 +110,14 @@ namespace Plugin.BLE.Simulation
             entry.Data = b.ToArray();
          }
          return entry.Data;
+      }
+
+      /// <summary>Logs the firmware the sensor came back with.</summary>
+      void LogFirmware(bool beta)
+      {
+         var b = new List<byte>();
+         PutText(b, Firmware, 16);
+         AddLog((byte)(beta ? 3 : 2), b.ToArray());
       }
 
       /// <summary>Logs a settings write: each block of the frame from 16 to end; a password or PIN without its value.</summary>
