@@ -51,7 +51,7 @@ namespace Android.Content
       }
    }
 
-   public class Intent : Java.Lang.Object
+   public partial class Intent : Java.Lang.Object
    {
       public Intent()
       {
