@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Concurrent;
+using Stopwatch = System.Diagnostics.Stopwatch;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Nfc.Simulation;
+using Platform.Forms;
+using Plugin.BLE.Simulation;
+using TklsConsts;
+using Xamarin.Forms;
+using Xunit;
+using XamarinLibraryNfc.CoreSt.Reader;
+using XamarinLibraryNfc.CoreTkwl;
+using XamarinLibraryNfc.Droid;
+using XamarinLibraryNfc.Droid.Dependency;
+using XamarinLibraryTkls.CoreTkls.Classes;
+using State = XamarinLibraryTkls.CoreTkls.Consts.TklsConsts.StatusWirelessSensor;
+
+namespace DrameTo.Tests.Nfc
+{
+   /// <summary>
+   /// NfcTkwlService on 006's reader (registered by DroidTklsNfc) and the simulated tag of LSWL-300452 from the
+   /// default sensors file. In the Ble collection, as the sensor is the one Bluetooth reaches.
+   /// </summary>
+   [Collection("Ble")]
+   public class NfcTkwlServiceTests : IDisposable
+   {
+      const string LSWL = "LSWL-300452";
+      static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(10);
+
+      readonly Activity _activity = new Activity();
+      readonly SimulatedSensor _lswl = SimulatedSensors.All.Single(s => s.Name == LSWL);
+      readonly BlockingCollection<(string name, object args)> _raised = new BlockingCollection<(string, object)>();
+
+      public NfcTkwlServiceTests()
+      {
+         Forms.Init(_activity, null);
+         DroidTklsNfc.InitDependency(_activity, null);
+         var events = OnUi(() => NfcTkwlService.Init(isListening => _raised.Add(("Listening", isListening))));
+         events.UpdateNfcTkwlEeprom += (s, e) => _raised.Add((nameof(events.UpdateNfcTkwlEeprom), e));
+         events.ErrorPasswordConfig += (s, e) => _raised.Add((nameof(events.ErrorPasswordConfig), e));
+         events.ResultWriteConfig += (s, e) => _raised.Add((nameof(events.ResultWriteConfig), e));
+         events.TagOperationError += (s, e) => _raised.Add((nameof(events.TagOperationError), e));
+         events.UpdateGetHash += (s, e) => _raised.Add((nameof(events.UpdateGetHash), e));
+         events.ResultResetPassword += (s, e) => _raised.Add((nameof(events.ResultResetPassword), e));
+         Assert.True(events.IsSupported);
+      }
+
+      public void Dispose()
+      {
+         NfcField.Remove();
+         OnUi(() => DroidTklsNfc.Destroy());
+         _lswl.Password = RequestWirelessSensor.PassConfig;
+         _lswl.Mode = (byte)State.ИДЕТ_РАБОТА;
+      }
+
+      static T OnUi<T>(Func<T> func)
+      {
+         T result = default;
+         UiThread.Context.Send(_ => result = func(), null);
+         return result;
+      }
+
+      static void OnUi(Action action) => UiThread.Context.Send(_ => action(), null);
+
+      /// <summary>The next event raised, which must be this one.</summary>
+      T Next<T>(string name)
+      {
+         Assert.True(_raised.TryTake(out var raised, TIMEOUT), "no " + name);
+         Assert.Equal(name, raised.name);
+         return (T)raised.args;
+      }
+
+      /// <summary>Listens and presents the tag; returns what was read from it.</summary>
+      NfcTkwlEeprom PresentTag()
+      {
+         Assert.True(OnUi(() => NfcTkwlService.Start()));
+         Assert.True(Next<bool>("Listening"));
+         Assert.True(NfcField.Present(LSWL));
+         return Next<NfcTkwlEeprom>("UpdateNfcTkwlEeprom");
+      }
+
+      [Fact]
+      public void ListeningShowsTheDialogUntilCancelOrTheEndOfItsWindow()
+      {
+         Assert.True(OnUi(() => NfcTkwlService.Start()));
+         Assert.True(Next<bool>("Listening"));
+         var dialog = Assert.IsType<AlertDialog>(Assert.Single(Dialog.Showing));
+         Assert.Equal("Hold the phone to the sensor [Cancel]", dialog.Text);
+         OnUi(() => dialog.PerformClick(DialogButtonType.Negative));
+         Assert.False(Next<bool>("Listening"));
+         Assert.Empty(Dialog.Showing);
+
+         // 006's reader with a window of 0.3 s instead of the handler's 60 s.
+         var reader = new ReaderNfcDevice(_activity, (NfcHandlerDroid)DependencyService.Get<INfcHandler>(), null);
+         OnUi(() => reader.StartListening(TimeSpan.FromMilliseconds(300), false));
+         var watch = Stopwatch.StartNew();
+         Assert.True(Next<bool>("Listening"));
+         Assert.False(Next<bool>("Listening"));
+         Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
+         Assert.Empty(Dialog.Showing);
+      }
+
+      [Fact]
+      public void PresentedTagIsReadAndItsModeSwitchedOnlyWithTheRightPassword()
+      {
+         _lswl.Password = "secret12";
+         var eeprom = PresentTag();
+         Assert.Equal((XamarinLibraryTkls.CoreTkls.Consts.TklsConsts.ELoaderCmd.ReadAllEeprom, LSWL, State.ИДЕТ_РАБОТА),
+            (eeprom.ELoaderCmd, eeprom.SerialName, eeprom.State));
+
+         NfcTkwlService.WriteMode("wrongpw1", State.ОПУЩЕННЫЙ);
+         Assert.False(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
+
+         NfcTkwlService.WriteMode("secret12", State.ОПУЩЕННЫЙ);
+         Assert.True(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
+         var result = Next<NfcTkwlArgs>("ResultWriteConfig");
+         Assert.True(result.IsSuccess);
+         Assert.Equal((NfcTkwIlteration.ЗАПИСЬ, "secret12", State.ОПУЩЕННЫЙ), (result.TypeCommnad, result.NfcDeviceParam.NewPassStr, result.NfcDeviceParam.StateAirSensor));
+
+         Assert.True(NfcField.Present(LSWL));
+         Assert.Equal(State.ОПУЩЕННЫЙ, Next<NfcTkwlEeprom>("UpdateNfcTkwlEeprom").State);
+      }
+
+      [Fact]
+      public void ConfigurationPasswordIsReplacedByAPasswordWriteBeforeTheModeChanges()
+      {
+         PresentTag();
+         NfcTkwlService.WriteMode(RequestWirelessSensor.PassConfig, State.НАСТРОЕННЫЙ);
+         var check = Next<NfcTkwlArgs>("ErrorPasswordConfig");
+         Assert.True(check.IsSuccess);
+         Assert.Equal(RequestWirelessSensor.PassConfig, check.NfcDeviceParam.CurrentPass);
+
+         NfcTkwlService.WritePasswordMode("newpass1", check.NfcDeviceParam.StateAirSensor);
+         var result = Next<NfcTkwlArgs>("ResultWriteConfig");
+         Assert.True(result.IsSuccess);
+         Assert.Equal((NfcTkwIlteration.ЗАПИСЬ_ПАРОЛЯ, "newpass1", State.НАСТРОЕННЫЙ), (result.TypeCommnad, result.NfcDeviceParam.NewPassStr, result.NfcDeviceParam.StateAirSensor));
+
+         NfcTkwlService.WriteMode(RequestWirelessSensor.PassConfig, State.ИДЕТ_РАБОТА);
+         Assert.False(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
+         NfcTkwlService.WriteMode("newpass1", State.ИДЕТ_РАБОТА);
+         Assert.True(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
+         Assert.True(Next<NfcTkwlArgs>("ResultWriteConfig").IsSuccess);
+      }
+
+      [Fact]
+      public void LostPasswordIsResetOnlyWithTheCodeForTheHash()
+      {
+         _lswl.Password = "lostpass";
+         PresentTag();
+         NfcTkwlService.GetHash();
+         Assert.Equal(16, Next<byte[]>("UpdateGetHash").Length);
+
+         NfcTkwlService.ResetPassword(new byte[16]);
+         Assert.Equal(ELoaderCmd.lcVerifyErr, Next<ELoaderCmd>("ResultResetPassword"));
+         NfcTkwlService.ResetPassword(Convert.FromHexString(_lswl.ResetCode));
+         Assert.Equal(ELoaderCmd.lcOk, Next<ELoaderCmd>("ResultResetPassword"));
+
+         NfcTkwlService.WriteMode(RequestWirelessSensor.PassConfig, State.ИДЕТ_РАБОТА);
+         Assert.True(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
+      }
+
+      [Fact]
+      public void OperationOnALostTagIsReportedAndRepeatedOnTheNextOne()
+      {
+         PresentTag();
+         NfcField.Remove();
+         NfcTkwlService.GetHash();
+         Assert.False(string.IsNullOrEmpty(Next<NfcTkwlArgs>("TagOperationError").MessageError));
+
+         OnUi(() => NfcTkwlService.Repeat());
+         Assert.True(NfcField.Present(LSWL));
+         Assert.Equal(16, Next<byte[]>("UpdateGetHash").Length);
+      }
+   }
+}
