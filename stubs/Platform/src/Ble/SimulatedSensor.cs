@@ -54,10 +54,11 @@ namespace Plugin.BLE.Simulation
       readonly object _lock = new object();
       readonly List<byte> _rx = new List<byte>();
       Random _random;
-      double _lastFill, _temperature0, _roll0, _tangage0, _vbat0, _zeroRoll, _zeroTangage;
+      double _lastFill, _fill0, _temperature0, _roll0, _tangage0, _vbat0, _zeroRoll, _zeroTangage;
       bool _moving;
       int _vibration;
       Action<byte[]> _notify;
+      Action _lost;
 
       internal bool IsAngle => Family == "AMWL";
 
@@ -66,7 +67,7 @@ namespace Plugin.BLE.Simulation
       internal void Start()
       {
          _random = new Random((int)Serial);
-         _lastFill = Fill;
+         _lastFill = _fill0 = Fill;
          _temperature0 = Temperature;
          _roll0 = Roll;
          _tangage0 = Tangage;
@@ -82,7 +83,7 @@ namespace Plugin.BLE.Simulation
             _lastFill = Fill;
             if (_random.NextDouble() < 0.02)
                _moving = !_moving;
-            Fill = Math.Clamp(Fill + (_random.NextDouble() - 0.5) * (_moving ? 0.01 : 0.0004), 0, 1);
+            Fill = Math.Clamp(Drift(Fill, _fill0, _moving ? 0.01 : 0.0004, 0.05), 0, 1);
             Temperature = Drift(Temperature, _temperature0, 0.1, 2);
             Roll = Drift(Roll, _roll0, 0.2, 2);
             Tangage = Drift(Tangage, _tangage0, 0.2, 2);
@@ -194,12 +195,13 @@ namespace Plugin.BLE.Simulation
 
       // ---- the link ----
 
-      internal void Connect(Action<byte[]> notify)
+      internal void Connect(Action<byte[]> notify, Action lost)
       {
          lock (_lock)
          {
             _rx.Clear();
             _notify = notify;
+            _lost = lost;
          }
       }
 
@@ -207,6 +209,14 @@ namespace Plugin.BLE.Simulation
       {
          lock (_lock)
             _notify = null;
+      }
+
+      /// <summary>The sensor drops the link itself (as a reset does); the phone sees it lost.</summary>
+      internal void DropLink()
+      {
+         Action lost = _lost;
+         Disconnect();
+         lost?.Invoke();
       }
 
       /// <summary>Takes what the phone wrote, byte by byte; a whole frame with a right checksum is answered.</summary>
