@@ -80,7 +80,7 @@ namespace Android.App
 
 namespace Android.Provider
 {
-   public static class Settings
+   public static partial class Settings
    {
       public const string ActionNfcSettings = "android.settings.NFC_SETTINGS";
       public const string ActionWirelessSettings = "android.settings.WIRELESS_SETTINGS";
