@@ -86,11 +86,11 @@ namespace DrameTo.Tests.Nfc
       {
          Assert.True(OnUi(() => NfcTkwlService.Start()));
          Assert.True(Next<bool>("Listening"));
-         var dialog = Assert.IsType<AlertDialog>(Assert.Single(Dialog.Showing));
+         var dialog = Assert.IsType<AlertDialog>(Assert.Single(OnUi(() => Dialog.Showing)));
          Assert.Equal("Hold the phone to the sensor [Cancel]", dialog.Text);
          OnUi(() => dialog.PerformClick(DialogButtonType.Negative));
          Assert.False(Next<bool>("Listening"));
-         Assert.Empty(Dialog.Showing);
+         Assert.Empty(OnUi(() => Dialog.Showing));
 
          // 006's reader with a window of 0.3 s instead of the handler's 60 s.
          var reader = new ReaderNfcDevice(_activity, (NfcHandlerDroid)DependencyService.Get<INfcHandler>(), null);
@@ -99,7 +99,7 @@ namespace DrameTo.Tests.Nfc
          Assert.True(Next<bool>("Listening"));
          Assert.False(Next<bool>("Listening"));
          Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
-         Assert.Empty(Dialog.Showing);
+         Assert.Empty(OnUi(() => Dialog.Showing));
       }
 
       [Fact]
