@@ -1,8 +1,7 @@
 // Stand-in for a sensor's hash and password reset (part of SimulatedSensor; no sensor is here): it gives its
 // hash (command 0xF1) and resets its password to "testtest" (command 0xF0) for the code that support would
 // send for it, which its entry in the sensors file holds as "resetCode" (32 hex digits); any other code is
-// refused with the loader error 0x88. The same members as the NFC stand-in's SimulatedSensorNfc.cs (branch
-// nfc), which answers these frames through a wireless sensor's tag: where both are merged, one copy goes.
+// refused with the loader error 0x88. The NFC stand-in answers these frames through a wireless sensor's tag.
 using System;
 using System.Security.Cryptography;
 using System.Text;
