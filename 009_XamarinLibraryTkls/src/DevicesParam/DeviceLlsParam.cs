@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TklsConsts;
 
 namespace XamarinLibraryTkls.DevicesParam
@@ -27,6 +28,10 @@ namespace XamarinLibraryTkls.DevicesParam
       /// <summary>Minimum level, then maximum level, 2 bytes each.</summary>
       public const byte PARAM_RANGE_OUT_LEVELS = 0x2E;
       public const byte PARAM_ACC_ACTIVATE = 0x3A;
+      /// <summary>Auto-calibration settings: tank (2 bytes), points, deviation, period, pump tank (2), pulses per
+      /// litre ×100 (3).</summary>
+      public const byte PARAM_AUTO_TARE = 0x24;
+      public const byte PARAM_STATE_AUTOTARE = 0x25;
 
       /// <summary>The tags a configuration read asks for.</summary>
       internal static readonly byte[] ReadTags =
@@ -57,6 +62,8 @@ namespace XamarinLibraryTkls.DevicesParam
       public ushort rangeOutEmpty;
       public ushort rangeOutFull;
       public bool AccActivate;
+      public AutoTareParam autoTareParam = new AutoTareParam();
+      public StateAutotareEnum stateAutotareEnum;
 
       // readings
       public ushort levelTank;
@@ -69,6 +76,22 @@ namespace XamarinLibraryTkls.DevicesParam
       public ushort VbatMv;
       public bool IsStableStatus;
       public sbyte DeviceError;
+      public bool TaringProcessStarted, IsPump, NeedReadFinishedCalibrationTable;
+      /// <summary>The flow meter's count, both edges of each pulse.</summary>
+      public uint countImp;
+      public byte CountPointsPassed;
+
+      public void SetOnlyAutoTareParam(AutoTareParam param)
+      {
+         autoTareParam = param;
+         NeedUpdateAdd(PARAM_AUTO_TARE);
+      }
+
+      public void SetOnlyStateAutotare(StateAutotareEnum state)
+      {
+         stateAutotareEnum = state;
+         NeedUpdateAdd(PARAM_STATE_AUTOTARE);
+      }
 
       public static DeviceLlsParam ParsParam(IList<byte> buff, int startOffset, int len, bool isConfigRequest)
       {
@@ -117,7 +140,7 @@ namespace XamarinLibraryTkls.DevicesParam
             {
                break;
             }
-            if (TKLSMeasuringConst.Read(buff, offset + 1, size) == GetValue(tag))
+            if (Bytes(tag).SequenceEqual(buff.Skip(offset + 1).Take(size)))
             {
                check.Remove(tag);
             }
@@ -144,7 +167,7 @@ namespace XamarinLibraryTkls.DevicesParam
             if (IsConfigTag(tag))
             {
                wr[offsetWr] = tag;
-               TKLSMeasuringConst.Write(wr, offsetWr + 1, GetValue(tag), Size(tag));
+               Bytes(tag).CopyTo(wr, offsetWr + 1);
                offsetWr += 1 + Size(tag);
             }
          }
@@ -181,6 +204,7 @@ namespace XamarinLibraryTkls.DevicesParam
             case PARAM_OUT_FREQ_MODE:
             case PARAM_RANGE_OUT:
             case PARAM_ACC_ACTIVATE:
+            case PARAM_STATE_AUTOTARE:
                return 1;
             case PARAM_FREQ_FULL_TANK:
             case PARAM_FREQ_EMPTY_TANK:
@@ -191,9 +215,28 @@ namespace XamarinLibraryTkls.DevicesParam
             case PARAM_EMPTY_TANK:
             case PARAM_RANGE_OUT_LEVELS:
                return 4;
+            case PARAM_AUTO_TARE:
+               return 10;
             default:
                return TKLSMeasuringConst.Size(tag);
          }
+      }
+
+      /// <summary>The little-endian bytes of a tag's value.</summary>
+      byte[] Bytes(byte tag)
+      {
+         var bytes = new byte[Size(tag)];
+         if (tag == PARAM_AUTO_TARE)
+         {
+            AutoTareParam p = autoTareParam;
+            TKLSMeasuringConst.Write(bytes, 0, p.tank | (p.colPoints << 16) | (p.diviation << 24) | ((long)p.timeout << 32) | ((long)p.volume << 40), 7);
+            TKLSMeasuringConst.Write(bytes, 7, p.paramVZO, 3);
+         }
+         else
+         {
+            TKLSMeasuringConst.Write(bytes, 0, GetValue(tag), bytes.Length);
+         }
+         return bytes;
       }
 
       long GetValue(byte tag)
@@ -215,6 +258,7 @@ namespace XamarinLibraryTkls.DevicesParam
             case PARAM_AUTO_ISSUE: return modeAutoIssue | ((byte)intervalIssue << 8);
             case PARAM_RANGE_OUT_LEVELS: return rangeOutEmpty | ((long)rangeOutFull << 16);
             case PARAM_ACC_ACTIVATE: return AccActivate ? 1 : 0;
+            case PARAM_STATE_AUTOTARE: return (byte)stateAutotareEnum;
             default: return 0;
          }
       }
@@ -248,6 +292,10 @@ namespace XamarinLibraryTkls.DevicesParam
             case TKLSMeasuringConst.VBAT_MV: VbatMv = (ushort)value; break;
             case TKLSMeasuringConst.STATUS: IsStableStatus = (value & 0x01) != 0; break;
             case TKLSMeasuringConst.ERROR: DeviceError = (sbyte)value; break;
+            case PARAM_STATE_AUTOTARE: stateAutotareEnum = (StateAutotareEnum)value; break;
+            case TKLSMeasuringConst.AUTOTARE_FLAGS: TaringProcessStarted = (value & 1) != 0; IsPump = (value & 2) != 0; NeedReadFinishedCalibrationTable = (value & 4) != 0; break;
+            case TKLSMeasuringConst.COUNT_IMP: countImp = (uint)value; break;
+            case TKLSMeasuringConst.POINTS_PASSED: CountPointsPassed = (byte)value; break;
          }
       }
    }

@@ -23,6 +23,13 @@ namespace XamarinLibraryTkls.DevicesParam
       internal const byte STATUS = 0x58;
       /// <summary>1 byte, signed: the error code, 0 for none.</summary>
       internal const byte ERROR = 0x59;
+      /// <summary>1 byte: bit 0 an automatic calibration is open, bit 1 its pump runs, bit 2 its finished
+      /// table waits to be read.</summary>
+      internal const byte AUTOTARE_FLAGS = 0x5A;
+      /// <summary>4 bytes, in auto-calibration readings (with the state, tag 0x25): the flow meter's count.</summary>
+      internal const byte COUNT_IMP = 0x5B;
+      /// <summary>1 byte, in auto-calibration readings: the points recorded.</summary>
+      internal const byte POINTS_PASSED = 0x5C;
 
       internal static int Size(byte tag)
       {
@@ -31,6 +38,8 @@ namespace XamarinLibraryTkls.DevicesParam
             case TEMPERATURE:
             case STATUS:
             case ERROR:
+            case AUTOTARE_FLAGS:
+            case POINTS_PASSED:
                return 1;
             case LEVEL:
             case RAW_FREQ:
@@ -40,6 +49,8 @@ namespace XamarinLibraryTkls.DevicesParam
             case ANGLE_VERT:
             case VBAT_MV:
                return 2;
+            case COUNT_IMP:
+               return 4;
             default:
                return -1;
          }
