@@ -89,6 +89,7 @@ namespace Plugin.BLE.Simulation
             Tangage = Drift(Tangage, _tangage0, 0.2, 2);
             VbatMv = (int)Math.Round(Drift(VbatMv, _vbat0, 6, 5));
             _vibration = Math.Max(0, Vibration + _random.Next(-5, 6));
+            TickAutoTare();
          }
       }
 
@@ -189,6 +190,8 @@ namespace Plugin.BLE.Simulation
             Put(b, 0x57, VbatMv, 2);
             Put(b, 0x58, (IsStable ? 1 : 0) | (IsAngle && Output(0) ? 2 : 0) | (IsAngle && Output(1) ? 4 : 0), 1);
             Put(b, 0x59, Error, 1);
+            if (!IsAngle)
+               PutAutoTareReadings(b);
             Send(Frame(CMD_MEASURING, b));
          }
       }
@@ -264,6 +267,8 @@ namespace Plugin.BLE.Simulation
       {
          switch (frame[7])
          {
+            case CMD_AUTO_CALIBRATION: case CMD_READ_TARE: case CMD_WRITE_TARE:
+               return IsAngle ? null : Frame(frame[7], Tare(frame));
             case CMD_READ:
                return Frame(CMD_READ, Read(frame));
             case CMD_WRITE:
@@ -347,6 +352,8 @@ namespace Plugin.BLE.Simulation
             case 0x00: case 0x01: case 0x05: case 0x0E: case 0x1A: case 0x22: case 0x23: case 0x3A: return 1;
             case 0x10: case 0x11: case 0x29: return 2;
             case 0x02: case 0x03: case 0x04: case 0x2E: return 4;
+            case 0x24: return 10;
+            case 0x25: return 1;
             default: return -1;
          }
       }
@@ -363,6 +370,7 @@ namespace Plugin.BLE.Simulation
             case 0x12: PutText(b, Password, size); return;
             case 0x2C: PutText(b, BtId, size); return;
             case 0x2F: PutText(b, Pin, size); return;
+            case 0x24 when !IsAngle: b.AddRange(_autoTare); return;
          }
          Put(b, Value(tag), size);
       }
@@ -405,6 +413,7 @@ namespace Plugin.BLE.Simulation
             case 0x29: return ModeAutoIssue | (IntervalIssue << 8);
             case 0x2E: return RangeOutEmpty | ((long)RangeOutFull << 16);
             case 0x3A: return AccActivate ? 1 : 0;
+            case 0x25: return _autoState;
             default: return 0;
          }
       }
@@ -426,6 +435,7 @@ namespace Plugin.BLE.Simulation
             case 0x2F: Pin = Text(f, offset, size); return size;
             case 0x30: PinEnabled = (v & 1) != 0; OldAdvertising = (v & 2) != 0; return size;
             case 0x35: Mode = (byte)v; return size;
+            case 0x24 when !IsAngle: Array.Copy(f, offset, _autoTare, 0, size); return size;
          }
          if (IsAngle)
          {
@@ -458,6 +468,7 @@ namespace Plugin.BLE.Simulation
             case 0x29: ModeAutoIssue = (byte)v; IntervalIssue = (byte)(v >> 8); break;
             case 0x2E: RangeOutEmpty = (ushort)v; RangeOutFull = (ushort)(v >> 16); break;
             case 0x3A: AccActivate = v != 0; break;
+            case 0x25: SetAutoState((byte)v); break;
          }
          return size;
       }
