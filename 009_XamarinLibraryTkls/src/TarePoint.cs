@@ -1,12 +1,13 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using Newtonsoft.Json;
 
 namespace XamarinLibraryTkls
 {
    /// <summary>
    /// One row of a tare table: the litres in the tank and the sensor's level ADC and output frequency there.
-   /// CurrentLevel and Value are the row's cells as text (Value is the reading typeValueTableTare names); they
-   /// keep what was typed while it parses to the stored number, and tell each change.
+   /// CurrentLevel and Value are the row's cells as text (Value is the reading typeValueTableTare names): what
+   /// was typed is kept as typed (a number in it is stored), and each change is told.
    /// </summary>
    public class TarePoint : INotifyPropertyChanged
    {
@@ -24,8 +25,11 @@ namespace XamarinLibraryTkls
       public event PropertyChangedEventHandler PropertyChanged;
 
       /// <summary>The row's number as shown, from 1.</summary>
+      [JsonIgnore]
       public int Number => number + 1;
 
+      /// <summary>The litres as text; the fields, not the cells' text, are what a saved table keeps.</summary>
+      [JsonIgnore]
       public string CurrentLevel
       {
          get
@@ -34,7 +38,7 @@ namespace XamarinLibraryTkls
             {
                return string.Empty;
             }
-            return float.TryParse(_currentLevel, out float typed) && typed == litrs ? _currentLevel : litrs.ToString();
+            return _currentLevel != null && (!float.TryParse(_currentLevel, out float typed) || typed == litrs) ? _currentLevel : litrs.ToString();
          }
          set
          {
@@ -48,12 +52,13 @@ namespace XamarinLibraryTkls
          }
       }
 
+      [JsonIgnore]
       public string Value
       {
          get
          {
             ushort current = typeValueTableTare == TypeValueTableTare.ADC ? parrets : freq;
-            return ushort.TryParse(_value, out ushort typed) && typed == current ? _value : current.ToString();
+            return _value != null && (!ushort.TryParse(_value, out ushort typed) || typed == current) ? _value : current.ToString();
          }
          set
          {
