@@ -160,7 +160,7 @@ namespace DrameTo {
             this.bReadWithTkls.callback = () => {
                 // Only some firmware versions support reading and writing the table. The same
                 // check is repeated for writing.
-                if(_individualSensorSettings.CheckFW(TypePrefixFw.Старый, 152) || _individualSensorSettings.CheckFW(TypePrefixFw.Глонасс, TypePrefixFw.Еврозонд)) {
+                if(_individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 152) || _individualSensorSettings.CheckFW(TypePrefixFw.AGLS, TypePrefixFw.LSWL)) {
                     vwLoading.SetActivityIndicator(AGResources.StringUpdate);
                     vwLoading.IsVisible = true;
                     // Reading is a chain of events. This request returns the point count, and
@@ -172,7 +172,7 @@ namespace DrameTo {
             };
 
             this.bWriteToTkls.callback = () => {
-                if(_individualSensorSettings.CheckFW(TypePrefixFw.Старый, 152) || _individualSensorSettings.CheckFW(TypePrefixFw.Глонасс, TypePrefixFw.Еврозонд)) {
+                if(_individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 152) || _individualSensorSettings.CheckFW(TypePrefixFw.AGLS, TypePrefixFw.LSWL)) {
                     // At least two points are required, because a table with a single point is
                     // treated as incorrect.
                     if(writeTareTable != null && writeTareTable.Length > 1) {
@@ -222,7 +222,7 @@ namespace DrameTo {
             // flag.
             if(_isConnect) {
                 TareTableDeviceResult tareTableDevice = e.TareTableDevice;
-                if(tareTableDevice.eLoaderCmd == ELoaderCmd.Ok) {
+                if(tareTableDevice.eLoaderCmd == ELoaderCmd.lcOk) {
                     // Mode 248 marks read responses. Any other mode is treated as the
                     // acknowledgment of a write.
                     if(tareTableDevice.modeReadWrite == 248) {

@@ -1,5 +1,4 @@
 using DrameTo.Classes;
-using DrameTo.Logs;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

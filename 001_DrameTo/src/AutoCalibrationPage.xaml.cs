@@ -3,6 +3,7 @@ using System.Linq;
 using FFImageLoading.Forms;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
 
 using XamarinLibrary;
@@ -10,14 +11,12 @@ using XamarinLibrary;
 using XamarinLibraryTkls;
 using XamarinLibraryTkls.DevicesParam;
 using XamarinLibraryTkls.Events;
-using XamarinLibraryTkls.Interface;
 using XamarinLibraryTklsPages;
 using XamarinLibraryTkls.Devices;
 
 using TklsConsts;
 
 using DrameTo.Classes;
-using DrameTo.KeyPages;
 using System;
 
 namespace DrameTo

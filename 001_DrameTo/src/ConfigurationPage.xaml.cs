@@ -8,11 +8,8 @@ using Plugin.Settings;
 using FFImageLoading.Forms;
 
 using XamarinLibrary;
-using XamarinLibrary.UserCallBack;
 
-using XamarinLibraryNS.Guis;
 using XamarinLibraryTkls;
-using XamarinLibraryTkls.Classes;
 using XamarinLibraryTkls.Devices;
 using XamarinLibraryTkls.Events;
 using XamarinLibraryTklsPages;

@@ -347,7 +347,7 @@ namespace DrameTo
             }
             switch (prefixFw)
             {
-                case TypePrefixFw.PrefixAlsi:
+                case TypePrefixFw.AGLS:
                     // AGLS sensors reuse the TKLS view but get their own list item model.
                     _lsItemBleBase = new AGLSItemBle();
                     _itemBleLsView = new ItemBleDevicesTklsView
@@ -356,7 +356,7 @@ namespace DrameTo
                         VerticalOptions = LayoutOptions.FillAndExpand
                     };
                     break;
-                case TypePrefixFw.PrefixAlswl:
+                case TypePrefixFw.LSWL:
                     _lsItemBleBase = new LSWLItemBle();
                     _itemBleLsView = new ItemBleDevicesLswlView
                     {
@@ -364,7 +364,7 @@ namespace DrameTo
                         VerticalOptions = LayoutOptions.FillAndExpand
                     };
                     break;
-                case TypePrefixFw.PrefixAmwl:
+                case TypePrefixFw.AMWL:
                     _lsItemBleBase = new AMWLItemBle();
                     _itemBleLsView = new ItemBleDevicesAmwlView
                     {
@@ -397,11 +397,11 @@ namespace DrameTo
         {
             if (_childPage == null)
             {
-                if (_individualSensorSettings.CheckFW(TypePrefixFw.PrefixAlswl))
+                if (_individualSensorSettings.CheckFW(TypePrefixFw.LSWL))
                 {
                     _childPage = new MenuSettingsLswlPage();
                 }
-                else if (_individualSensorSettings.CheckFW(TypePrefixFw.PrefixAmwl))
+                else if (_individualSensorSettings.CheckFW(TypePrefixFw.AMWL))
                 {
                     _childPage = new MenuSettingsAmwlPage();
                 }

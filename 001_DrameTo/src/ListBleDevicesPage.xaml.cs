@@ -5,15 +5,11 @@ using System.Collections.Specialized;
 using Xamarin.Forms;
 
 using Plugin;
-using ForegroundAG;
 
-using ToolJClassLib;
 
 using XamarinLibraryTkls;
 using XamarinLibraryTkls.Events;
 using XamarinLibraryTkls.Devices;
-using XamarinLibraryTkls.NfcTkls;
-using XamarinLibraryTkls.Database;
 
 using DrameTo.Resource;
 using DrameTo.Classes;
@@ -22,7 +18,6 @@ using Plugin.BLE.Abstractions.Contracts;
 
 using XamarinLibrary;
 using XamarinCustomRenderers;
-using XamarinLibraryTkls.ActivityApp;
 
 
 namespace DrameTo

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using DrameTo.Classes;
 using DrameTo.Resource;
 using XamarinLibraryTkls;
@@ -7,7 +8,6 @@ using XamarinLibraryTkls.Dependency;
 using XamarinLibraryTkls.Events;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XamarinLibraryTkls.Devices.Sensors;
 
 namespace DrameTo
 {

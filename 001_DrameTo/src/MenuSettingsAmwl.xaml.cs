@@ -5,15 +5,10 @@ using Plugin.Messaging;
 using Acr.UserDialogs;
 using Plugin.Settings;
 
-using TklsConsts.DevOptions.SetPacket0;
 
 using XamarinLibrary;
-using XamarinLibrary.Tools;
-using XamarinLibrary.ConstTools;
 
 using XamarinLibraryTkls;
-using XamarinLibraryTkls.Pages;
-using XamarinLibraryTkls.Tools;
 
 using FrimwareTools;
 
@@ -27,7 +22,6 @@ using Xamarin.Forms.Xaml;
 using DrameTo.Resource;
 using XamarinLibraryTkls.Events;
 using System.Timers;
-using FrimwareTools.XMPacket;
 
 namespace DrameTo
 {

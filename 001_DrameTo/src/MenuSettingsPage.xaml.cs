@@ -6,7 +6,6 @@ using TklsConsts;
 using XamarinLibraryTkls.Devices;
 using XamarinLibraryTkls.Events;
 using XamarinLibraryTkls;
-using XamarinLibraryTklsPages.ViewModels;
 using DrameTo.Resource;
 
 namespace DrameTo
@@ -66,7 +65,7 @@ namespace DrameTo
             {
                 // The event log opens for factory firmware checked against 152, or for any
                 // BLE-prefixed firmware; other firmware gets an error alert.
-                if (_individualSensorSettings.CheckFW(TypePrefixFw.Factory, 152) || _individualSensorSettings.CheckFW(TypePrefixFw.Ble))
+                if (_individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 152) || _individualSensorSettings.CheckFW(TypePrefixFw.AGLS))
                 {
                     if (_childPage == null)
                     {

@@ -19,10 +19,10 @@ namespace DrameTo
 	public partial class OperationModeSetPage : BaseContentPage
 	{
 		/// <summary>
-		/// Starts as STANDART to match the XAML, where the work-mode radio button is checked by
+		/// Starts as DstWork to match the XAML, where the work-mode radio button is checked by
 		/// default; RadioButton's CheckedChanged does not fire for that initial state.
 		/// </summary>
-		StatusWirelessSensor _statusWirelessSensor = StatusWirelessSensor.STANDART;
+		StatusWirelessSensor _statusWirelessSensor = StatusWirelessSensor.DstWork;
 		DeviceLlsParam _deviceLlsParam = new DeviceLlsParam();
 
 		public OperationModeSetPage()
@@ -33,7 +33,7 @@ namespace DrameTo
 			{
 				// Only the confirmation text differs between modes; both confirmations lead to the
 				// same WriteSettings call, and Cancel writes nothing.
-				if (_statusWirelessSensor == StatusWirelessSensor.STANDART)
+				if (_statusWirelessSensor == StatusWirelessSensor.DstWork)
 				{
 					ManagerUserDialogs.GetConfirmConfig(Resource.AGResources.StringPutSensorOperationMode,
 						Resource.AGResources.StringAfterClickingOk, Resource.AGResources.StringOK, Resource.AGResources.StringCancel, isOk =>
@@ -44,7 +44,7 @@ namespace DrameTo
 							}
 						});
 				}
-				else if (_statusWirelessSensor == StatusWirelessSensor.RECORD)
+				else if (_statusWirelessSensor == StatusWirelessSensor.DstOff)
 				{
 					ManagerUserDialogs.GetConfirmConfig(Resource.AGResources.StringPutSensorStorageMode,
 						Resource.AGResources.StringAfterClickingOk, Resource.AGResources.StringOK, Resource.AGResources.StringCancel, isOk =>
@@ -123,12 +123,12 @@ namespace DrameTo
 		/// </summary>
 		private void rbWorkMode_CheckedChanged(object sender, CheckedChangedEventArgs e)
 		{
-			_statusWirelessSensor = StatusWirelessSensor.STANDART;
+			_statusWirelessSensor = StatusWirelessSensor.DstWork;
 		}
 
 		private void rbStorageMode_CheckedChanged(object sender, CheckedChangedEventArgs e)
 		{
-			_statusWirelessSensor = StatusWirelessSensor.RECORD;
+			_statusWirelessSensor = StatusWirelessSensor.DstOff;
 		}
 
 		private void WriteSettings()

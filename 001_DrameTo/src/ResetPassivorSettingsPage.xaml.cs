@@ -82,7 +82,7 @@ namespace DrameTo
                 vwLoading.IsVisible = false;
 
                 var cmd = e.ELoaderCmd;
-                if (cmd == ELoaderCmd.LDR_OK)
+                if (cmd == ELoaderCmd.lcOk)
                 {
                     // After a successful reset the sensor's password is the default, so the stored
                     // settings are updated to match before saving under the sensor's name.

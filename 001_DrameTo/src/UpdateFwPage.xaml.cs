@@ -40,7 +40,7 @@ namespace DrameTo
                     // it carries the page token so a dispose cancels it before it runs. If the
                     // sensor disconnected while downloading, the result is dropped and the overlay
                     // stays as it is.
-                    _loaderFw.LoadFw(TypeComand.Release, _releaseFw, tokenSourceCheckFw.Token).ContinueWith((resLoadFw) =>
+                    _loaderFw.LoadFw(TypeComand.REQUEST_FW_RELEASE, _releaseFw, tokenSourceCheckFw.Token).ContinueWith((resLoadFw) =>
                     {
                         if (_isConnect)
                         {
@@ -79,7 +79,7 @@ namespace DrameTo
                         {
                             vwLoading.SetProgressBar(Resource.AGResources.StringDownloadFirmware);
                             vwLoading.IsVisible = true;
-                            _loaderFw.LoadFw(TypeComand.Beta, _betaFw, tokenSourceCheckFw.Token).ContinueWith((resLoadFw) =>
+                            _loaderFw.LoadFw(TypeComand.REQUEST_FW_BETA, _betaFw, tokenSourceCheckFw.Token).ContinueWith((resLoadFw) =>
                             {
                                 if (_isConnect)
                                 {

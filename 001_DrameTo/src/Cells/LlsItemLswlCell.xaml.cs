@@ -41,9 +41,9 @@ namespace DrameTo.Cells
                     image.Source = (ImageSource)Application.Current.Resources["LswlOk"];
                     // The stabilization icon shows only in the Set and non-Auto states. Auto hides
                     // it, and so does any error.
-                    if (device.LevelStabilization != StatusStabilization.Auto)
+                    if (device.LevelStabilization != StatusStabilization.OfStabilization)
                     {
-                        if (device.LevelStabilization == StatusStabilization.Set)
+                        if (device.LevelStabilization == StatusStabilization.OnStabilization)
                             imageStabilization.Source = (ImageSource)Application.Current.Resources["Stabilization"];
                         else
                             imageStabilization.Source = (ImageSource)Application.Current.Resources["NoStabilization"];

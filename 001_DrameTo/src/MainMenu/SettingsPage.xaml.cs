@@ -8,7 +8,6 @@ using XamarinLibrary.Dependency;
 using TklsConsts;
 
 using XamarinLibraryTkls;
-using XamarinLibraryTkls.Resource;
 using DrameTo.Resource;
 using XamarinLibraryTklsPages;
 using DrameTo.Classes;

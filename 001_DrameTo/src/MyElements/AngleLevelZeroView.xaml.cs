@@ -21,7 +21,7 @@ namespace DrameTo.MyElements
 			// Captions are reassigned in upper case, replacing the XAML text.
 			lCaptionLevelFirst1.Text = AGResources.StringAngleOfDeviation.ToUpper();
 			lCaptionLevelFirst2.Text = AGResources.StringFromHorizontal.ToUpper();
-			angleControl.Init(TklsConsts.TypePrefixFw.prefixAmwl);
+			angleControl.Init(TklsConsts.TypePrefixFw.AMWL);
 
 		}
 

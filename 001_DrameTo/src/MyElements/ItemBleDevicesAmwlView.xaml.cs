@@ -12,7 +12,6 @@ using XamarinLibraryTkls.Devices;
 namespace DrameTo.MyElements
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("MyElements\\ItemBleDevicesAmwlView.xaml")]
     public partial class ItemBleDevicesAmwlView : ContentView, IItemBleLsView
     {
         public View Control => this;

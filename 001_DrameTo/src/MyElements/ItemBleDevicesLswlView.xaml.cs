@@ -1,6 +1,5 @@
 using DrameTo.Classes;
 using DrameTo.Resource;
-using DrameTo.XamarinLibraryMod.Interfaces;
 using NLog;
 using System;
 using Plugin.BLE.Abstractions;
@@ -10,7 +9,6 @@ using Xamarin.Forms.Xaml;
 using XamarinLibraryTkls;
 using XamarinLibraryTkls.Devices;
 using XamarinLibraryTkls.DevicesParam;
-using XamarinLibraryTkls.DevicesParam.Builders;
 
 namespace DrameTo.MyElements
 {

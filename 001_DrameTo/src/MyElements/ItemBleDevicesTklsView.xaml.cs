@@ -1,7 +1,5 @@
-using DrameTo.MyElements.Base;
 using DrameTo.Resource;
 using DrameTo.SKControls;
-using DrameTo.TankLevelMeters.Base;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -9,13 +7,12 @@ using Xamarin.Forms.Xaml;
 
 namespace DrameTo.MyElements
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ItemBleDevicesTklsView : ItemBleDevicesBaseView, IItemBleLsView
 	{
-		public ItemBleDevicesTklsView ()
-		{
-			InitializeComponent ();
-		}
+		Label labelError, lLevelPercent, lStatusStable, ltextLevelFirst, ltextLevelAdc;
+		Span ltextFr, ltextTemperature, ltextAngleRoll, ltextAngleTangage;
+		TankControl tankControl;
+		AngleControl angleControl;
         public void SetVisibliPages()
         {
             // Resets every reading to "0" but leaves lLevelPercent, lStatusStable and the tank and

@@ -90,8 +90,8 @@ namespace DrameTo.MyElements
         }
 
 
-        private DrameTo.Dependency.IBasePlatformPrinera iBasePlatformPrinera =
-            DependencyService.Get<DrameTo.Dependency.IBasePlatformPrinera>();
+        private DrameTo.Dependency.IBasePlatformTkls iBasePlatformPrinera =
+            DependencyService.Get<DrameTo.Dependency.IBasePlatformTkls>();
 
 
         public ResetPassworView()

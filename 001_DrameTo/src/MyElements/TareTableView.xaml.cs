@@ -280,9 +280,9 @@ namespace DrameTo.MyElements
             // hidden the label keeps its last text.
             if (gHeaderValue.IsVisible)
             {
-                // The reading shows the sensor level for Level tables and the output frequency
+                // The reading shows the sensor level for ADC tables and the output frequency
                 // otherwise.
-                ltextLevelAdcFr.Text = typeValueTableTare == TypeValueTableTare.Level ? LevelAdc.ToString() : OutFreq.ToString();
+                ltextLevelAdcFr.Text = typeValueTableTare == TypeValueTableTare.ADC ? LevelAdc.ToString() : OutFreq.ToString();
             }
         }
 

@@ -100,7 +100,7 @@ namespace DrameTo.PopupPages
         }
         private void _managerNfcEvent_ResultResetPassword(object sender, TklsConsts.ELoaderCmd e)
         {
-            if (e == TklsConsts.ELoaderCmd.Success)
+            if (e == TklsConsts.ELoaderCmd.lcOk)
             {
                 // On success the stored password is set to the sensor's default so later
                 // connections use it; the settings are saved under the NFC serial name given to

@@ -32,9 +32,9 @@ namespace DrameTo.SKControls
 
         public AngleControl()
         {
-            // Loads the image for Unknown. Init can be called again later with another prefix to
+            // Loads the image for TKLS. Init can be called again later with another prefix to
             // replace it.
-            Init(TklsConsts.TypePrefixFw.Unknown);
+            Init(TklsConsts.TypePrefixFw.TKLS);
 
             try
             {

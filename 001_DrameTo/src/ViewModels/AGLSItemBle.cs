@@ -46,7 +46,7 @@ namespace DrameTo.ViewModels
         internal AGLSItemBle()
         {
             // Sets the firmware prefix for this sensor type to AG.
-            PrefixFw = TypePrefixFw.AG;
+            PrefixFw = TypePrefixFw.AGLS;
             listConfigurationCellItem.Add(configurationCellVrFw);
             listConfigurationCellItem.Add(new ConfigurationCellItem(string.Empty, string.Empty, 0, ConfigurationCellType.Space));
             listConfigurationCellItem.Add(configurationCellBtId);

@@ -5,6 +5,7 @@ using XamarinLibraryTklsPages;
 using TklsConsts;
 using XamarinLibraryTkls.Devices;
 using XamarinLibraryTkls;
+using DevicesParam = XamarinLibraryTkls.DevicesParam;
 
 namespace DrameTo.ViewModels
 {

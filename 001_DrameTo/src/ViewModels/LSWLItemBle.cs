@@ -1,6 +1,7 @@
 using System;
 
 using XamarinLibraryTkls;
+using DevicesParam = XamarinLibraryTkls.DevicesParam;
 using XamarinLibraryTklsPages;
 
 using TklsConsts;
@@ -80,7 +81,7 @@ namespace DrameTo.ViewModels
         {
             // The LLS firmware prefix tells the base class which kind of sensor firmware this
             // screen expects.
-            PrefixFw = TypePrefixFw.PREFIXFW_LLS;
+            PrefixFw = TypePrefixFw.LSWL;
             listConfigurationCellItem.Add(configurationCellVrFw);
            listConfigurationCellItem.Add(new ConfigurationCellItem(
                     string.Empty,

@@ -58,13 +58,13 @@ namespace DrameTo.ViewModels
             // Rows are added depending on the firmware version, so the list layout differs between
             // devices. Update and Write must check for a row before touching it, or check the same
             // firmware version.
-            if (individualSensorSettings.CheckFW(TypePrefixFw.T, 152))
+            if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 152))
             {
                 listConfigurationCellItem.Add(configurationCellBtId);
             }
             listConfigurationCellItem.Add(configurationCellAddr);
             listConfigurationCellItem.Add(configurationCellBaudRate);
-            if (individualSensorSettings.CheckFW(TypePrefixFw.T, 150))
+            if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 150))
             {
                 listConfigurationCellItem.Add(configurationCellAutomaticDataTransfer);
                 listConfigurationCellItem.Add(configurationCellAutoTransferInterval);
@@ -74,14 +74,14 @@ namespace DrameTo.ViewModels
             listConfigurationCellItem.Add(configurationCellFormatIndications);
             // From firmware 1.55 the single range selector is replaced by separate minimum and
             // maximum level rows. Only one of these variants is ever present.
-            if (individualSensorSettings.CheckFW(TypePrefixFw.T, 155))
+            if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 155))
             {
                 listConfigurationCellItem.Add(configurationCellMinLevel);
                 listConfigurationCellItem.Add(configurationCellMaxLevel);
             }
             else
             {
-                if (individualSensorSettings.CheckFW(TypePrefixFw.T, 136))
+                if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 136))
                 {
                     listConfigurationCellItem.Add(configurationCellRange);
                 }
@@ -93,7 +93,7 @@ namespace DrameTo.ViewModels
 
             // Monitor PIN settings exist only from firmware 1.55, the same threshold Write uses to
             // check the min/max levels.
-            if (individualSensorSettings.CheckFW(TypePrefixFw.T, 155))
+            if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 155))
             {
                 listConfigurationCellItem.Add(new ConfigurationCellItem(AGResources.StringTKLSMonitorSettings.ToUpper()));
                 listConfigurationCellItem.Add(configurationCellPinEnabled);
@@ -336,7 +336,7 @@ namespace DrameTo.ViewModels
                 case ConfigurationCellType.SpinnerProtocol:
                     ecl = new EditCheckListPage();
                     // Firmware 1.60 and later is offered a different set of Modbus formats.
-                    var arrayFormatModbus = individualSensorSettings.CheckFW(TypePrefixFw.T, 160) ? TKLSStringConst.ArrayFormatModbus_1_60 : TKLSStringConst.ArrayFormatModbus;
+                    var arrayFormatModbus = individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 160) ? TKLSStringConst.ArrayFormatModbus_1_60 : TKLSStringConst.ArrayFormatModbus;
                     ecl.Init(arrayFormatModbus, deviceLlsParam.protocol, configurationCell.NameCell, string.Empty);
                     ecl.changeCheckItem = (NameCheck nameCheck) =>
                     {
@@ -695,7 +695,7 @@ namespace DrameTo.ViewModels
                     ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringIncorretEmptyFullTankCalibration, AGResources.StringError);
                     isValid = false;
                 }
-                else if (individualSensorSettings.CheckFW(TypePrefixFw.T, 155) && (deviceLlsParam.rangeOutEmpty == deviceLlsParam.rangeOutFull))
+                else if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 155) && (deviceLlsParam.rangeOutEmpty == deviceLlsParam.rangeOutFull))
                 {
                     ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringMaximumMinimumLevelsError, AGResources.StringError);
                     isValid = false;

@@ -41,7 +41,7 @@ namespace DrameTo.ViewModels
         /// </summary>
         internal TKLSItemBle()
         {
-            PrefixFw = TklsConsts.TypePrefixFw.Unknown;
+            PrefixFw = TklsConsts.TypePrefixFw.TKLS;
             listConfigurationCellItem.Add(configurationCellVrFw);
             listConfigurationCellItem.Add(new ConfigurationCellItem(String.Empty, String.Empty, 0, ConfigurationCellType.ReadonlyEmpty));
             listConfigurationCellItem.Add(configurationCellBtId);
@@ -99,7 +99,7 @@ namespace DrameTo.ViewModels
 
                 // The auto-transfer rows are shown only when CheckFW passes for 150. Otherwise all
                 // three rows are removed.
-                if (individualSensorSettings.CheckFW(TklsConsts.TypePrefixFw.Unknown, 150))
+                if (individualSensorSettings.CheckFW(TklsConsts.TypePrefixFw.TKLS, 150))
                 {
                     // The Contains check lets Init run more than once without adding duplicate
                     // rows.
@@ -144,7 +144,7 @@ namespace DrameTo.ViewModels
                 // When CheckFW passes for 155, the range comes straight from rangeOutEmpty and
                 // rangeOutFull. Otherwise the rangeOut code picks a preset: 0 gives 0..4095 and 1
                 // gives 0..1023.
-                if (individualSensorSettings.CheckFW(TklsConsts.TypePrefixFw.Unknown, 155))
+                if (individualSensorSettings.CheckFW(TklsConsts.TypePrefixFw.TKLS, 155))
                 {
                     minRange = deviceLlsParam.rangeOutEmpty;
                     maxRange = deviceLlsParam.rangeOutFull;

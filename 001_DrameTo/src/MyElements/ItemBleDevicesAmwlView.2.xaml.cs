@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace DrameTo.MyElements
-{
-    public partial class ItemBleDevicesAmwlView : ContentView, IItemBleLsView
-    {
-    }
-}

@@ -1,6 +1,0 @@
-namespace DrameTo.MyElements
-{
-  public partial class ItemBleDevicesLswlView : ItemBleDevicesBaseView, IItemBleLsView
-  {
-  }
-}
