@@ -426,6 +426,20 @@ namespace DrameTo
             }
         }
 
+        /// <summary>
+        /// Opens the password reset for this sensor; like the settings menu, one child page at a
+        /// time and only while connected.
+        /// </summary>
+        private void CallResetPassword()
+        {
+            if (_isConnect && _childPage == null)
+            {
+                _childPage = new ResetPassworSettingsPage();
+                _childPage.Init(_deviceBle, _individualSensorSettings);
+                NavigationPushAsync(_childPage);
+            }
+        }
+
         private void UpdateIndicatorVisible()
         {
             vwLoading1.SetActivityIndicator(AGResources.StringUpdate);
