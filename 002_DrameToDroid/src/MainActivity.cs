@@ -21,11 +21,13 @@ using XamarinLibrary.Droid;
 using System.Collections.Generic;
 using FFImageLoading.Forms.Platform;
 
+[assembly: ExportRenderer(typeof(Entry), typeof(DrameTo.Droid.ExtendedEntryRenderer))]
+
 namespace DrameTo.Droid
 {
     /// <summary>
     /// Entry renderer that resets focusability and applies centre alignment to the native text
-    /// view. It takes effect only where it is registered as the renderer for Entry.
+    /// view; registered above as the renderer for Entry.
     /// </summary>
     public class ExtendedEntryRenderer : EntryRenderer
     {

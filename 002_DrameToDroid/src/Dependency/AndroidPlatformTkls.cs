@@ -4,6 +4,8 @@ using System;
 using System.IO;
 using XamarinLibrary.Droid.Dependency;
 
+[assembly: Xamarin.Forms.Dependency(typeof(DrameTo.Droid.Dependency.AndroidPlatformTkls))]
+
 namespace DrameTo.Droid.Dependency
 {
     class AndroidPlatformTkls : IBasePlatformTkls
