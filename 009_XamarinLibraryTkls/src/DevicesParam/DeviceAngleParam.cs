@@ -8,7 +8,7 @@ namespace XamarinLibraryTkls.DevicesParam
    /// configuration write, in blocks of TKAMConfigConst's tags. An output's mode block holds the mode in bits
    /// 0..6 and the active state in bit 7, so the mode and the active state of an output share their tag.
    /// </summary>
-   public class DeviceAngleParam : DeviceBaseParam
+   public class DeviceAngleParam : DeviceTagParam
    {
       /// <summary>The vibration reading.</summary>
       const byte VIBRATION = TKAMConfigConst.PARAM_VIBRATION;
@@ -79,105 +79,21 @@ namespace XamarinLibraryTkls.DevicesParam
 
       public static DeviceAngleParam ParsParam(IList<byte> buff, int startOffset, int len, bool isConfigRequest)
       {
-         var param = new DeviceAngleParam { _isConfigRequest = isConfigRequest };
-         var pars = new List<byte>();
-         int offset = startOffset;
-         // An unknown tag ends the parse, since its length is unknown.
-         while (offset - startOffset < len)
-         {
-            if (!ParsParamBase(param, pars, buff, ref offset) && !param.ParsParamExt(pars, buff, ref offset))
-            {
-               break;
-            }
-         }
-         param._bytesNeedUpdatePars = pars;
-         return param;
+         return Pars(new DeviceAngleParam(), buff, startOffset, len, isConfigRequest);
       }
 
-      bool ParsParamExt(List<byte> pars, IList<byte> buff, ref int offset)
+      private protected override bool Echoes(byte tag, IList<byte> buff, int offset)
       {
-         byte tag = buff[offset];
-         int size = Size(tag);
-         if (size < 0)
-         {
-            return false;
-         }
-         SetValue(tag, TKLSMeasuringConst.Read(buff, offset + 1, size));
-         offset += 1 + size;
-         NeedUpdateAdd(pars, tag);
-         return true;
+         // The zero level has no value to compare: its echo confirms it.
+         return tag == TKAMConfigConst.PARAM_SET_ZERO || TKLSMeasuringConst.Read(buff, offset + 1, Size(tag)) == GetValue(tag);
       }
 
-      public override bool CheckPacket(IList<byte> buff, int startOffset, int len)
+      private protected override bool IsConfigTag(byte tag)
       {
-         var check = new List<byte>(_bytesNeedUpdate);
-         int offset = startOffset;
-         while (offset - startOffset < len)
-         {
-            if (CheckPacketBase(buff, ref offset, check))
-            {
-               continue;
-            }
-            byte tag = buff[offset];
-            int size = Size(tag);
-            if (size < 0)
-            {
-               break;
-            }
-            // The zero level has no value to compare: its echo confirms it.
-            if (tag == TKAMConfigConst.PARAM_SET_ZERO || TKLSMeasuringConst.Read(buff, offset + 1, size) == GetValue(tag))
-            {
-               check.Remove(tag);
-            }
-            offset += 1 + size;
-         }
-         return check.Count == 0;
+         return tag != VIBRATION && base.IsConfigTag(tag);
       }
 
-      protected override void SetBlockSizeExt(ref int blockSize)
-      {
-         foreach (byte tag in _bytesNeedUpdate)
-         {
-            if (IsConfigTag(tag))
-            {
-               blockSize += 1 + Size(tag);
-            }
-         }
-      }
-
-      protected override void WriteParamExt(byte[] wr, ref int offsetWr)
-      {
-         foreach (byte tag in _bytesNeedUpdate)
-         {
-            if (IsConfigTag(tag))
-            {
-               wr[offsetWr] = tag;
-               TKLSMeasuringConst.Write(wr, offsetWr + 1, GetValue(tag), Size(tag));
-               offsetWr += 1 + Size(tag);
-            }
-         }
-      }
-
-      /// <summary>
-      /// A copy to write: the tags btsUpdate lists, checked with the password passToWrite if needCheckPass.
-      /// </summary>
-      public override DeviceBaseParam GetToWrite(bool needCheckPass, List<byte> btsUpdate, string passToWrite)
-      {
-         var param = (DeviceAngleParam)MemberwiseClone();
-         param.pass = new byte[pass.Length];
-         param.arrayBtId = new byte[arrayBtId.Length];
-         param.pin = new byte[pin.Length];
-         GetToWriteBase(param, needCheckPass, btsUpdate, passToWrite);
-         return param;
-      }
-
-      static bool IsConfigTag(byte tag)
-      {
-         return tag != VIBRATION && TKLSMeasuringConst.Size(tag) < 0 && Size(tag) > 0;
-      }
-
-      /// <summary>Bytes of the value of a tag of this family, -1 for a tag it does not have.</summary>
-      static int Size(byte tag)
+      private protected override int Size(byte tag)
       {
          switch (tag)
          {
@@ -200,7 +116,7 @@ namespace XamarinLibraryTkls.DevicesParam
          }
       }
 
-      long GetValue(byte tag)
+      private protected override long GetValue(byte tag)
       {
          switch (tag)
          {
@@ -218,7 +134,7 @@ namespace XamarinLibraryTkls.DevicesParam
          }
       }
 
-      void SetValue(byte tag, long value)
+      private protected override void SetValue(byte tag, long value)
       {
          switch (tag)
          {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using TklsConsts;
 
 namespace XamarinLibraryTkls.DevicesParam
@@ -9,7 +8,7 @@ namespace XamarinLibraryTkls.DevicesParam
    /// and a configuration write: each field is sent with its tag (the update code the configuration pages mark
    /// with NeedUpdateAdd) as a block of the tag and its little-endian value.
    /// </summary>
-   public class DeviceLlsParam : DeviceBaseParam
+   public class DeviceLlsParam : DeviceTagParam
    {
       public const byte PARAM_ADDR = 0x00;
       public const byte PARAM_PROTOCOL = 0x01;
@@ -95,104 +94,10 @@ namespace XamarinLibraryTkls.DevicesParam
 
       public static DeviceLlsParam ParsParam(IList<byte> buff, int startOffset, int len, bool isConfigRequest)
       {
-         var param = new DeviceLlsParam { _isConfigRequest = isConfigRequest };
-         var pars = new List<byte>();
-         int offset = startOffset;
-         // An unknown tag ends the parse, since its length is unknown.
-         while (offset - startOffset < len)
-         {
-            if (!ParsParamBase(param, pars, buff, ref offset) && !param.ParsParamExt(pars, buff, ref offset))
-            {
-               break;
-            }
-         }
-         param._bytesNeedUpdatePars = pars;
-         return param;
+         return Pars(new DeviceLlsParam(), buff, startOffset, len, isConfigRequest);
       }
 
-      bool ParsParamExt(List<byte> pars, IList<byte> buff, ref int offset)
-      {
-         byte tag = buff[offset];
-         int size = Size(tag);
-         if (size < 0)
-         {
-            return false;
-         }
-         SetValue(tag, TKLSMeasuringConst.Read(buff, offset + 1, size));
-         offset += 1 + size;
-         NeedUpdateAdd(pars, tag);
-         return true;
-      }
-
-      public override bool CheckPacket(IList<byte> buff, int startOffset, int len)
-      {
-         var check = new List<byte>(_bytesNeedUpdate);
-         int offset = startOffset;
-         while (offset - startOffset < len)
-         {
-            if (CheckPacketBase(buff, ref offset, check))
-            {
-               continue;
-            }
-            byte tag = buff[offset];
-            int size = Size(tag);
-            if (size < 0)
-            {
-               break;
-            }
-            if (Bytes(tag).SequenceEqual(buff.Skip(offset + 1).Take(size)))
-            {
-               check.Remove(tag);
-            }
-            offset += 1 + size;
-         }
-         return check.Count == 0;
-      }
-
-      protected override void SetBlockSizeExt(ref int blockSize)
-      {
-         foreach (byte tag in _bytesNeedUpdate)
-         {
-            if (IsConfigTag(tag))
-            {
-               blockSize += 1 + Size(tag);
-            }
-         }
-      }
-
-      protected override void WriteParamExt(byte[] wr, ref int offsetWr)
-      {
-         foreach (byte tag in _bytesNeedUpdate)
-         {
-            if (IsConfigTag(tag))
-            {
-               wr[offsetWr] = tag;
-               Bytes(tag).CopyTo(wr, offsetWr + 1);
-               offsetWr += 1 + Size(tag);
-            }
-         }
-      }
-
-      /// <summary>
-      /// A copy to write: the tags btsUpdate lists, checked with the password passToWrite if needCheckPass.
-      /// </summary>
-      public override DeviceBaseParam GetToWrite(bool needCheckPass, List<byte> btsUpdate, string passToWrite)
-      {
-         var param = (DeviceLlsParam)MemberwiseClone();
-         param.pass = new byte[pass.Length];
-         param.arrayBtId = new byte[arrayBtId.Length];
-         param.pin = new byte[pin.Length];
-         GetToWriteBase(param, needCheckPass, btsUpdate, passToWrite);
-         return param;
-      }
-
-      static bool IsConfigTag(byte tag)
-      {
-         return TKLSMeasuringConst.Size(tag) < 0 && Size(tag) > 0;
-      }
-
-      /// <summary>Bytes of the value of a tag of this family, -1 for a tag it does not have.</summary>
-      static int Size(byte tag)
+      private protected override int Size(byte tag)
       {
          switch (tag)
          {
@@ -222,24 +127,20 @@ namespace XamarinLibraryTkls.DevicesParam
          }
       }
 
-      /// <summary>The little-endian bytes of a tag's value.</summary>
-      byte[] Bytes(byte tag)
+      private protected override byte[] Bytes(byte tag)
       {
+         if (tag != PARAM_AUTO_TARE)
+         {
+            return base.Bytes(tag);
+         }
          var bytes = new byte[Size(tag)];
-         if (tag == PARAM_AUTO_TARE)
-         {
-            AutoTareParam p = autoTareParam;
-            TKLSMeasuringConst.Write(bytes, 0, p.tank | (p.colPoints << 16) | (p.diviation << 24) | ((long)p.timeout << 32) | ((long)p.volume << 40), 7);
-            TKLSMeasuringConst.Write(bytes, 7, p.paramVZO, 3);
-         }
-         else
-         {
-            TKLSMeasuringConst.Write(bytes, 0, GetValue(tag), bytes.Length);
-         }
+         AutoTareParam p = autoTareParam;
+         TKLSMeasuringConst.Write(bytes, 0, p.tank | (p.colPoints << 16) | (p.diviation << 24) | ((long)p.timeout << 32) | ((long)p.volume << 40), 7);
+         TKLSMeasuringConst.Write(bytes, 7, p.paramVZO, 3);
          return bytes;
       }
 
-      long GetValue(byte tag)
+      private protected override long GetValue(byte tag)
       {
          switch (tag)
          {
@@ -263,7 +164,7 @@ namespace XamarinLibraryTkls.DevicesParam
          }
       }
 
-      void SetValue(byte tag, long value)
+      private protected override void SetValue(byte tag, long value)
       {
          switch (tag)
          {
