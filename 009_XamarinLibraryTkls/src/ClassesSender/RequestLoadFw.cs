@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using TklsConsts;
 using XamarinLibraryTkls.DevicesParam;
 
 namespace XamarinLibraryTkls.ClassesSender
@@ -26,7 +25,7 @@ namespace XamarinLibraryTkls.ClassesSender
          TKLSMeasuringConst.Write(payload, VERSION_SIZE, length, 4);
          TKLSMeasuringConst.Write(payload, VERSION_SIZE + 4, crc, 4);
          TKLSMeasuringConst.Write(payload, VERSION_SIZE + 8, time, 4);
-         return Frame(command, payload);
+         return RequestFrame.Frame(command, payload);
       }
 
       internal static byte[] Piece(byte mode, string version, int offset, byte[] image)
@@ -36,12 +35,12 @@ namespace XamarinLibraryTkls.ClassesSender
          Version(version).CopyTo(payload, 0);
          TKLSMeasuringConst.Write(payload, VERSION_SIZE, offset, 4);
          Array.Copy(image, offset, payload, VERSION_SIZE + 4, size);
-         return Frame(mode, payload);
+         return RequestFrame.Frame(mode, payload);
       }
 
       internal static byte[] Reset()
       {
-         return Frame(CMD_RESET_DEVICE, new byte[0]);
+         return RequestFrame.Frame(CMD_RESET_DEVICE, new byte[0]);
       }
 
       static byte[] Version(string version)
@@ -50,19 +49,6 @@ namespace XamarinLibraryTkls.ClassesSender
          byte[] bytes = Encoding.ASCII.GetBytes(version ?? string.Empty);
          Array.Copy(bytes, text, Math.Min(VERSION_SIZE, bytes.Length));
          return text;
-      }
-
-      static byte[] Frame(byte command, byte[] payload)
-      {
-         int length = 9 + payload.Length;
-         byte[] wr = new byte[length];
-         TKLSMeasuringConst.Write(wr, 0, length, 2);
-         TKLSMeasuringConst.Write(wr, 2, TKLSConfigConst.GetTimeSpan(), 4);
-         wr[6] = 0x82;
-         wr[7] = command;
-         payload.CopyTo(wr, 8);
-         wr[length - 1] = TKLSConfigConst.CRC_1wire(wr, 0, length - 1);
-         return wr;
       }
    }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using TklsConsts;
 using TklsConsts.ClassesSender;
 
@@ -12,17 +11,13 @@ namespace XamarinLibraryTkls.ClassesSender
    /// entries [command][time, 4 bytes, seconds since 1970 UTC][length][data]. Clear (command 0xF2): payload
    /// [password, 8 bytes][serial, 4 bytes]; the answer [result].
    /// </summary>
-   internal class RequestLogsDevice : BaseSender
+   internal class RequestLogsDevice : RequestFrame
    {
       internal const byte CMD_READ_LOGS = 0xFA;
       internal const byte CMD_CLEAR_LOGS = 0xF2;
 
-      readonly byte _command;
-      readonly List<byte> _payload = new List<byte>();
-
-      RequestLogsDevice(byte command)
+      RequestLogsDevice(byte command) : base(command)
       {
-         _command = command;
       }
 
       internal static RequestLogsDevice ReadCount()
@@ -43,31 +38,9 @@ namespace XamarinLibraryTkls.ClassesSender
       internal static RequestLogsDevice Clear(string password, uint serial)
       {
          var request = new RequestLogsDevice(CMD_CLEAR_LOGS);
-         // A password of other than eight bytes can't be right; it is sent cut or padded with zeros.
-         byte[] pass = new byte[8];
-         byte[] text = Encoding.UTF8.GetBytes(password ?? string.Empty);
-         Array.Copy(text, pass, Math.Min(8, text.Length));
-         request._payload.AddRange(pass);
+         request._payload.AddRange(Password(password));
          request._payload.AddRange(BitConverter.GetBytes(serial));
          return request;
-      }
-
-      public override Byte[] WriteParam()
-      {
-         int length = 9 + _payload.Count;
-         byte[] wr = new byte[length];
-         wr[0] = (byte)(length & 0xFF);
-         wr[1] = (byte)((length >> 8) & 0xFF);
-         long time = TKLSConfigConst.GetTimeSpan();
-         for (int i = 0; i < 4; i++)
-         {
-            wr[2 + i] = (byte)((time >> (8 * i)) & 0xFF);
-         }
-         wr[6] = 0x82;
-         wr[7] = _command;
-         _payload.CopyTo(wr, 8);
-         wr[length - 1] = TKLSConfigConst.CRC_1wire(wr, 0, length - 1);
-         return wr;
       }
 
       /// <summary>The result of an answer; null (none came) gives NO_ANSWER.</summary>

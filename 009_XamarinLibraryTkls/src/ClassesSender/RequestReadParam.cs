@@ -1,6 +1,5 @@
 using System;
-using System.Text;
-using TklsConsts;
+using System.Linq;
 using TklsConsts.ClassesSender;
 
 namespace XamarinLibraryTkls.ClassesSender
@@ -22,23 +21,7 @@ namespace XamarinLibraryTkls.ClassesSender
 
       public override Byte[] WriteParam()
       {
-         int length = 17 + _tags.Length;
-         byte[] wr = new byte[length];
-         wr[0] = (byte)(length & 0xFF);
-         wr[1] = (byte)((length >> 8) & 0xFF);
-         long time = TKLSConfigConst.GetTimeSpan();
-         for (int i = 0; i < 4; i++)
-         {
-            wr[2 + i] = (byte)((time >> (8 * i)) & 0xFF);
-         }
-         wr[6] = 0x82;
-         wr[7] = 0xF5;
-         // A password of other than eight bytes can't be right; it is sent cut or padded with zeros.
-         byte[] pass = Encoding.UTF8.GetBytes(_password);
-         Array.Copy(pass, 0, wr, 8, Math.Min(8, pass.Length));
-         Array.Copy(_tags, 0, wr, 16, _tags.Length);
-         wr[length - 1] = TKLSConfigConst.CRC_1wire(wr, 0, length - 1);
-         return wr;
+         return RequestFrame.Frame(0xF5, RequestFrame.Password(_password).Concat(_tags).ToArray());
       }
    }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using TklsConsts;
 using TklsConsts.ClassesSender;
 
@@ -14,19 +13,15 @@ namespace XamarinLibraryTkls.ClassesSender
    /// [result][start, 2 bytes][n]. Auto-calibration readings (0xF7): payload [1 on, 0 off]; the answer [result].
    /// The result is lcOk or an error code of ELoaderCmd.
    /// </summary>
-   internal class RequestTareTable : BaseSender
+   internal class RequestTareTable : RequestFrame
    {
       internal const byte CMD_AUTO_CALIBRATION = 0xF7;
       internal const byte CMD_READ_TARE = 0xF8;
       internal const byte CMD_WRITE_TARE = 0xF9;
       const int POINT_SIZE = 8;
 
-      readonly byte _command;
-      readonly List<byte> _payload = new List<byte>();
-
-      RequestTareTable(byte command)
+      RequestTareTable(byte command) : base(command)
       {
-         _command = command;
       }
 
       internal static RequestTareTable ReadCount()
@@ -48,11 +43,7 @@ namespace XamarinLibraryTkls.ClassesSender
       internal static RequestTareTable Write(string password, TarePoint[] table, uint startPoint, uint count)
       {
          var request = new RequestTareTable(CMD_WRITE_TARE);
-         // A password of other than eight bytes can't be right; it is sent cut or padded with zeros.
-         byte[] pass = new byte[8];
-         byte[] text = Encoding.UTF8.GetBytes(password ?? string.Empty);
-         Array.Copy(text, pass, Math.Min(8, text.Length));
-         request._payload.AddRange(pass);
+         request._payload.AddRange(Password(password));
          request._payload.AddRange(BitConverter.GetBytes((ushort)startPoint));
          request._payload.Add((byte)count);
          for (uint i = startPoint; i < startPoint + count; i++)
@@ -69,24 +60,6 @@ namespace XamarinLibraryTkls.ClassesSender
          var request = new RequestTareTable(CMD_AUTO_CALIBRATION);
          request._payload.Add((byte)(on ? 1 : 0));
          return request;
-      }
-
-      public override Byte[] WriteParam()
-      {
-         int length = 9 + _payload.Count;
-         byte[] wr = new byte[length];
-         wr[0] = (byte)(length & 0xFF);
-         wr[1] = (byte)((length >> 8) & 0xFF);
-         long time = TKLSConfigConst.GetTimeSpan();
-         for (int i = 0; i < 4; i++)
-         {
-            wr[2 + i] = (byte)((time >> (8 * i)) & 0xFF);
-         }
-         wr[6] = 0x82;
-         wr[7] = _command;
-         _payload.CopyTo(wr, 8);
-         wr[length - 1] = TKLSConfigConst.CRC_1wire(wr, 0, length - 1);
-         return wr;
       }
 
       /// <summary>The result of an answer to a read or a write; null (none came) gives the code 0.</summary>

@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using TklsConsts;
 using TklsConsts.ClassesSender;
+using XamarinLibraryTkls.ClassesSender;
 
 namespace XamarinLibraryTkls.CoreTkls.Classes
 {
@@ -20,21 +22,8 @@ namespace XamarinLibraryTkls.CoreTkls.Classes
 
       public override Byte[] WriteParam()
       {
-         // Header of 16 bytes (length, time, 130, 245, eight password bytes left zero, since none of
-         // these tags needs it), the tags, then the CRC.
-         int length = 17 + _tags.Length;
-         Byte[] wr = new Byte[length];
-         wr[0] = (Byte)length; wr[1] = 0;
-         Int64 time = TKLSConfigConst.GetTimeSpan();
-         for (int i = 0; i < 4; i++)
-         {
-            wr[2 + i] = (Byte)((time >> (8 * i)) & 0xff);
-         }
-         wr[6] = 130;
-         wr[7] = 245;
-         Array.Copy(_tags, 0, wr, 16, _tags.Length);
-         wr[length - 1] = TKLSConfigConst.CRC_1wire(wr, 0, length - 1);
-         return wr;
+         // Eight password bytes left zero, since none of these tags needs it, then the tags.
+         return RequestFrame.Frame(245, new Byte[8].Concat(_tags).ToArray());
       }
    }
 }
