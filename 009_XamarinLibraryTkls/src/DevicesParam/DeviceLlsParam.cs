@@ -8,7 +8,7 @@ namespace XamarinLibraryTkls.DevicesParam
    /// and a configuration write: each field is sent with its tag (the update code the configuration pages mark
    /// with NeedUpdateAdd) as a block of the tag and its little-endian value.
    /// </summary>
-   public class DeviceLlsParam : DeviceBaseParam
+   public class DeviceLlsParam : DeviceTagParam
    {
       public const byte PARAM_ADDR = 0x00;
       public const byte PARAM_PROTOCOL = 0x01;
@@ -27,6 +27,10 @@ namespace XamarinLibraryTkls.DevicesParam
       /// <summary>Minimum level, then maximum level, 2 bytes each.</summary>
       public const byte PARAM_RANGE_OUT_LEVELS = 0x2E;
       public const byte PARAM_ACC_ACTIVATE = 0x3A;
+      /// <summary>Auto-calibration settings: tank (2 bytes), points, deviation, period, pump tank (2), pulses per
+      /// litre ×100 (3).</summary>
+      public const byte PARAM_AUTO_TARE = 0x24;
+      public const byte PARAM_STATE_AUTOTARE = 0x25;
 
       /// <summary>The tags a configuration read asks for.</summary>
       internal static readonly byte[] ReadTags =
@@ -57,6 +61,8 @@ namespace XamarinLibraryTkls.DevicesParam
       public ushort rangeOutEmpty;
       public ushort rangeOutFull;
       public bool AccActivate;
+      public AutoTareParam autoTareParam = new AutoTareParam();
+      public StateAutotareEnum stateAutotareEnum;
 
       // readings
       public ushort levelTank;
@@ -69,107 +75,29 @@ namespace XamarinLibraryTkls.DevicesParam
       public ushort VbatMv;
       public bool IsStableStatus;
       public sbyte DeviceError;
+      public bool TaringProcessStarted, IsPump, NeedReadFinishedCalibrationTable;
+      /// <summary>The flow meter's count, both edges of each pulse.</summary>
+      public uint countImp;
+      public byte CountPointsPassed;
+
+      public void SetOnlyAutoTareParam(AutoTareParam param)
+      {
+         autoTareParam = param;
+         NeedUpdateAdd(PARAM_AUTO_TARE);
+      }
+
+      public void SetOnlyStateAutotare(StateAutotareEnum state)
+      {
+         stateAutotareEnum = state;
+         NeedUpdateAdd(PARAM_STATE_AUTOTARE);
+      }
 
       public static DeviceLlsParam ParsParam(IList<byte> buff, int startOffset, int len, bool isConfigRequest)
       {
-         var param = new DeviceLlsParam { _isConfigRequest = isConfigRequest };
-         var pars = new List<byte>();
-         int offset = startOffset;
-         // An unknown tag ends the parse, since its length is unknown.
-         while (offset - startOffset < len)
-         {
-            if (!ParsParamBase(param, pars, buff, ref offset) && !param.ParsParamExt(pars, buff, ref offset))
-            {
-               break;
-            }
-         }
-         param._bytesNeedUpdatePars = pars;
-         return param;
+         return Pars(new DeviceLlsParam(), buff, startOffset, len, isConfigRequest);
       }
 
-      bool ParsParamExt(List<byte> pars, IList<byte> buff, ref int offset)
-      {
-         byte tag = buff[offset];
-         int size = Size(tag);
-         if (size < 0)
-         {
-            return false;
-         }
-         SetValue(tag, TKLSMeasuringConst.Read(buff, offset + 1, size));
-         offset += 1 + size;
-         NeedUpdateAdd(pars, tag);
-         return true;
-      }
-
-      public override bool CheckPacket(IList<byte> buff, int startOffset, int len)
-      {
-         var check = new List<byte>(_bytesNeedUpdate);
-         int offset = startOffset;
-         while (offset - startOffset < len)
-         {
-            if (CheckPacketBase(buff, ref offset, check))
-            {
-               continue;
-            }
-            byte tag = buff[offset];
-            int size = Size(tag);
-            if (size < 0)
-            {
-               break;
-            }
-            if (TKLSMeasuringConst.Read(buff, offset + 1, size) == GetValue(tag))
-            {
-               check.Remove(tag);
-            }
-            offset += 1 + size;
-         }
-         return check.Count == 0;
-      }
-
-      protected override void SetBlockSizeExt(ref int blockSize)
-      {
-         foreach (byte tag in _bytesNeedUpdate)
-         {
-            if (IsConfigTag(tag))
-            {
-               blockSize += 1 + Size(tag);
-            }
-         }
-      }
-
-      protected override void WriteParamExt(byte[] wr, ref int offsetWr)
-      {
-         foreach (byte tag in _bytesNeedUpdate)
-         {
-            if (IsConfigTag(tag))
-            {
-               wr[offsetWr] = tag;
-               TKLSMeasuringConst.Write(wr, offsetWr + 1, GetValue(tag), Size(tag));
-               offsetWr += 1 + Size(tag);
-            }
-         }
-      }
-
-      /// <summary>
-      /// A copy to write: the tags btsUpdate lists, checked with the password passToWrite if needCheckPass.
-      /// </summary>
-      public override DeviceBaseParam GetToWrite(bool needCheckPass, List<byte> btsUpdate, string passToWrite)
-      {
-         var param = (DeviceLlsParam)MemberwiseClone();
-         param.pass = new byte[pass.Length];
-         param.arrayBtId = new byte[arrayBtId.Length];
-         param.pin = new byte[pin.Length];
-         GetToWriteBase(param, needCheckPass, btsUpdate, passToWrite);
-         return param;
-      }
-
-      static bool IsConfigTag(byte tag)
-      {
-         return TKLSMeasuringConst.Size(tag) < 0 && Size(tag) > 0;
-      }
-
-      /// <summary>Bytes of the value of a tag of this family, -1 for a tag it does not have.</summary>
-      static int Size(byte tag)
+      private protected override int Size(byte tag)
       {
          switch (tag)
          {
@@ -181,6 +109,7 @@ namespace XamarinLibraryTkls.DevicesParam
             case PARAM_OUT_FREQ_MODE:
             case PARAM_RANGE_OUT:
             case PARAM_ACC_ACTIVATE:
+            case PARAM_STATE_AUTOTARE:
                return 1;
             case PARAM_FREQ_FULL_TANK:
             case PARAM_FREQ_EMPTY_TANK:
@@ -191,12 +120,27 @@ namespace XamarinLibraryTkls.DevicesParam
             case PARAM_EMPTY_TANK:
             case PARAM_RANGE_OUT_LEVELS:
                return 4;
+            case PARAM_AUTO_TARE:
+               return 10;
             default:
                return TKLSMeasuringConst.Size(tag);
          }
       }
 
-      long GetValue(byte tag)
+      private protected override byte[] Bytes(byte tag)
+      {
+         if (tag != PARAM_AUTO_TARE)
+         {
+            return base.Bytes(tag);
+         }
+         var bytes = new byte[Size(tag)];
+         AutoTareParam p = autoTareParam;
+         TKLSMeasuringConst.Write(bytes, 0, p.tank | (p.colPoints << 16) | (p.diviation << 24) | ((long)p.timeout << 32) | ((long)p.volume << 40), 7);
+         TKLSMeasuringConst.Write(bytes, 7, p.paramVZO, 3);
+         return bytes;
+      }
+
+      private protected override long GetValue(byte tag)
       {
          switch (tag)
          {
@@ -215,11 +159,12 @@ namespace XamarinLibraryTkls.DevicesParam
             case PARAM_AUTO_ISSUE: return modeAutoIssue | ((byte)intervalIssue << 8);
             case PARAM_RANGE_OUT_LEVELS: return rangeOutEmpty | ((long)rangeOutFull << 16);
             case PARAM_ACC_ACTIVATE: return AccActivate ? 1 : 0;
+            case PARAM_STATE_AUTOTARE: return (byte)stateAutotareEnum;
             default: return 0;
          }
       }
 
-      void SetValue(byte tag, long value)
+      private protected override void SetValue(byte tag, long value)
       {
          switch (tag)
          {
@@ -248,6 +193,10 @@ namespace XamarinLibraryTkls.DevicesParam
             case TKLSMeasuringConst.VBAT_MV: VbatMv = (ushort)value; break;
             case TKLSMeasuringConst.STATUS: IsStableStatus = (value & 0x01) != 0; break;
             case TKLSMeasuringConst.ERROR: DeviceError = (sbyte)value; break;
+            case PARAM_STATE_AUTOTARE: stateAutotareEnum = (StateAutotareEnum)value; break;
+            case TKLSMeasuringConst.AUTOTARE_FLAGS: TaringProcessStarted = (value & 1) != 0; IsPump = (value & 2) != 0; NeedReadFinishedCalibrationTable = (value & 4) != 0; break;
+            case TKLSMeasuringConst.COUNT_IMP: countImp = (uint)value; break;
+            case TKLSMeasuringConst.POINTS_PASSED: CountPointsPassed = (byte)value; break;
          }
       }
    }
