@@ -63,8 +63,8 @@ namespace DrameTo
 
             this.bEventLog.callback = () =>
             {
-                // The event log opens for factory firmware checked against 152, or for any
-                // BLE-prefixed firmware; other firmware gets an error alert.
+                // The event log opens for TKLS firmware 1.52 and later, or for any
+                // AGLS firmware; other firmware gets an error alert.
                 if (_individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 152) || _individualSensorSettings.CheckFW(TypePrefixFw.AGLS))
                 {
                     if (_childPage == null)
