@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Acr.UserDialogs;
+using Android.OS;
+using DrameTo.Tests.Ble;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using XamarinLibrary.Droid.Dependency;
+using XamarinLibraryTkls;
+
+namespace DrameTo.Tests.Jobs
+{
+   /// <summary>
+   /// The app started the way Android starts it, against the default simulated sensors, and driven the way a user
+   /// drives it: rows and buttons tapped, dialogs answered through the Acr.UserDialogs stand-in's queue. Every call
+   /// runs on the UI thread. Tests that use it join the "Ble" collection (BluetoothService is static).
+   /// </summary>
+   public sealed class AppDriver : IDisposable
+   {
+      public static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(15);
+
+      class AppActivity : FormsAppCompatActivity
+      {
+         protected override void OnCreate(Bundle savedInstanceState)
+         {
+            base.OnCreate(savedInstanceState);
+            DroidManagerScreenBright.InitDependency("DrameTo test");
+            DroidManagerVersion.InitDependency(this);
+            LoadApplication(new DrameTo.App());
+         }
+      }
+
+      readonly BleFixture _ble;
+
+      public AppDriver(BleFixture ble)
+      {
+         _ble = ble;
+         while (UserDialogs.Answers.TryDequeue(out _)) { }
+         var activity = new AppActivity();
+         OnUi(() => { activity.PerformCreate(null); activity.PerformResume(); });
+         Main = OnUi(() => (MainPageTkls)Application.Current.MainPage);
+      }
+
+      public MainPageTkls Main { get; }
+
+      /// <summary>The app's list took over BluetoothService: the other tests get the fixture's list back.</summary>
+      public void Dispose()
+      {
+         OnUi(() => BluetoothService.DisconnectAllDevices());
+         OnUi(() => BluetoothService.Init(_ble.Devices, (state, isEmpty) => { }, new Dictionary<string, IndividualSensorSettings>(), error => { }));
+      }
+
+      public static T OnUi<T>(Func<T> func) => BleFixture.OnUi(func);
+      public static void OnUi(Action action) => BleFixture.OnUi(action);
+
+      /// <summary>The page on top: a popup, else the detail's current page.</summary>
+      public Page Current => OnUi(() => (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? ((NavigationPage)Main.Detail).CurrentPage);
+
+      public static void WaitUntil(Func<bool> condition, string what)
+      {
+         var watch = Stopwatch.StartNew();
+         while (!OnUi(condition))
+         {
+            Assert.True(watch.Elapsed < TIMEOUT, "timed out waiting for " + what);
+            Thread.Sleep(50);
+         }
+      }
+
+      /// <summary>Waits until a page of type T is on top and returns it.</summary>
+      public T WaitPage<T>() where T : Page
+      {
+         WaitUntil(() => Current is T, typeof(T).Name);
+         return (T)Current;
+      }
+
+      /// <summary>Queues the answers for the next dialogs, in order.</summary>
+      public static void Answer(params DialogAnswer[] answers)
+      {
+         foreach (var answer in answers)
+            UserDialogs.Answers.Enqueue(answer);
+      }
+
+      /// <summary>Taps the row of the named sensor in the sensor list, once it is listed.</summary>
+      public void TapSensor(string name)
+      {
+         var list = WaitPage<ListBleDevicesPage>();
+         WaitUntil(() => list.deviceList.Any(d => d.NameLLS == name), name);
+         OnUi(() =>
+         {
+            var listView = list.FindByName<ListView>("listView");
+            int index = list.deviceList.IndexOf(list.deviceList.First(d => d.NameLLS == name));
+            listView.NotifyRowTapped(index, ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index]);
+         });
+      }
+
+      /// <summary>Taps a view's tap gesture (an AnimatedButton, an image, a label).</summary>
+      public static void Tap(View view) => OnUi(() =>
+      {
+         foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+            tap.SendTapped(view);
+      });
+
+      /// <summary>Taps the named view of a page.</summary>
+      public static void Tap(Element page, string name) => Tap(OnUi(() => page.FindByName<View>(name)));
+
+      public void Back() => OnUi(() =>
+      {
+         if (PopupNavigation.Instance.PopupStack.Count > 0)
+            PopupNavigation.Instance.PopAsync();
+         else
+            Main.Detail.Navigation.PopAsync();
+      });
+   }
+}
