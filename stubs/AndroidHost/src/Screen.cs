@@ -11,13 +11,13 @@ namespace AndroidHost
    static class Screen
    {
       /// <summary>
-      /// The title of the page in front and the rows of its list, each row as the lines its cell shows; a page
+      /// The title of the page in front (a popup over the pages) and the rows of its list, each row as the lines its cell shows; a page
       /// without rows shows its text instead (e.g. what it is waiting for).
       /// </summary>
       public static string Text(Page root)
       {
          var text = new StringBuilder();
-         Page page = Front(root);
+         Page page = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() ?? Front(root);
          if (page == null)
          {
             return "(no page)\n";
