@@ -216,6 +216,7 @@ namespace DrameTo
                                 if (CheckLevelLastAddTable())
                                 {
                                     tareTableView.AddPoint();
+                                    SoundManager.Play(idxSound, false, true, false);
                                 }
                             }
                             else
