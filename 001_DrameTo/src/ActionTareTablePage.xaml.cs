@@ -143,6 +143,11 @@ namespace DrameTo {
                                         // same way as a table read from the sensor. The page then
                                         // closes, and the result is available in that field.
                                         readTareTable = resultF.array;
+                                        // A file holds the values of its own type only, so the manual
+                                        // calibration takes that type and shows them, not zeros.
+                                        var manualTareParam = SettingsClass.GetManualTareParam();
+                                        manualTareParam.typeValueTableTare = readTareTable.Length > 0 ? readTareTable[0].typeValueTableTare : manualTareParam.typeValueTableTare;
+                                        SettingsClass.SaveManualTareParam(manualTareParam);
                                         ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringCalibrationTableReadSuccessfully, string.Empty, () => {
                                             this.Navigation.PopAsync();
                                         });

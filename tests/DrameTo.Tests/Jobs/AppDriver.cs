@@ -31,6 +31,7 @@ namespace DrameTo.Tests.Jobs
             base.OnCreate(savedInstanceState);
             DroidManagerScreenBright.InitDependency("DrameTo test");
             DroidManagerVersion.InitDependency(this);
+            DroidManagerFileSystem.InitDependency(this);
             LoadApplication(new DrameTo.App());
          }
       }

@@ -8,7 +8,9 @@ using System.Threading;
 using Acr.UserDialogs;
 using DrameTo.Classes;
 using DrameTo.MyElements;
+using DrameTo.Resource;
 using DrameTo.Tests.Ble;
+using Newtonsoft.Json;
 using Plugin.BLE.Simulation;
 using Plugin.SimpleAudioPlayer;
 using Xamarin.Forms;
@@ -68,15 +70,13 @@ namespace DrameTo.Tests.Jobs
       {
          var sensor = SimulatedSensors.All.First(s => s.Name == name);
          var settings = SettingsClass.GetIndividualSensorSettings(name);
-         string sensorPassword = sensor.Password, appPassword = settings.password;
-         sensor.Password = PASSWORD;
-         settings.password = PASSWORD;
+         string sensorPassword = sensor.Password, kept = JsonConvert.SerializeObject(settings);
+         sensor.Password = settings.password = PASSWORD;
          SettingsClass.SaveIndividualSensorSettings(name, settings);
          _restore.Add(() =>
          {
             sensor.Password = sensorPassword;
-            settings.password = appPassword;
-            SettingsClass.SaveIndividualSensorSettings(name, settings);
+            SettingsClass.SaveIndividualSensorSettings(name, JsonConvert.DeserializeObject<IndividualSensorSettings>(kept));
          });
          return sensor;
       }
@@ -128,12 +128,69 @@ namespace DrameTo.Tests.Jobs
 
       static List<string> Played() => CrossSimpleAudioPlayer.Played.ToList();
 
+      /// <summary>What the dialogs showed from now on, one line each ("[kind] title | message | [buttons]").</summary>
+      Shown Dialogs()
+      {
+         var shown = new Shown();
+         UserDialogs.Output = shown;
+         _restore.Add(() => UserDialogs.Output = null);
+         return shown;
+      }
+
+      sealed class Shown : StringWriter
+      {
+         readonly List<string> _lines = new List<string>();
+
+         public override void WriteLine(string value)
+         {
+            Console.WriteLine(value);
+            lock (_lines)
+               _lines.Add(value);
+         }
+
+         public void Wait(string text) => AppDriver.WaitUntil(() => { lock (_lines) return _lines.Any(l => l.Contains(text)); }, "a dialog with " + text);
+      }
+
+      /// <summary>Taps the manual calibration's calibration actions and returns their page.</summary>
+      static ActionTareTablePage OpenActions(AppDriver app, ManualCalibrationPage page)
+      {
+         AppDriver.Tap(page, "bActionsWithCalibration");
+         return app.WaitPage<ActionTareTablePage>();
+      }
+
+      /// <summary>Taps load from a file in the calibration actions, picks the file in the list they show and returns
+      /// once the manual calibration is back on top.</summary>
+      static void LoadFile(AppDriver app, ManualCalibrationPage page, string file)
+      {
+         AppDriver.Tap(OpenActions(app, page), "bReadWithFile");
+         AppDriver.WaitUntil(() => app.Current is XamarinLibrary.SelectPopupList<ActionTareTablePage.DataFile>, "the list of files");
+         var files = Find<ListView>(app.Current);
+         TapRow(files, AppDriver.OnUi(() => ((IList<ActionTareTablePage.DataFile>)files.ItemsSource).ToList().FindIndex(f => f.Path == file)));
+         app.WaitPage<ManualCalibrationPage>();
+      }
+
+      static List<(float, ushort, ushort)> Rows(TareTableView table) =>
+         AppDriver.OnUi(() => table.listTareCellItem.Select(p => (p.litrs, p.freq, p.parrets)).ToList());
+
+      /// <summary>The folder of the calibration files (the app's files folder); a file of the test is put back as it was.</summary>
+      string TableFile(string name)
+      {
+         string path = Path.Combine(Platform.AppDataPath.Root, "files", "TKLSTool", "CalibrationTables", DateTime.Now.ToString("yyyy.MM.dd") + "_" + name);
+         string before = File.Exists(path) ? File.ReadAllText(path) : null;
+         _restore.Add(() => { if (before == null) File.Delete(path); else File.WriteAllText(path, before); });
+         return path;
+      }
+
       [Fact]
       public void ManualCalibrationAddsRowsByHandAndByItselfWithItsSoundAndKeepsTheTableAfterLeaving()
       {
-         Sensor("TKLS-100234");
-         using var app = new AppDriver(_ble);
+         // a full tank: the level stays at the top of its range, so it steadies after the eight readings it takes
+         var sensor = Sensor("TKLS-100234");
+         uint fullTank = sensor.FullTank;
+         _restore.Add(() => sensor.FullTank = fullTank);
+         sensor.FullTank = sensor.EmptyTank - (sensor.EmptyTank - sensor.ProbeFull) / 2;
          SettingsClass.SaveSoundAddRowManualTare(0);
+         using var app = new AppDriver(_ble);
          var menu = OpenMenu<MenuSettingsPage>(app, "TKLS-100234");
          AppDriver.Tap(menu, "bManualCalibration");
          var page = app.WaitPage<ManualCalibrationPage>();
@@ -157,10 +214,10 @@ namespace DrameTo.Tests.Jobs
          var watch = Stopwatch.StartNew();
          while (AppDriver.OnUi(() => table.listTareCellItem.Count) == 0)
          {
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "no row added by itself");
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "no row added by itself");
             Thread.Sleep(100);
          }
-         Assert.Equal(ONE_BEEP, Played().Skip(sounds).Single());
+         Assert.Equal(new[] { ONE_BEEP }, Played().Skip(sounds));
 
          AppDriver.Tap(table, "abAddRow");
          AppDriver.WaitUntil(() => table.listTareCellItem.Count == 2, "a row added by hand");
@@ -175,6 +232,131 @@ namespace DrameTo.Tests.Jobs
          page = app.WaitPage<ManualCalibrationPage>();
          table = AppDriver.OnUi(() => page.FindByName<TareTableView>("tareTableView"));
          Assert.Equal(rows, AppDriver.OnUi(() => table.listTareCellItem.Select(p => (p.CurrentLevel, p.Value)).ToArray()));
+      }
+
+      [Fact]
+      public void AutomaticCalibrationWithItsSettingsStartsPausesRunsStopsFetchesThePointsAndPlaysTheFinishSound()
+      {
+         var sensor = Sensor("TKLS-100234");
+         var kept = (sensor.OutFreqMode, sensor.Fill, sensor.TareTable);
+         var fill0 = typeof(SimulatedSensor).GetField("_fill0", BindingFlags.Instance | BindingFlags.NonPublic);
+         object keptFill0 = fill0.GetValue(sensor);
+         _restore.Add(() => { (sensor.OutFreqMode, sensor.Fill, sensor.TareTable) = kept; fill0.SetValue(sensor, keptFill0); });
+         sensor.OutFreqMode = 3;
+         sensor.TareTable = new List<SimulatedTarePoint>();
+         SettingsClass.SaveSoundFinishAutoTare(0);
+         using var app = new AppDriver(_ble);
+         var menu = OpenMenu<MenuSettingsPage>(app, "TKLS-100234");
+         AppDriver.Tap(menu, "bAutoCalibration");
+         var page = app.WaitPage<AutoCalibrationPage>();
+         Label label(string name) => AppDriver.OnUi(() => page.FindByName<Label>(name));
+         var table = AppDriver.OnUi(() => page.FindByName<TareTableView>("tareTableView"));
+
+         // settings: a tank of 3 l in 3 points, measured for 1 s, a flow meter of 12.5 pulses a litre
+         AppDriver.Tap(page, "bAutoCalibrationOptions");
+         var settings = app.WaitPage<AutoCalibrationParamPage>();
+         Edit(app, settings, 0, "3");
+         Edit(app, settings, 1, "3");
+         Edit(app, settings, 3, "1");
+         Edit(app, settings, 5, "12.5");
+         app.Back();
+         app.WaitPage<AutoCalibrationPage>();
+
+         // the first Start opens the calibration in pause, the second runs the pump
+         AppDriver.Tap(page, "bAutoCalibrationStart");
+         AppDriver.WaitUntil(() => label("labelStart").Text == AGResources.StringPause.ToUpper(), "the calibration paused");
+         AppDriver.Tap(page, "bAutoCalibrationStart");
+         AppDriver.WaitUntil(() => label("labelNasos").Text == AGResources.StringPumpIsOn.ToUpper(), "the pump on");
+         int sounds = Played().Count;
+         AppDriver.WaitUntil(() => table.listTareCellItem.Count == 1, "the first point");
+
+         AppDriver.Tap(page, "bAutoCalibrationStop");
+         AppDriver.WaitUntil(() => Played().Count > sounds, "the finish sound");
+         Assert.Equal(new[] { THREE_BEEPS }, Played().Skip(sounds));
+         Assert.Equal(AGResources.StringPumpIsOff.ToUpper(), label("labelNasos").Text);
+         var points = AppDriver.OnUi(() => table.listTareCellItem.ToList());
+         Assert.Equal(sensor.TareTable.Select(p => (p.Litres, p.Freq, p.Level)), points.Select(p => (p.litrs, p.freq, p.parrets)));
+         Assert.InRange(points[0].litrs, 1, 1.5f);
+         // the volume poured, from the flow meter's count
+         Assert.InRange(float.Parse(label("ltVolumeFilledFuel").Text), points.Last().litrs, 3.5f);
+
+         // the user leaves the page, which turns the calibration's readings off
+         app.Back();
+         app.WaitPage<MenuSettingsPage>();
+      }
+
+      [Fact]
+      public void TareTableIsReadFromAndWrittenToTheSensorSavedToAFileLoadedBackAndSentByEMail()
+      {
+         var sensor = Sensor("LSWL-300452");
+         var kept = sensor.TareTable;
+         _restore.Add(() => sensor.TareTable = kept);
+         sensor.TareTable = kept.Select(p => new SimulatedTarePoint { Litres = p.Litres, Freq = p.Freq, Level = p.Level }).ToList();
+         SettingsClass.SaveManualTareParam(new ManualTareParam());
+         string file = TableFile("LSWL-300452_ADC.txt");
+         string mailFolder = Environment.GetEnvironmentVariable("DRAMETO_MAIL_DIR");
+         mailFolder = string.IsNullOrEmpty(mailFolder) ? Path.Combine(Platform.AppDataPath.Root, "mail") : mailFolder;
+         var mailsBefore = Directory.Exists(mailFolder) ? Directory.GetFiles(mailFolder) : new string[0];
+         using var app = new AppDriver(_ble);
+         var dialogs = Dialogs();
+         var menu = OpenMenu<MenuSettingsLswlPage>(app, "LSWL-300452");
+         AppDriver.Tap(menu, "bManualCalibration");
+         var page = app.WaitPage<ManualCalibrationPage>();
+         var table = AppDriver.OnUi(() => page.FindByName<TareTableView>("tareTableView"));
+
+         // read from the sensor: the page closes and the manual table shows the sensor's
+         AppDriver.Tap(OpenActions(app, page), "bReadWithTkls");
+         app.WaitPage<ManualCalibrationPage>();
+         Assert.Equal(sensor.TareTable.Select(p => (p.Litres, p.Freq, p.Level)), Rows(table));
+
+         // the last row's litres typed in its cell, then the table written to the sensor
+         AppDriver.OnUi(() => ((Cell)((ITemplatedItemsView<Cell>)table.FindByName<ListView>("listViewTare")).TemplatedItems[4]).FindByName<Entry>("labelCurrentLevel").Text = "85");
+         var actions = OpenActions(app, page);
+         AppDriver.Tap(actions, "bWriteToTkls");
+         dialogs.Wait(AGResources.StringCalibrationTableSavedSuccessfully);
+         Assert.Equal(Rows(table), sensor.TareTable.Select(p => (p.Litres, p.Freq, p.Level)));
+         Assert.Equal(85, sensor.TareTable[4].Litres);
+
+         // saved to a file, and sent by e-mail with the file attached
+         AppDriver.Tap(actions, "bWriteToFile");
+         AppDriver.WaitUntil(() => File.Exists(file), "the calibration file");
+         string text = File.ReadAllText(file);
+         Assert.Equal(string.Join(Environment.NewLine, Rows(table).Select(r => r.Item1 + "\t" + r.Item3)), text);
+         AppDriver.Answer(DialogAnswer.Ok("fleet@example.com"));
+         AppDriver.Tap(actions, "bWriteToMail");
+         string mail = null;
+         AppDriver.WaitUntil(() => (mail = Directory.Exists(mailFolder) ? Directory.GetFiles(mailFolder).Except(mailsBefore).SingleOrDefault() : null) != null, "the e-mail");
+         _restore.Add(() => File.Delete(mail));
+         Assert.Equal(new[] { "To: fleet@example.com", "Subject: " + AGResources.StringCalibrationTable, "Attachment: " + file }, File.ReadAllLines(mail).Take(3));
+         Assert.EndsWith(text + Environment.NewLine, File.ReadAllText(mail));
+
+         // the table cleared, then loaded back from the file
+         app.Back();
+         app.WaitPage<ManualCalibrationPage>();
+         var written = Rows(table);
+         AppDriver.Answer(DialogAnswer.Ok());
+         AppDriver.Tap(table, "abDeleteAllRow");
+         AppDriver.WaitUntil(() => table.listTareCellItem.Count == 0, "the table cleared");
+         LoadFile(app, page, file);
+         Assert.Equal(written.Select(r => (r.Item1, (ushort)0, r.Item3)), Rows(table));
+      }
+
+      [Fact]
+      public void AFrequencyTableLoadedFromAFileUnderTheLevelSettingShowsItsFrequencies()
+      {
+         Sensor("LSWL-300452");
+         SettingsClass.SaveManualTareParam(new ManualTareParam { typeValueTableTare = TypeValueTableTare.ADC });
+         string file = TableFile("tank7_FRQ.txt");
+         Directory.CreateDirectory(Path.GetDirectoryName(file));
+         File.WriteAllText(file, "[TANK]=tank 7" + Environment.NewLine + "0\t500" + Environment.NewLine + "50\t1500");
+         using var app = new AppDriver(_ble);
+         var menu = OpenMenu<MenuSettingsLswlPage>(app, "LSWL-300452");
+         AppDriver.Tap(menu, "bManualCalibration");
+         var page = app.WaitPage<ManualCalibrationPage>();
+         var table = AppDriver.OnUi(() => page.FindByName<TareTableView>("tareTableView"));
+
+         LoadFile(app, page, file);
+         Assert.Equal(new[] { ("0", "500"), ("50", "1500") }, AppDriver.OnUi(() => table.listTareCellItem.Select(p => (p.CurrentLevel, p.Value)).ToArray()));
       }
    }
 }
