@@ -1,5 +1,6 @@
 // Stand-in for FormsAppCompatActivity and Platform of Xamarin.Forms.Platform.Android (Android can't run here):
-// the activity that runs a Forms application through its lifecycle, and the lookup of a control's renderer.
+// the activity that runs a Forms application through its lifecycle, the pages' appearing and disappearing that
+// Android's page renderers send, and the lookup of a control's renderer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,6 +51,7 @@ namespace Xamarin.Forms.Platform.Android
          {
             _started = true;
             _application.SendStart();
+            PageLifecycle.Show(_application.MainPage);
          }
       }
 
@@ -61,6 +63,47 @@ namespace Xamarin.Forms.Platform.Android
             _application?.SendSleep();
          }
       }
+   }
+
+   /// <summary>
+   /// What the page renderers do for the pages' lifecycle: the shown page appears (a flyout page with its menu
+   /// and detail, a navigation or carousel page with its current page); a pushed page appears and the one
+   /// under it disappears; a popped page disappears and the one under it appears again.
+   /// </summary>
+   static class PageLifecycle
+   {
+      internal static void Show(Page page)
+      {
+         if (page is FlyoutPage flyout)
+         {
+            Show(flyout.Flyout);
+            Show(flyout.Detail);
+         }
+         if (page is NavigationPage navigation && !navigation.IsSet(WatchedProperty))
+         {
+            navigation.SetValue(WatchedProperty, true);
+            navigation.Pushed += (sender, e) =>
+            {
+               var stack = navigation.Navigation.NavigationStack;
+               stack[stack.Count - 2].SendDisappearing();
+               Show(e.Page);
+            };
+            navigation.Popped += (sender, e) =>
+            {
+               e.Page.SendDisappearing();
+               navigation.CurrentPage.SendAppearing();
+            };
+            navigation.PoppedToRoot += (sender, e) =>
+            {
+               foreach (var popped in ((PoppedToRootEventArgs)e).PoppedPages)
+                  popped.SendDisappearing();
+               navigation.CurrentPage.SendAppearing();
+            };
+         }
+         page?.SendAppearing();
+      }
+
+      static readonly BindableProperty WatchedProperty = BindableProperty.CreateAttached("Watched", typeof(bool), typeof(PageLifecycle), false);
    }
 
    public static class Platform
