@@ -51,10 +51,15 @@ namespace XamarinLibraryTkls
 
       internal bool IsConnected { get; private set; }
 
-      /// <summary>Connects, and keeps connecting again after a loss, until Stop.</summary>
+      /// <summary>Connects, and keeps connecting again after a loss, until Stop. InitForm hears at once that the
+      /// link is not up yet.</summary>
       internal void Start()
       {
          _wanted = true;
+         if (!IsConnected)
+         {
+            InitForm?.Invoke(false, null);
+         }
          if (!IsConnected && !_connecting)
          {
             Connect();

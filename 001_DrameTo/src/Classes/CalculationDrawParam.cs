@@ -7,8 +7,8 @@ namespace DrameTo.Classes
     /// <summary>
     /// The output range of the level sensor, taken from its configuration, to draw the level as a
     /// percentage of the tank. Chosen as in TKLSItemBle: firmware TKLS 1.55 and later report the
-    /// range itself, older ones a preset code (0 gives 0..4095, 1 gives 0..1023). Other parameters
-    /// (an angle sensor) keep 0..4095.
+    /// range itself, older ones a preset code (0 gives 0..4095, 1 gives 0..1023); AGLS and LSWL report
+    /// the range itself (AGLSItemBle, LSWLItemBle). Other parameters (an angle sensor) keep 0..4095.
     /// </summary>
     public class CalculationDrawParam
     {
@@ -19,7 +19,7 @@ namespace DrameTo.Classes
         {
             if (configParam is DeviceLlsParam deviceLlsParam)
             {
-                if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 155))
+                if (individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 155) || individualSensorSettings.CheckFW(TypePrefixFw.AGLS, TypePrefixFw.LSWL))
                 {
                     _minRange = deviceLlsParam.rangeOutEmpty;
                     _maxRange = deviceLlsParam.rangeOutFull;

@@ -1,3 +1,5 @@
+using TklsConsts;
+
 namespace XamarinLibraryTkls.Devices
 {
    /// <summary>
@@ -6,14 +8,15 @@ namespace XamarinLibraryTkls.Devices
    /// </summary>
    public class DeviceLls : BaseDeviceBle
    {
-      /// <summary>Firmware below this number can't be configured here and must be updated first.</summary>
+      /// <summary>TKLS firmware below this number can't be configured here and must be updated first (the other
+      /// families number their firmware on their own).</summary>
       internal const int MIN_NUMBER_FW = 130;
 
       string _level, _frequency, _strLevel, _strBatteryLevel;
 
       public StatusStabilization LevelStabilization { get; internal set; }
 
-      public bool IsVeryOldFirmware => NumberFw < MIN_NUMBER_FW;
+      public bool IsVeryOldFirmware => TypeDeviceBle == TypePrefixFw.TKLS && NumberFw < MIN_NUMBER_FW;
 
       public string Level
       {
