@@ -126,13 +126,13 @@ namespace DrameTo.Tests.Jobs
       public void SensorPageShowsLiveReadingsInformationAndRssiAndTheConnectionOverlayWhileDisconnected()
       {
          using var app = new AppDriver(_ble);
-         foreach (var sensor in SimulatedSensors.All.Where(s => s.Connectable))
+         foreach (var sensor in SimulatedSensors.All.Where(s => s.Connectable).ToList())
          {
             app.WaitPage<ListBleDevicesPage>();
             ItemBleDevicesPage page;
             try
             {
-               // out of reach at first: the page says it is connecting, and goes on once the sensor answers
+               // LSWL out of reach at first: its page says it is connecting, and goes on once the sensor answers
                sensor.Connectable = sensor.Family != "LSWL";
                app.TapSensor(sensor.Name);
                page = app.WaitPage<ItemBleDevicesPage>();
@@ -162,24 +162,27 @@ namespace DrameTo.Tests.Jobs
          }
       }
 
-      /// <summary>The stored password of the sensor and its own are set for the test and put back after it.</summary>
-      void WithPasswords(string name, string stored, string sensors, Action test)
+      /// <summary>The app keeps the default password, the sensor has its own; both are "testtest" again after the test.</summary>
+      void WithPassword(string name, string sensors, Action test)
       {
-         var settings = SettingsClass.GetIndividualSensorSettings(name);
-         settings.password = stored;
-         SettingsClass.SaveIndividualSensorSettings(name, settings);
-         Sensor(name).Password = sensors;
          try
          {
+            StorePassword(name);
+            Sensor(name).Password = sensors;
             test();
          }
          finally
          {
             Sensor(name).Password = "testtest";
-            settings = SettingsClass.GetIndividualSensorSettings(name);
-            settings.password = "testtest";
-            SettingsClass.SaveIndividualSensorSettings(name, settings);
+            StorePassword(name);
          }
+      }
+
+      static void StorePassword(string name)
+      {
+         var settings = SettingsClass.GetIndividualSensorSettings(name);
+         settings.password = "testtest";
+         SettingsClass.SaveIndividualSensorSettings(name, settings);
       }
 
       [Fact]
@@ -188,7 +191,7 @@ namespace DrameTo.Tests.Jobs
          using var app = new AppDriver(_ble);
          var menus = new Dictionary<string, Type> { ["AGLS-200117"] = typeof(MenuSettingsPage), ["LSWL-300452"] = typeof(MenuSettingsLswlPage), ["AMWL-400089"] = typeof(MenuSettingsAmwlPage) };
          foreach (var (name, menu) in menus)
-            WithPasswords(name, "testtest", "right123", () =>
+            WithPassword(name, "right123", () =>
             {
                var page = Open(app, name);
                AppDriver.Answer(DialogAnswer.Ok("right123"));
@@ -212,7 +215,7 @@ namespace DrameTo.Tests.Jobs
       public void SettingsForcesAChangeOfTheDefaultPasswordAndRefusesAShortOrDefaultOne()
       {
          using var app = new AppDriver(_ble);
-         WithPasswords("TKLS-100234", "testtest", "testtest", () =>
+         WithPassword("TKLS-100234", "testtest", () =>
          {
             var page = Open(app, "TKLS-100234");
             foreach (var (answer, refusal) in new[] { ("short", AGResources.StringShortPassword), ("testtest", AGResources.StringTesttestPasswordCannotBeUsed) })
