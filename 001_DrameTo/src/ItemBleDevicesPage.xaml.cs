@@ -274,7 +274,7 @@ namespace DrameTo
                         {
                             try
                             {
-                                string pin = Encoding.UTF8.GetString(deviceBaseParam.pin);
+                                string pin = deviceBaseParam.GetStringBtPin();
                                 if (_individualSensorSettings.pin != pin)
                                 {
                                     _individualSensorSettings.pin = pin;

@@ -157,6 +157,7 @@ namespace DrameTo.Tests.Jobs
                Assert.InRange(int.Parse(After(shown, AGResources.StringRssi)), sensor.Rssi - 10, sensor.Rssi + 10);
             var information = AppDriver.OnUi(() => ((ITemplatedItemsView<Cell>)page.FindByName<ListView>("listView")).TemplatedItems.SelectMany(Texts).ToList());
             Assert.Equal(sensor.Firmware, After(information, AGResources.StringFirmwareVersion));
+            Assert.Equal(sensor.Pin, SettingsClass.GetIndividualSensorSettings(sensor.Name).pin);
 
             app.Back();
          }
