@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.Content.PM;
@@ -21,16 +20,6 @@ using AManifest = Android.Manifest.Permission;
 
 namespace DrameTo.Tests.Host
 {
-   /// <summary>
-   /// Android loads every assembly of the app at start, so DependencyService finds the head's [assembly: Dependency]
-   /// lines whichever test asks it first.
-   /// </summary>
-   static class AppHeadLoaded
-   {
-      [ModuleInitializer]
-      internal static void Load() => _ = typeof(MainActivity).Assembly;
-   }
-
    /// <summary>
    /// MainActivity sets the statics of Bluetooth, NFC, DroidDevice, permissions and dialogs that other tests use, so
    /// these run alone, after the others.
