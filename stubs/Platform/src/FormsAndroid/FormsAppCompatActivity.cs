@@ -50,6 +50,7 @@ namespace Xamarin.Forms.Platform.Android
          {
             _started = true;
             _application.SendStart();
+            PageLifecycle.Follow(_application);
          }
       }
 
