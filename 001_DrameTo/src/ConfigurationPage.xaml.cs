@@ -35,10 +35,10 @@ namespace DrameTo
 			abWriteSettings.TextButton = AGResources.StringWriteSettings.ToUpper();
 			abWriteSettings.callback = () =>
 			{
-				// Write returns null when there is nothing to send; then no write is issued and
-				// the spinner stays hidden.
+				// Write returns null when a check fails; with nothing changed there is nothing to
+				// send either. Then no write is issued and the spinner stays hidden.
 				var toWrite = _lsConfiguration.Write(_individualSensorSettings);
-				if (toWrite != null)
+				if (toWrite != null && !toWrite.NeedUpdateEmpty())
 				{
 					// The stored password goes with every write, so a wrong one comes back through
 					// ErrorPasswordConfig rather than ResultWriteConfig.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -41,6 +42,8 @@ namespace DrameTo.Tests.Jobs
       {
          _ble = ble;
          while (UserDialogs.Answers.TryDequeue(out _)) { }
+         RecordingDialogs.Install();
+         Shown();
          var activity = new AppActivity();
          OnUi(() => { activity.PerformCreate(null); activity.PerformResume(); });
          Main = OnUi(() => (MainPageTkls)Application.Current.MainPage);
@@ -107,6 +110,68 @@ namespace DrameTo.Tests.Jobs
 
       /// <summary>Taps the named view of a page.</summary>
       public static void Tap(Element page, string name) => Tap(OnUi(() => page.FindByName<View>(name)));
+
+      /// <summary>Taps the first row of a list whose item matches.</summary>
+      public static void TapRow(ListView listView, Func<object, bool> which) => OnUi(() =>
+         listView.NotifyRowTapped(listView.ItemsSource.Cast<object>().ToList().FindIndex(item => which(item)), null));
+
+      /// <summary>The first element of type T in the page or view (e.g. an editor's entry) that matches.</summary>
+      public static T Find<T>(Element root, Func<T, bool> which = null) where T : Element =>
+         OnUi(() => Descendants(root).OfType<T>().First(element => which == null || which(element)));
+
+      static IEnumerable<Element> Descendants(Element element) =>
+         new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+
+      /// <summary>Taps an editor page's save item.</summary>
+      public static void Save(Page editor) => OnUi(() => ((IMenuItemController)editor.ToolbarItems[0]).Activate());
+
+      /// <summary>Waits for a dialog whose "title | message" contains text; the dialogs shown before it are dropped.</summary>
+      public static void WaitShown(string text) => WaitUntil(() =>
+      {
+         while (RecordingDialogs.Lines.TryDequeue(out var line))
+         {
+            if (line.Contains(text))
+               return true;
+         }
+         return false;
+      }, "a dialog with " + text);
+
+      /// <summary>Taps the named AnimatedButton of a page and waits for its press animation, after which it has run
+      /// its callback.</summary>
+      public static void Press(Element page, string name)
+      {
+         var button = OnUi(() => page.FindByName<View>(name));
+         Tap(button);
+         WaitUntil(() => button.Scale == 1 && !button.AnimationIsRunning("ScaleTo"), name + " pressed");
+         OnUi(() => { });
+      }
+
+      /// <summary>What each dialog shown since the last call or wait said ("title | message"), oldest first.</summary>
+      public static List<string> Shown()
+      {
+         var shown = new List<string>();
+         while (RecordingDialogs.Lines.TryDequeue(out var line))
+            shown.Add(line);
+         return shown;
+      }
+
+      /// <summary>Keeps the title and message of each dialog, then lets the stand-in show it.</summary>
+      sealed class RecordingDialogs : IUserDialogs
+      {
+         public static readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+         readonly IUserDialogs _shown = UserDialogs.Instance;
+
+         public static void Install()
+         {
+            if (!(UserDialogs.Instance is RecordingDialogs))
+               UserDialogs.Instance = new RecordingDialogs();
+         }
+
+         public void Alert(AlertConfig config) { Lines.Enqueue(config.Title + " | " + config.Message); _shown.Alert(config); }
+         public void Confirm(ConfirmConfig config) { Lines.Enqueue(config.Title + " | " + config.Message); _shown.Confirm(config); }
+         public void Prompt(PromptConfig config) { Lines.Enqueue(config.Title + " | "); _shown.Prompt(config); }
+         public void ActionSheet(ActionSheetConfig config) { Lines.Enqueue(config.Title + " | " + config.Message); _shown.ActionSheet(config); }
+      }
 
       public void Back() => OnUi(() =>
       {
