@@ -406,9 +406,7 @@ namespace DrameTo.ViewModels
                         {
                             _deviceAngleParam.NeedUpdateAdd(configurationCell.bUpdate);
                             delegateSetActiveStateOutput(nameCheck.Tag);
-                            // The cell shows the numeric tag rather than the item name, which
-                            // matches how the cell is first filled below.
-                            configurationCellActiveStateOutput = configurationSubPage.UpdateValueCell(configurationCell, nameCheck.Tag.ToString());
+                            configurationCellActiveStateOutput = configurationSubPage.UpdateValueCell(configurationCell, nameCheck.Name);
                         };
                         break;
                     case ConfigurationCellType.EditEntryItemOutRangeLevelUp:
@@ -520,7 +518,7 @@ namespace DrameTo.ViewModels
 
             // The cells are rebuilt on every opening so they show the current values of the
             // selected output, not those left over from the other output.
-            configurationCellActiveStateOutput = new ConfigurationCellItem(configurationCellActiveStateOutput, AGResourcesTkam.StringActiveStateOutput, delegateGetActiveStateOutput().ToString());
+            configurationCellActiveStateOutput = new ConfigurationCellItem(configurationCellActiveStateOutput, AGResourcesTkam.StringActiveStateOutput, TKLSStringConst.SearchByTag(TKLSStringConst.ArrayActiveStateOutput, delegateGetActiveStateOutput()));
 
             // This mode lists only the active-state cell. No thresholds or delays are editable for
             // it.
@@ -588,9 +586,7 @@ namespace DrameTo.ViewModels
             else if (outputMode == DeviceAngleOutputMode.Vibrotation)
             {
                 labelBottomUp = AGResourcesTkam.StringVibrationThresholdDesc;
-                // Here the begin-delay field is edited, but its hint uses the end-delay
-                // description.
-                labelBottomBegin = AGResourcesTkam.StringDelayEndDesc;
+                labelBottomBegin = AGResourcesTkam.StringDelayBeginDesc;
                 configurationCellOutRangeLevelUp = new ConfigurationCellItem(configurationCellOutRangeLevelUp, AGResourcesTkam.StringThreshold, delegateGetLevelUp().ToString());
                 configurationCellDipperDelayBegin = new ConfigurationCellItem(configurationCellDipperDelayBegin, AGResourcesTkam.StringDelay, delegateGetDelayBegin().ToString());
                 configurationCellItems.Add(configurationCellOutRangeLevelUp);

@@ -635,6 +635,7 @@ namespace DrameTo.ViewModels
 										 newId.Length > 0 ? newId : "-------");
 				#endregion
 				#region Интервал усреднения
+				configurationCellIntervalAveraging.NameCell = (deviceLlsParam.typeAveraging == 0) ? AGResources.StringAveragingInterval : AGResources.StringWeightFactorPr;
 				configurationCellIntervalAveraging = ConfigurationCellItem.UpdateValueCell
 								  (listConfigurationCellItem,
 								   configurationCellIntervalAveraging,

@@ -94,5 +94,43 @@ namespace DrameTo.Tests.Jobs
          Assert.Equal((7, 9600u, uint.Parse(reading), (ushort)2500),
             (tkls.Sensor.Addr, tkls.Sensor.BaudRate, tkls.Sensor.FullTank, tkls.Sensor.FreqFullTank));
       }
+
+      [Fact]
+      public void AmwlOutputSettingsAreEditedInTheirSubPageAndHeldBySensor()
+      {
+         using var app = new AppDriver(_ble);
+         using var amwl = new SensorSession(app, "AMWL-400089");
+         var config = OpenConfiguration<MenuSettingsAmwlPage>(app, amwl, ConfigurationCellType.EditCheckListItemOutput2Mode, "Vibration");
+
+         // output 2 watches the vibration: its on-delay with its hint, and its active state shown by name
+         var output2 = Open<ConfigurationSubPage>(app, config, ConfigurationCellType.SettingsOutput2Mode);
+         Assert.Equal("High", Row(output2, ConfigurationCellType.EditCheckListItemActiveStateOutput).ValueCell);
+         var delay = Open<EditEntryPage>(app, output2, ConfigurationCellType.EditEntryItemDelayBegin);
+         Assert.Equal(AGResourcesTkam.StringDelayBeginDesc, OnUi(() => Find<Label>(delay, label => label.IsVisible && !string.IsNullOrEmpty(label.Text)).Text));
+         Enter(delay, "7");
+         app.WaitPage<ConfigurationSubPage>();
+         var state = Open<EditCheckListPage>(app, output2, ConfigurationCellType.EditCheckListItemActiveStateOutput);
+         TapRow(Find<ListView>(state), item => ((NameCheck)item).Tag == 0);
+         Save(state);
+         app.WaitPage<ConfigurationSubPage>();
+         Assert.Equal(("7", "Low"), (Row(output2, ConfigurationCellType.EditEntryItemDelayBegin).ValueCell,
+            Row(output2, ConfigurationCellType.EditCheckListItemActiveStateOutput).ValueCell));
+
+         app.Back();
+         app.WaitPage<ConfigurationPage>();
+         Press(config, "abWriteSettings");
+         WaitShown(AGResources.StringSettingsHaveBeenSaved);
+         Assert.Equal(((ushort)7, false), (amwl.Sensor.DelayBegin[1], amwl.Sensor.ActiveState[1]));
+      }
+
+      [Fact]
+      public void LswlRowOfTheWeightedAveragingIsNamedWeightFactor()
+      {
+         using var app = new AppDriver(_ble);
+         using var lswl = new SensorSession(app, "LSWL-300452");
+         lswl.Sensor.TypeAveraging = 1;
+         var config = OpenConfiguration<MenuSettingsLswlPage>(app, lswl, ConfigurationCellType.CellWLlsIntervalAveraging, "15");
+         Assert.Equal(AGResources.StringWeightFactorPr, Row(config, ConfigurationCellType.CellWLlsIntervalAveraging).NameCell);
+      }
    }
 }
