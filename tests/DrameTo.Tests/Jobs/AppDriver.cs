@@ -155,11 +155,18 @@ namespace DrameTo.Tests.Jobs
          return shown;
       }
 
-      /// <summary>Keeps the title and message of each dialog, then lets the stand-in show it.</summary>
+      /// <summary>Keeps the title and message of each dialog the app shows (on the UI thread; tests of the dialogs
+      /// themselves show theirs from their own threads), then lets the stand-in show it.</summary>
       sealed class RecordingDialogs : IUserDialogs
       {
          public static readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
          readonly IUserDialogs _shown = UserDialogs.Instance;
+
+         static void Record(string title, string message)
+         {
+            if (Platform.Forms.UiThread.IsCurrent)
+               Lines.Enqueue(title + " | " + message);
+         }
 
          public static void Install()
          {
@@ -167,10 +174,10 @@ namespace DrameTo.Tests.Jobs
                UserDialogs.Instance = new RecordingDialogs();
          }
 
-         public void Alert(AlertConfig config) { Lines.Enqueue(config.Title + " | " + config.Message); _shown.Alert(config); }
-         public void Confirm(ConfirmConfig config) { Lines.Enqueue(config.Title + " | " + config.Message); _shown.Confirm(config); }
-         public void Prompt(PromptConfig config) { Lines.Enqueue(config.Title + " | "); _shown.Prompt(config); }
-         public void ActionSheet(ActionSheetConfig config) { Lines.Enqueue(config.Title + " | " + config.Message); _shown.ActionSheet(config); }
+         public void Alert(AlertConfig config) { Record(config.Title, config.Message); _shown.Alert(config); }
+         public void Confirm(ConfirmConfig config) { Record(config.Title, config.Message); _shown.Confirm(config); }
+         public void Prompt(PromptConfig config) { Record(config.Title, config.Text); _shown.Prompt(config); }
+         public void ActionSheet(ActionSheetConfig config) { Record(config.Title, config.Message); _shown.ActionSheet(config); }
       }
 
       public void Back() => OnUi(() =>
