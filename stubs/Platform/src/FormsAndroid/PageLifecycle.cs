@@ -1,7 +1,8 @@
 // Stand-in for the page renderers of Xamarin.Forms.Platform.Android (Android can't run here): on a device a page
 // appears when its view is attached to the window and disappears when it is detached. Here the pages on show are
-// the main page, a flyout's menu and detail, and the current page of each navigation or carousel page among them;
-// after each change of the page tree, the pages that came on show appear and those that left it disappear.
+// the main page, a flyout's menu and detail, and the current page of each navigation page among them (the pages of
+// a carousel are not followed); after each change of the page tree, the pages that came on show appear and those
+// that left it disappear.
 using System.Collections.Generic;
 using System.Linq;
 
