@@ -49,7 +49,8 @@ namespace DrameTo.Tests.Jobs
       {
          using var app = new AppDriver(_ble);
          using var tkls = new SensorSession(app, "TKLS-100234");
-         var config = OpenConfiguration<MenuSettingsPage>(app, tkls, ConfigurationCellType.SpinnerBaudRate, "19200");
+         byte addr = tkls.Sensor.Addr;
+         var config = OpenConfiguration<MenuSettingsPage>(app, tkls, ConfigurationCellType.SpinnerNetAddr, addr.ToString());
 
          // nothing changed: nothing is written and nothing reported saved
          Press(config, "abWriteSettings");
@@ -85,7 +86,7 @@ namespace DrameTo.Tests.Jobs
          app.WaitPage<ConfigurationPage>();
          Press(config, "abWriteSettings");
          WaitShown(AGResources.StringInvalidFullTankFrequency);
-         Assert.Equal(1, tkls.Sensor.Addr);
+         Assert.Equal(addr, tkls.Sensor.Addr);
 
          Enter(Open<EditEntryPage>(app, config, ConfigurationCellType.SpinnerFullTankFreq), "2500");
          app.WaitPage<ConfigurationPage>();
@@ -131,7 +132,7 @@ namespace DrameTo.Tests.Jobs
          using var app = new AppDriver(_ble);
          using var lswl = new SensorSession(app, "LSWL-300452");
          lswl.Sensor.TypeAveraging = 1;
-         var config = OpenConfiguration<MenuSettingsLswlPage>(app, lswl, ConfigurationCellType.CellWLlsIntervalAveraging, "15");
+         var config = OpenConfiguration<MenuSettingsLswlPage>(app, lswl, ConfigurationCellType.CellWLlsIntervalAveraging, lswl.Sensor.AveragingTime.ToString());
          Assert.Equal(AGResources.StringWeightFactorPr, Row(config, ConfigurationCellType.CellWLlsIntervalAveraging).NameCell);
       }
    }

@@ -26,6 +26,7 @@ namespace DrameTo.Tests.Jobs
       {
          using var app = new AppDriver(_ble);
          using var sensor = new SensorSession(app, name);
+         sensor.Sensor.Mode = (byte)StatusWirelessSensor.DstWork;
          Tap(sensor.OpenMenu<TMenu>(app), "bSetWorkMode");
          var page = app.WaitPage<OperationModeSetPage>();
          OnUi(() => Find<RadioButton>(page, radio => !radio.IsChecked).IsChecked = true);
