@@ -1,5 +1,6 @@
 // Stand-in for FormsAppCompatActivity and Platform of Xamarin.Forms.Platform.Android (Android can't run here):
-// the activity that runs a Forms application through its lifecycle, and the lookup of a control's renderer.
+// the activity that runs a Forms application through its lifecycle, the pages' appearing and disappearing that
+// Android's page renderers send, and the lookup of a control's renderer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,43 +51,8 @@ namespace Xamarin.Forms.Platform.Android
          {
             _started = true;
             _application.SendStart();
-            Show(_application.MainPage);
+            PageLifecycle.Follow(_application);
          }
-      }
-
-      /// <summary>
-      /// What the page renderers do on a device: the shown page appears (a flyout page's menu and detail with it);
-      /// on a navigation page a pushed page appears over the one under it, which disappears, and a pop the reverse.
-      /// </summary>
-      static void Show(Page page)
-      {
-         if (page is FlyoutPage flyout)
-         {
-            Show(flyout.Flyout);
-            Show(flyout.Detail);
-            return;
-         }
-         if (page is NavigationPage navigation)
-         {
-            navigation.Pushed += (s, e) =>
-            {
-               var stack = navigation.Navigation.NavigationStack;
-               if (stack.Count > 1)
-                  stack[stack.Count - 2].SendDisappearing();
-               e.Page.SendAppearing();
-            };
-            navigation.Popped += (s, e) =>
-            {
-               e.Page.SendDisappearing();
-               navigation.CurrentPage.SendAppearing();
-            };
-            navigation.PoppedToRoot += (s, e) =>
-            {
-               ((PoppedToRootEventArgs)e).PoppedPages.LastOrDefault()?.SendDisappearing();
-               navigation.CurrentPage.SendAppearing();
-            };
-         }
-         page?.SendAppearing();
       }
 
       protected override void OnPause()
