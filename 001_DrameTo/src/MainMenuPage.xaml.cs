@@ -268,15 +268,14 @@ namespace DrameTo
         {
             if (e.IsSuccess)
             {
-                // After a mode write the password that was used is saved as the new one; after a
-                // password write SuccessConfigureNfc is raised only when the target state is
+                // The password the sensor keeps is saved: after a mode write the one that was used, after a
+                // password write the new one. SuccessConfigureNfc is raised only when the target state is
                 // configuration mode.
+                // сохраняем новый пароль
+                _individualSettingsNfc.password = e.NfcDeviceParam.NewPassStr;
+                SettingsClass.SaveIndividualSensorSettings(_serialNameNfc, _individualSettingsNfc);
                 if (e.TypeCommnad == NfcTkwIlteration.ЗАПИСЬ)
                 {
-                    // сохраняем новый пароль
-                    _individualSettingsNfc.password = e.NfcDeviceParam.NewPassStr;
-                    SettingsClass.SaveIndividualSensorSettings(_serialNameNfc, _individualSettingsNfc);
-
                     // Subscribers are told only about sensors that ended up in configuration mode,
                     // never about operation or storage.
                     if (e.NfcDeviceParam.StateAirSensor == CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ)

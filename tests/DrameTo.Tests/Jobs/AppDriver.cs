@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Acr.UserDialogs;
 using Android.OS;
@@ -11,6 +12,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using XamarinLibrary.Droid.Dependency;
+using XamarinLibraryNfc.CoreTkwl;
+using XamarinLibraryNfc.Droid.Dependency;
 using XamarinLibraryTkls;
 
 namespace DrameTo.Tests.Jobs
@@ -31,6 +34,8 @@ namespace DrameTo.Tests.Jobs
             base.OnCreate(savedInstanceState);
             DroidManagerScreenBright.InitDependency("DrameTo test");
             DroidManagerVersion.InitDependency(this);
+            DroidCallingExternalApp.InitDependency(this);
+            DroidTklsNfc.InitDependency(this, null);
             LoadApplication(new DrameTo.App());
          }
       }
@@ -41,16 +46,29 @@ namespace DrameTo.Tests.Jobs
       {
          _ble = ble;
          while (UserDialogs.Answers.TryDequeue(out _)) { }
-         var activity = new AppActivity();
+         OnUi(() =>
+         {
+            // The menus of the apps started before are gone with them; the NFC service, which outlives them, stops
+            // telling them what it reads.
+            var events = NfcTkwlService.GetManagerEvent();
+            foreach (var field in typeof(ManagerNfcEvent).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+               foreach (var handler in (field.GetValue(events) as Delegate)?.GetInvocationList().Where(h => h.Target is MainMenuPage) ?? new Delegate[0])
+                  typeof(ManagerNfcEvent).GetEvent(field.Name).RemoveEventHandler(events, handler);
+         });
+         var activity = Activity = new AppActivity();
          OnUi(() => { activity.PerformCreate(null); activity.PerformResume(); });
          Main = OnUi(() => (MainPageTkls)Application.Current.MainPage);
       }
 
       public MainPageTkls Main { get; }
 
+      /// <summary>The activity: the intents the app started (StartedActivities).</summary>
+      public Android.App.Activity Activity { get; }
+
       /// <summary>The app's list took over BluetoothService: the other tests get the fixture's list back.</summary>
       public void Dispose()
       {
+         OnUi(() => DroidTklsNfc.Destroy());
          OnUi(() => BluetoothService.DisconnectAllDevices());
          OnUi(() => BluetoothService.Init(_ble.Devices, (state, isEmpty) => { }, new Dictionary<string, IndividualSensorSettings>(), error => { }));
       }
@@ -115,5 +133,15 @@ namespace DrameTo.Tests.Jobs
          else
             Main.Detail.Navigation.PopAsync();
       });
+
+      /// <summary>Opens the side menu and taps its named row.</summary>
+      public void TapMenu(string name)
+      {
+         OnUi(() => Main.IsPresented = true);
+         TapCell(OnUi(() => Main.Flyout.FindByName<Cell>(name)));
+      }
+
+      /// <summary>Taps a row of a table view (the side menu's, the About page's) as its renderer does.</summary>
+      public static void TapCell(Cell cell) => OnUi(() => ((ITableViewController)cell.Parent).Model.RowSelected(cell));
    }
 }
