@@ -35,6 +35,7 @@ namespace DrameTo.Tests.Jobs
             DroidManagerScreenBright.InitDependency("DrameTo test");
             DroidManagerVersion.InitDependency(this);
             DroidCallingExternalApp.InitDependency(this);
+            DroidManagerToast.InitDependency(this);
             DroidTklsNfc.InitDependency(this, null);
             LoadApplication(new DrameTo.App());
          }

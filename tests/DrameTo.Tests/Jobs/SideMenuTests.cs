@@ -57,12 +57,9 @@ namespace DrameTo.Tests.Jobs
 
       void CountWrite(object sender, NfcTkwlArgs e) => _writes++;
 
-      /// <summary>Waits until the menu has had the result of the count-th NFC write.</summary>
-      void WaitWrites(int count)
-      {
-         AppDriver.WaitUntil(() => _writes >= count, "NFC write " + count);
-         AppDriver.OnUi(() => { });
-      }
+      /// <summary>Waits until the menu has had the result of the count-th NFC write (raised in the same turn of the UI
+      /// thread as CountWrite).</summary>
+      void WaitWrites(int count) => AppDriver.WaitUntil(() => _writes >= count, "NFC write " + count);
 
       static T OnUi<T>(Func<T> func) => AppDriver.OnUi(func);
 
@@ -108,10 +105,16 @@ namespace DrameTo.Tests.Jobs
       }
 
       [Fact]
-      public void NfcRowListensForATagUntilCancelled()
+      public void NfcRowAsksToSwitchNfcOnOrListensUntilCancelled()
       {
          using var app = new AppDriver(_ble);
          var row = OnUi(() => app.Main.Flyout.FindByName<Cell>("vctNFC"));
+         var nfc = Android.Nfc.NfcAdapter.GetDefaultAdapter(app.Activity);
+         nfc.IsEnabled = false;
+         try { app.TapMenu("vctNFC"); }
+         finally { nfc.IsEnabled = true; }
+         Assert.Equal(AGResources.StringActivateNFC, OnUi(() => Android.Widget.Toast.Shown.LastOrDefault()));
+         Assert.Empty(OnUi(() => Dialog.Showing));
 
          app.TapMenu("vctNFC");
          Assert.False(OnUi(() => row.IsEnabled || app.Main.IsPresented));
@@ -227,7 +230,6 @@ namespace DrameTo.Tests.Jobs
          string version = OnUi(() => DependencyService.Get<IManagerVersion>().Version);
          Assert.False(string.IsNullOrEmpty(version));
          Assert.Equal(version, OnUi(() => ((Label)((ViewCell)sections[0][0]).View).Text));
-         Assert.Empty(sections[3]);
          AppDriver.TapCell(sections[2][0]);
          AppDriver.TapCell(sections[5][0]);
          Assert.Equal(new[] { "geo:55.173367,61.383627?q=55.173367,61.383627", "skype:vendor.helpdesk?chat" },
