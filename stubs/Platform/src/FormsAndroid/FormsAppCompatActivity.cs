@@ -50,7 +50,43 @@ namespace Xamarin.Forms.Platform.Android
          {
             _started = true;
             _application.SendStart();
+            Show(_application.MainPage);
          }
+      }
+
+      /// <summary>
+      /// What the page renderers do on a device: the shown page appears (a flyout page's menu and detail with it);
+      /// on a navigation page a pushed page appears over the one under it, which disappears, and a pop the reverse.
+      /// </summary>
+      static void Show(Page page)
+      {
+         if (page is FlyoutPage flyout)
+         {
+            Show(flyout.Flyout);
+            Show(flyout.Detail);
+            return;
+         }
+         if (page is NavigationPage navigation)
+         {
+            navigation.Pushed += (s, e) =>
+            {
+               var stack = navigation.Navigation.NavigationStack;
+               if (stack.Count > 1)
+                  stack[stack.Count - 2].SendDisappearing();
+               e.Page.SendAppearing();
+            };
+            navigation.Popped += (s, e) =>
+            {
+               e.Page.SendDisappearing();
+               navigation.CurrentPage.SendAppearing();
+            };
+            navigation.PoppedToRoot += (s, e) =>
+            {
+               ((PoppedToRootEventArgs)e).PoppedPages.LastOrDefault()?.SendDisappearing();
+               navigation.CurrentPage.SendAppearing();
+            };
+         }
+         page?.SendAppearing();
       }
 
       protected override void OnPause()
