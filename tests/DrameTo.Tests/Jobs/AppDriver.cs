@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Acr.UserDialogs;
@@ -36,6 +37,7 @@ namespace DrameTo.Tests.Jobs
       }
 
       readonly BleFixture _ble;
+      readonly ShownDialogs _shown = ShownDialogs.Install();
 
       public AppDriver(BleFixture ble)
       {
@@ -107,6 +109,67 @@ namespace DrameTo.Tests.Jobs
 
       /// <summary>Taps the named view of a page.</summary>
       public static void Tap(Element page, string name) => Tap(OnUi(() => page.FindByName<View>(name)));
+
+      /// <summary>Taps the row of a list at index.</summary>
+      public static void TapRow(ListView listView, int index) => OnUi(() =>
+         listView.NotifyRowTapped(index, ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index]));
+
+      /// <summary>The views of type T under root (pages built in code name none), in the order they were added.</summary>
+      public static List<T> FindAll<T>(Element root) where T : Element => OnUi(() =>
+      {
+         var found = new List<T>();
+         void Walk(Element element)
+         {
+            if (element is T t)
+               found.Add(t);
+            foreach (Element child in ((IElementController)element).LogicalChildren)
+               Walk(child);
+         }
+         Walk(root);
+         return found;
+      });
+
+      /// <summary>Waits for the next dialog shown (since the driver started or the last wait) whose line contains
+      /// text, and returns that line: "[kind] title | message | [buttons]".</summary>
+      public string WaitDialog(string text)
+      {
+         string line = null;
+         WaitUntil(() => (line = _shown.Next(text)) != null, "a dialog with " + text);
+         return line;
+      }
+
+      /// <summary>The Acr.UserDialogs stand-in's lines, still written to the console, kept for WaitDialog.</summary>
+      sealed class ShownDialogs : StringWriter
+      {
+         readonly List<string> _lines = new List<string>();
+         int _read;
+
+         public static ShownDialogs Install()
+         {
+            var shown = new ShownDialogs();
+            UserDialogs.Output = shown;
+            return shown;
+         }
+
+         public override void WriteLine(string value)
+         {
+            Console.WriteLine(value); File.AppendAllText("/tmp/jd-dialogs.log", value + "\n"); // DEBUG
+            lock (_lines)
+               _lines.Add(value);
+         }
+
+         public string Next(string text)
+         {
+            lock (_lines)
+            {
+               int index = _lines.FindIndex(_read, l => l.Contains(text));
+               if (index < 0)
+                  return null;
+               _read = index + 1;
+               return _lines[index];
+            }
+         }
+      }
 
       public void Back() => OnUi(() =>
       {

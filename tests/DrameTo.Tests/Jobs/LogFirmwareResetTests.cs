@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Acr.UserDialogs;
+using DrameTo.Classes;
+using DrameTo.PopupPages;
+using DrameTo.Tests.Ble;
+using Plugin.BLE.Simulation;
+using Xamarin.Forms;
+using Xunit;
+using XamarinLibrary;
+using XamarinLibraryTkls;
+
+namespace DrameTo.Tests.Jobs
+{
+   /// <summary>
+   /// Jobs 8-10 of the app against the simulated sensors: the event log, the firmware update and the password
+   /// reset, reached from the sensor list as a user reaches them. Each test leaves its sensor as it found it.
+   /// </summary>
+   [Collection("Ble")]
+   public class LogFirmwareResetTests
+   {
+      const string Password = "secret12";
+
+      readonly BleFixture _ble;
+
+      public LogFirmwareResetTests(BleFixture ble) => _ble = ble;
+
+      static SimulatedSensor Sensor(string name) => SimulatedSensors.All.Single(s => s.Name == name);
+
+      /// <summary>Runs test with the sensor (and the app's stored password for it) on a password of its own,
+      /// then puts back the sensor's password and the stored one.</summary>
+      static void WithPassword(string name, Action<SimulatedSensor> test)
+      {
+         SimulatedSensor sensor = Sensor(name);
+         string password = sensor.Password;
+         IndividualSensorSettings settings = SettingsClass.GetIndividualSensorSettings(name);
+         string stored = settings.password;
+         sensor.Password = Password;
+         settings.password = Password;
+         SettingsClass.SaveIndividualSensorSettings(name, settings);
+         try
+         {
+            test(sensor);
+         }
+         finally
+         {
+            sensor.Password = password;
+            settings = SettingsClass.GetIndividualSensorSettings(name);
+            settings.password = stored;
+            SettingsClass.SaveIndividualSensorSettings(name, settings);
+         }
+      }
+
+      /// <summary>The sensor's page once it is connected and shows the information list read from the sensor.</summary>
+      static ItemBleDevicesPage OpenSensor(AppDriver app, string name)
+      {
+         app.TapSensor(name);
+         var page = app.WaitPage<ItemBleDevicesPage>();
+         AppDriver.WaitUntil(() => ((IEnumerable<object>)page.FindByName<ListView>("listView").ItemsSource).Any(), name + "'s information");
+         return page;
+      }
+
+      /// <summary>SETTINGS of the sensor's page, then the named button of the family's menu.</summary>
+      static void OpenMenuItem<TMenu>(AppDriver app, string name, string button) where TMenu : Page
+      {
+         AppDriver.Tap(OpenSensor(app, name), "buttonConfig");
+         AppDriver.Tap(app.WaitPage<TMenu>(), button);
+      }
+
+      [Fact]
+      public void EventLogIsReadShownInDetailAndCleared()
+      {
+         SimulatedSensor tkls = Sensor("TKLS-100234");
+         var log = tkls.Log.ToList();
+         using var app = new AppDriver(_ble);
+         WithPassword(tkls.Name, sensor =>
+         {
+            try
+            {
+               OpenMenuItem<MenuSettingsPage>(app, sensor.Name, "bEventLog");
+               var page = app.WaitPage<EventLogPage>();
+               AppDriver.Tap(page, "buttonReadLog");
+               app.WaitDialog("Logs read successfully");
+               Assert.Equal(new[] { "Removing logs", "Updating firmware", "Changing settings", "Changing calibration table" },
+                  AppDriver.OnUi(() => page.logList.Take(4).Select(i => i.strCommand).ToArray()));
+               Assert.Equal(log.Count, AppDriver.OnUi(() => page.logList.Count));
+
+               AppDriver.TapRow(page.FindByName<ListView>("listView"), 2);
+               var detail = app.WaitPage<DetailLogInfoPage>();
+               Assert.Equal(new[] { "Changing address to 1", "Changing baud rate to 19200" },
+                  AppDriver.OnUi(() => detail.listLogsDeviceItemParams.Select(p => p.strDescription).ToArray()));
+               var buttons = AppDriver.FindAll<AnimatedButton>(detail);
+               AppDriver.Tap(buttons[0]);
+               AppDriver.WaitUntil(() => detail.listLogsDeviceItemParams.Any(p => p.strDescription == "Updating firmware to release version TKLS-01.58"), "the entry before");
+               AppDriver.Tap(buttons[1]);
+               app.WaitPage<EventLogPage>();
+
+               AppDriver.Answer(DialogAnswer.Ok());
+               AppDriver.Tap(page, "buttonClearLog");
+               app.WaitDialog("Logs removed successfully");
+               Assert.Empty(AppDriver.OnUi(() => page.logList));
+               Assert.Equal(242, Assert.Single(sensor.Log).Command);
+            }
+            finally
+            {
+               tkls.Log = log;
+            }
+         });
+      }
+
+      /// <summary>LSWL's beta (offered whether it runs 03.07 or the release FlashSensorTests installs), then its
+      /// firmware and log put back.</summary>
+      [Fact]
+      public void BetaFirmwareIsDownloadedFlashedAndReportedBySensor()
+      {
+         SimulatedSensor lswl = Sensor("LSWL-300452");
+         var (firmware, log) = (lswl.Firmware, lswl.Log.ToList());
+         using var app = new AppDriver(_ble);
+         WithPassword(lswl.Name, sensor =>
+         {
+            try
+            {
+               OpenMenuItem<MenuSettingsLswlPage>(app, sensor.Name, "bUpdateFw");
+               var page = app.WaitPage<UpdateFwPage>();
+               AppDriver.WaitUntil(() => page.FindByName<View>("gListFw").IsVisible, "the firmware offered");
+               Assert.Equal("LSWL-03.09", AppDriver.OnUi(() => page.FindByName<Label>("lVersionBetaFw").Text));
+
+               AppDriver.Answer(DialogAnswer.Ok());
+               AppDriver.Tap(page, "bUpdateBeta");
+               app.WaitDialog("Firmware installed successfully");
+               Assert.Equal("LSWL-03.09", sensor.Firmware);
+            }
+            finally
+            {
+               (lswl.Firmware, lswl.Log) = (firmware, log);
+            }
+         });
+      }
+   }
+}
