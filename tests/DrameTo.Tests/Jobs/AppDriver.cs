@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Acr.UserDialogs;
@@ -129,46 +128,57 @@ namespace DrameTo.Tests.Jobs
          return found;
       });
 
-      /// <summary>Waits for the next dialog shown (since the driver started or the last wait) whose line contains
-      /// text, and returns that line: "[kind] title | message | [buttons]".</summary>
+      /// <summary>Waits for the next dialog shown (since the driver started or the last wait) whose title or
+      /// message contains text, and returns it as "title | message".</summary>
       public string WaitDialog(string text)
       {
-         string line = null;
-         WaitUntil(() => (line = _shown.Next(text)) != null, "a dialog with " + text);
-         return line;
+         string shown = null;
+         WaitUntil(() => (shown = _shown.Next(text)) != null, "a dialog with " + text);
+         return shown;
       }
 
-      /// <summary>The Acr.UserDialogs stand-in's lines, still written to the console, kept for WaitDialog.</summary>
-      sealed class ShownDialogs : StringWriter
+      /// <summary>Keeps the title and message of each dialog the app shows, then shows it through the stand-in.</summary>
+      sealed class ShownDialogs : IUserDialogs
       {
-         readonly List<string> _lines = new List<string>();
+         static readonly List<string> Lines = new List<string>();
+         static IUserDialogs _inner;
          int _read;
 
          public static ShownDialogs Install()
          {
-            var shown = new ShownDialogs();
-            UserDialogs.Output = shown;
-            return shown;
-         }
-
-         public override void WriteLine(string value)
-         {
-            Console.WriteLine(value); File.AppendAllText("/tmp/jd-dialogs.log", value + "\n"); // DEBUG
-            lock (_lines)
-               _lines.Add(value);
+            lock (Lines)
+            {
+               if (!(UserDialogs.Instance is ShownDialogs))
+               {
+                  _inner = UserDialogs.Instance;
+                  UserDialogs.Instance = new ShownDialogs();
+               }
+               return new ShownDialogs { _read = Lines.Count };
+            }
          }
 
          public string Next(string text)
          {
-            lock (_lines)
+            lock (Lines)
             {
-               int index = _lines.FindIndex(_read, l => l.Contains(text));
+               int index = Lines.FindIndex(_read, l => l.Contains(text));
                if (index < 0)
                   return null;
                _read = index + 1;
-               return _lines[index];
+               return Lines[index];
             }
          }
+
+         static void Add(string title, string message)
+         {
+            lock (Lines)
+               Lines.Add(title + " | " + message); System.IO.File.AppendAllText("/tmp/jd-dialogs.log", title + " | " + message + "\n"); // DEBUG
+         }
+
+         public void Alert(AlertConfig config) { Add(config.Title, config.Message); _inner.Alert(config); }
+         public void Confirm(ConfirmConfig config) { Add(config.Title, config.Message); _inner.Confirm(config); }
+         public void Prompt(PromptConfig config) { Add(config.Title, config.Text); _inner.Prompt(config); }
+         public void ActionSheet(ActionSheetConfig config) { Add(config.Title, config.Message); _inner.ActionSheet(config); }
       }
 
       public void Back() => OnUi(() =>

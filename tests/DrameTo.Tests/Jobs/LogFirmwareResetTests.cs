@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xunit;
 using XamarinLibrary;
 using XamarinLibraryTkls;
+using XamarinLibraryTklsPages;
 
 namespace DrameTo.Tests.Jobs
 {
@@ -52,12 +53,13 @@ namespace DrameTo.Tests.Jobs
          }
       }
 
-      /// <summary>The sensor's page once it is connected and shows the information list read from the sensor.</summary>
+      /// <summary>The sensor's page once it is connected and shows the firmware version read from the sensor.</summary>
       static ItemBleDevicesPage OpenSensor(AppDriver app, string name)
       {
          app.TapSensor(name);
          var page = app.WaitPage<ItemBleDevicesPage>();
-         AppDriver.WaitUntil(() => ((IEnumerable<object>)page.FindByName<ListView>("listView").ItemsSource).Any(), name + "'s information");
+         AppDriver.WaitUntil(() => ((IEnumerable<ConfigurationCellItem>)page.FindByName<ListView>("listView").ItemsSource)
+            .Any(row => row.ValueCell == Sensor(name).Firmware), name + "'s firmware version");
          return page;
       }
 
@@ -135,6 +137,37 @@ namespace DrameTo.Tests.Jobs
             {
                (lswl.Firmware, lswl.Log) = (firmware, log);
             }
+         });
+      }
+
+      /// <summary>The hash, a code the sensor refuses and the one support sends, typed into the reset view.</summary>
+      static void ResetWithView(AppDriver app, MyElements.ResetPassworView view, SimulatedSensor sensor)
+      {
+         AppDriver.Tap(view, "bGetHash");
+         AppDriver.WaitUntil(() => view.FindByName<Entry>("entryHash").Text?.Length == 32, "the hash");
+         Assert.Matches("^[0-9A-F]{32}$", AppDriver.OnUi(() => view.FindByName<Entry>("entryHash").Text));
+
+         AppDriver.OnUi(() => view.FindByName<Entry>("entryResetText").Text = new string('0', 32));
+         AppDriver.Tap(view, "bResetPassword");
+         app.WaitDialog("Error: lcVerifyErr");
+         Assert.Equal(Password, sensor.Password);
+
+         AppDriver.OnUi(() => view.FindByName<Entry>("entryResetText").Text = sensor.ResetCode);
+         AppDriver.Tap(view, "bResetPassword");
+         app.WaitDialog("Password successfully reset");
+         Assert.Equal(("testtest", "testtest"), (sensor.Password, SettingsClass.GetIndividualSensorSettings(sensor.Name).password));
+      }
+
+      [Fact]
+      public void PasswordIsResetOverBluetoothWithTheCodeOfSupport()
+      {
+         using var app = new AppDriver(_ble);
+         WithPassword("TKLS-100234", sensor =>
+         {
+            AppDriver.Tap(OpenSensor(app, sensor.Name), "buttonResetPassword");
+            var page = app.WaitPage<ResetPassworSettingsPage>();
+            ResetWithView(app, page.FindByName<MyElements.ResetPassworView>("resetPassworView"), sensor);
+            app.WaitPage<ItemBleDevicesPage>();
          });
       }
    }
