@@ -130,7 +130,7 @@ namespace DrameTo.MyElements
                     }
                     else
                     {
-                        ManagerUserDialogs.UserDialogsInstanceAlert("No tare table");
+                        ManagerUserDialogs.UserDialogsInstanceAlert(Resource.AGResources.StringNotSupported);
                     }
                 }
                 else

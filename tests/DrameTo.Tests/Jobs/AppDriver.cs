@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Acr.UserDialogs;
 using Android.OS;
@@ -11,6 +12,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using XamarinLibrary.Droid.Dependency;
+using XamarinLibraryNfc.CoreTkwl;
 using XamarinLibraryTkls;
 
 namespace DrameTo.Tests.Jobs
@@ -52,8 +54,21 @@ namespace DrameTo.Tests.Jobs
       /// <summary>The app's list took over BluetoothService: the other tests get the fixture's list back.</summary>
       public void Dispose()
       {
+         OnUi(() => StopHearing(NfcTkwlService.GetManagerEvent(), Main.Flyout));
          OnUi(() => BluetoothService.DisconnectAllDevices());
          OnUi(() => BluetoothService.Init(_ble.Devices, (state, isEmpty) => { }, new Dictionary<string, IndividualSensorSettings>(), error => { }));
+      }
+
+      /// <summary>The app's side menu stops hearing the NFC service, which the apps the tests start share (it is
+      /// static), as it would when the app's process ends.</summary>
+      static void StopHearing(object events, object listener)
+      {
+         foreach (FieldInfo field in events.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+            .Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+         {
+            var handlers = ((Delegate)field.GetValue(events))?.GetInvocationList().Where(d => d.Target != listener).ToArray();
+            field.SetValue(events, handlers == null ? null : Delegate.Combine(handlers));
+         }
       }
 
       public static T OnUi<T>(Func<T> func) => BleFixture.OnUi(func);
@@ -108,6 +123,15 @@ namespace DrameTo.Tests.Jobs
 
       /// <summary>Taps the named view of a page.</summary>
       public static void Tap(Element page, string name) => Tap(OnUi(() => page.FindByName<View>(name)));
+
+      /// <summary>Taps a cell of a table (a side menu row), as the table's renderer does.</summary>
+      public static void Tap(Cell cell) => OnUi(() =>
+      {
+         Element table = cell;
+         while (!(table is TableView))
+            table = table.Parent;
+         ((ITableViewController)table).Model.RowSelected(cell);
+      });
 
       /// <summary>Taps the row of a list at index.</summary>
       public static void TapRow(ListView listView, int index) => OnUi(() =>
@@ -172,7 +196,7 @@ namespace DrameTo.Tests.Jobs
          static void Add(string title, string message)
          {
             lock (Lines)
-               Lines.Add(title + " | " + message); System.IO.File.AppendAllText("/tmp/jd-dialogs.log", title + " | " + message + "\n"); // DEBUG
+               Lines.Add(title + " | " + message);
          }
 
          public void Alert(AlertConfig config) { Add(config.Title, config.Message); _inner.Alert(config); }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Acr.UserDialogs;
+using Android.Nfc.Simulation;
 using DrameTo.Classes;
 using DrameTo.PopupPages;
 using DrameTo.Tests.Ble;
@@ -9,6 +10,7 @@ using Plugin.BLE.Simulation;
 using Xamarin.Forms;
 using Xunit;
 using XamarinLibrary;
+using XamarinLibraryNfc.Droid.Dependency;
 using XamarinLibraryTkls;
 using XamarinLibraryTklsPages;
 
@@ -29,16 +31,16 @@ namespace DrameTo.Tests.Jobs
 
       static SimulatedSensor Sensor(string name) => SimulatedSensors.All.Single(s => s.Name == name);
 
-      /// <summary>Runs test with the sensor (and the app's stored password for it) on a password of its own,
-      /// then puts back the sensor's password and the stored one.</summary>
-      static void WithPassword(string name, Action<SimulatedSensor> test)
+      /// <summary>Runs test with the sensor on a password of its own and the app storing stored for it (by default
+      /// the same), then puts back the sensor's password and the stored one.</summary>
+      static void WithPassword(string name, Action<SimulatedSensor> test, string stored = Password)
       {
          SimulatedSensor sensor = Sensor(name);
          string password = sensor.Password;
          IndividualSensorSettings settings = SettingsClass.GetIndividualSensorSettings(name);
-         string stored = settings.password;
+         string storedBefore = settings.password;
          sensor.Password = Password;
-         settings.password = Password;
+         settings.password = stored;
          SettingsClass.SaveIndividualSensorSettings(name, settings);
          try
          {
@@ -48,7 +50,7 @@ namespace DrameTo.Tests.Jobs
          {
             sensor.Password = password;
             settings = SettingsClass.GetIndividualSensorSettings(name);
-            settings.password = stored;
+            settings.password = storedBefore;
             SettingsClass.SaveIndividualSensorSettings(name, settings);
          }
       }
@@ -149,7 +151,7 @@ namespace DrameTo.Tests.Jobs
 
          AppDriver.OnUi(() => view.FindByName<Entry>("entryResetText").Text = new string('0', 32));
          AppDriver.Tap(view, "bResetPassword");
-         app.WaitDialog("Error: lcVerifyErr");
+         app.WaitDialog("lcVerifyErr");
          Assert.Equal(Password, sensor.Password);
 
          AppDriver.OnUi(() => view.FindByName<Entry>("entryResetText").Text = sensor.ResetCode);
@@ -165,10 +167,58 @@ namespace DrameTo.Tests.Jobs
          WithPassword("TKLS-100234", sensor =>
          {
             AppDriver.Tap(OpenSensor(app, sensor.Name), "buttonResetPassword");
-            var page = app.WaitPage<ResetPassworSettingsPage>();
-            ResetWithView(app, page.FindByName<MyElements.ResetPassworView>("resetPassworView"), sensor);
+            var view = app.WaitPage<ResetPassworSettingsPage>().FindByName<MyElements.ResetPassworView>("resetPassworView");
+            ResetWithView(app, view, sensor);
             app.WaitPage<ItemBleDevicesPage>();
          });
+      }
+
+      /// <summary>Sending the hash on a phone with no mail client: the alert said "No tare table" (INDEX §6, 13).</summary>
+      [Fact]
+      public void HashCantBeMailedWithoutAMailClient()
+      {
+         using var app = new AppDriver(_ble);
+         AppDriver.Tap(OpenSensor(app, "TKLS-100234"), "buttonResetPassword");
+         var view = app.WaitPage<ResetPassworSettingsPage>().FindByName<MyElements.ResetPassworView>("resetPassworView");
+         AppDriver.Tap(view, "bGetHash");
+         AppDriver.WaitUntil(() => view.FindByName<Entry>("entryHash").Text?.Length == 32, "the hash");
+         Environment.SetEnvironmentVariable("DRAMETO_MAIL_CLIENT", "none");
+         try
+         {
+            AppDriver.Tap(view, "bSendHashToEmail");
+            app.WaitDialog("Not supported");
+         }
+         finally
+         {
+            Environment.SetEnvironmentVariable("DRAMETO_MAIL_CLIENT", null);
+         }
+      }
+
+      /// <summary>The tag presented to the listening side menu; the stored password is refused, "Lost your password?"
+      /// opens the NFC reset page.</summary>
+      [Fact]
+      public void PasswordIsResetThroughTheNfcPage()
+      {
+         DroidTklsNfc.InitDependency(new Android.App.Activity(), null); // as 002's MainActivity does
+         using var app = new AppDriver(_ble);
+         WithPassword("LSWL-300452", sensor =>
+         {
+            try
+            {
+               AppDriver.Tap(AppDriver.OnUi(() => app.Main.Flyout.FindByName<Cell>("vctNFC")));
+               AppDriver.WaitUntil(() => !app.Main.Flyout.FindByName<Cell>("vctNFC").IsEnabled, "listening");
+               AppDriver.Answer(DialogAnswer.Option(1), DialogAnswer.Neutral());
+               Assert.True(NfcField.Present(sensor.Name));
+               var popup = app.WaitPage<ResetPassworNfcPage>();
+               ResetWithView(app, AppDriver.FindAll<MyElements.ResetPassworView>(popup).Single(), sensor);
+               AppDriver.WaitUntil(() => !(app.Current is ResetPassworNfcPage), "the NFC page closed");
+            }
+            finally
+            {
+               NfcField.Remove();
+               AppDriver.OnUi(() => DroidTklsNfc.Destroy());
+            }
+         }, stored: "testtest");
       }
    }
 }

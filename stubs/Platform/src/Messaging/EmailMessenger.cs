@@ -1,6 +1,7 @@
 // Stand-in for Plugin.Messaging (Xam.Plugins.Messaging, not served here; no mail client): a sent e-mail is
 // written as one text file (headers, body, then each attachment's text) into the folder named by the
 // environment variable DRAMETO_MAIL_DIR, else the folder "mail" under Platform.AppDataPath.Root.
+// DRAMETO_MAIL_CLIENT=none gives a phone without a mail client.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,7 +92,7 @@ namespace Plugin.Messaging
          }
       }
 
-      public bool CanSendEmail => true;
+      public bool CanSendEmail => Environment.GetEnvironmentVariable("DRAMETO_MAIL_CLIENT") != "none";
 
       public void SendEmail(IEmailMessage email)
       {
