@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Acr.UserDialogs;
 using Android.Nfc.Simulation;
@@ -173,15 +174,27 @@ namespace DrameTo.Tests.Jobs
          });
       }
 
-      /// <summary>Sending the hash on a phone with no mail client: the alert said "No tare table" (INDEX §6, 13).</summary>
+      /// <summary>The hash mailed to support; on a phone with no mail client the alert said "No tare table"
+      /// (INDEX §6, 13).</summary>
       [Fact]
-      public void HashCantBeMailedWithoutAMailClient()
+      public void HashIsMailedToSupportOrNotSupportedWithoutAMailClient()
       {
+         DateTime start = DateTime.UtcNow.AddSeconds(-1);
          using var app = new AppDriver(_ble);
          AppDriver.Tap(OpenSensor(app, "TKLS-100234"), "buttonResetPassword");
          var view = app.WaitPage<ResetPassworSettingsPage>().FindByName<MyElements.ResetPassworView>("resetPassworView");
          AppDriver.Tap(view, "bGetHash");
          AppDriver.WaitUntil(() => view.FindByName<Entry>("entryHash").Text?.Length == 32, "the hash");
+         string hash = AppDriver.OnUi(() => view.FindByName<Entry>("entryHash").Text);
+
+         AppDriver.Tap(view, "bSendHashToEmail");
+         string folder = Environment.GetEnvironmentVariable("DRAMETO_MAIL_DIR");
+         folder = string.IsNullOrEmpty(folder) ? Path.Combine(Platform.AppDataPath.Root, "mail") : folder;
+         string mail = null;
+         AppDriver.WaitUntil(() => Directory.Exists(folder) && (mail = Directory.GetFiles(folder).Where(f => File.GetLastWriteTimeUtc(f) >= start)
+            .Select(File.ReadAllText).FirstOrDefault(text => text.Contains(hash))) != null, "the hash mailed");
+         Assert.StartsWith("To: support@service.example" + Environment.NewLine + "Subject: Reset password", mail);
+
          Environment.SetEnvironmentVariable("DRAMETO_MAIL_CLIENT", "none");
          try
          {
