@@ -134,9 +134,16 @@ namespace DrameTo.Tests.Jobs
       public static void TapRow(ListView listView, Func<object, bool> which) => OnUi(() =>
          listView.NotifyRowTapped(listView.ItemsSource.Cast<object>().ToList().FindIndex(item => which(item)), null));
 
+      /// <summary>Taps the row of a list at index.</summary>
+      public static void TapRow(ListView listView, int index) => OnUi(() =>
+         listView.NotifyRowTapped(index, ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index]));
+
       /// <summary>The first element of type T in the page or view (e.g. an editor's entry) that matches.</summary>
       public static T Find<T>(Element root, Func<T, bool> which = null) where T : Element =>
          OnUi(() => Descendants(root).OfType<T>().First(element => which == null || which(element)));
+
+      /// <summary>The elements of type T under root (pages built in code name none), in the order they were added.</summary>
+      public static List<T> FindAll<T>(Element root) where T : Element => OnUi(() => Descendants(root).OfType<T>().ToList());
 
       static IEnumerable<Element> Descendants(Element element) =>
          new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
@@ -144,16 +151,25 @@ namespace DrameTo.Tests.Jobs
       /// <summary>Taps an editor page's save item.</summary>
       public static void Save(Page editor) => OnUi(() => ((IMenuItemController)editor.ToolbarItems[0]).Activate());
 
-      /// <summary>Waits for a dialog whose "title | message" contains text; the dialogs shown before it are dropped.</summary>
-      public static void WaitShown(string text) => WaitUntil(() =>
+      /// <summary>Waits for a dialog whose "title | message" contains text and returns that line; the dialogs shown
+      /// before it are dropped.</summary>
+      public static string WaitShown(string text)
       {
-         while (RecordingDialogs.Lines.TryDequeue(out var line))
+         string shown = null;
+         WaitUntil(() =>
          {
-            if (line.Contains(text))
-               return true;
-         }
-         return false;
-      }, "a dialog with " + text);
+            while (RecordingDialogs.Lines.TryDequeue(out var line))
+            {
+               if (line.Contains(text))
+               {
+                  shown = line;
+                  return true;
+               }
+            }
+            return false;
+         }, "a dialog with " + text);
+         return shown;
+      }
 
       /// <summary>Taps the named AnimatedButton of a page and waits for its press animation, after which it has run
       /// its callback.</summary>
@@ -174,18 +190,13 @@ namespace DrameTo.Tests.Jobs
          return shown;
       }
 
-      /// <summary>Keeps the title and message of each dialog the app shows (on the UI thread; tests of the dialogs
-      /// themselves show theirs from their own threads), then lets the stand-in show it.</summary>
+      /// <summary>Keeps the title and message of each dialog the app shows, then lets the stand-in show it.</summary>
       sealed class RecordingDialogs : IUserDialogs
       {
          public static readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
          readonly IUserDialogs _shown = UserDialogs.Instance;
 
-         static void Record(string title, string message)
-         {
-            if (Platform.Forms.UiThread.IsCurrent)
-               Lines.Enqueue(title + " | " + message);
-         }
+         static void Record(string title, string message) => Lines.Enqueue(title + " | " + message);
 
          public static void Install()
          {
