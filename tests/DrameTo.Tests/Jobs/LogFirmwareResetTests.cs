@@ -11,7 +11,6 @@ using Plugin.BLE.Simulation;
 using Xamarin.Forms;
 using Xunit;
 using XamarinLibrary;
-using XamarinLibraryNfc.Droid.Dependency;
 using XamarinLibraryTkls;
 using XamarinLibraryTklsPages;
 
