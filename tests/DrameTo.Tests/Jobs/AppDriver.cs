@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Acr.UserDialogs;
 using Android.OS;
@@ -12,6 +13,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 using XamarinLibrary.Droid.Dependency;
+using XamarinLibraryNfc.CoreTkwl;
+using XamarinLibraryNfc.Droid.Dependency;
 using XamarinLibraryTkls;
 
 namespace DrameTo.Tests.Jobs
@@ -32,6 +35,9 @@ namespace DrameTo.Tests.Jobs
             base.OnCreate(savedInstanceState);
             DroidManagerScreenBright.InitDependency("DrameTo test");
             DroidManagerVersion.InitDependency(this);
+            DroidCallingExternalApp.InitDependency(this);
+            DroidManagerToast.InitDependency(this);
+            DroidTklsNfc.InitDependency(this, null);
             DroidManagerFileSystem.InitDependency(this);
             LoadApplication(new DrameTo.App());
          }
@@ -45,16 +51,29 @@ namespace DrameTo.Tests.Jobs
          while (UserDialogs.Answers.TryDequeue(out _)) { }
          RecordingDialogs.Install();
          Shown();
-         var activity = new AppActivity();
+         OnUi(() =>
+         {
+            // The menus of the apps started before are gone with them; the NFC service, which outlives them, stops
+            // telling them what it reads.
+            var events = NfcTkwlService.GetManagerEvent();
+            foreach (var field in typeof(ManagerNfcEvent).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+               foreach (var handler in (field.GetValue(events) as Delegate)?.GetInvocationList().Where(h => h.Target is MainMenuPage) ?? new Delegate[0])
+                  typeof(ManagerNfcEvent).GetEvent(field.Name).RemoveEventHandler(events, handler);
+         });
+         var activity = Activity = new AppActivity();
          OnUi(() => { activity.PerformCreate(null); activity.PerformResume(); });
          Main = OnUi(() => (MainPageTkls)Application.Current.MainPage);
       }
 
       public MainPageTkls Main { get; }
 
+      /// <summary>The activity: the intents the app started (StartedActivities).</summary>
+      public Android.App.Activity Activity { get; }
+
       /// <summary>The app's list took over BluetoothService: the other tests get the fixture's list back.</summary>
       public void Dispose()
       {
+         OnUi(() => DroidTklsNfc.Destroy());
          OnUi(() => BluetoothService.DisconnectAllDevices());
          OnUi(() => BluetoothService.Init(_ble.Devices, (state, isEmpty) => { }, new Dictionary<string, IndividualSensorSettings>(), error => { }));
       }
@@ -116,9 +135,16 @@ namespace DrameTo.Tests.Jobs
       public static void TapRow(ListView listView, Func<object, bool> which) => OnUi(() =>
          listView.NotifyRowTapped(listView.ItemsSource.Cast<object>().ToList().FindIndex(item => which(item)), null));
 
+      /// <summary>Taps the row of a list at index.</summary>
+      public static void TapRow(ListView listView, int index) => OnUi(() =>
+         listView.NotifyRowTapped(index, ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index]));
+
       /// <summary>The first element of type T in the page or view (e.g. an editor's entry) that matches.</summary>
       public static T Find<T>(Element root, Func<T, bool> which = null) where T : Element =>
          OnUi(() => Descendants(root).OfType<T>().First(element => which == null || which(element)));
+
+      /// <summary>The elements of type T under root (pages built in code name none), in the order they were added.</summary>
+      public static List<T> FindAll<T>(Element root) where T : Element => OnUi(() => Descendants(root).OfType<T>().ToList());
 
       static IEnumerable<Element> Descendants(Element element) =>
          new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
@@ -126,16 +152,25 @@ namespace DrameTo.Tests.Jobs
       /// <summary>Taps an editor page's save item.</summary>
       public static void Save(Page editor) => OnUi(() => ((IMenuItemController)editor.ToolbarItems[0]).Activate());
 
-      /// <summary>Waits for a dialog whose "title | message" contains text; the dialogs shown before it are dropped.</summary>
-      public static void WaitShown(string text) => WaitUntil(() =>
+      /// <summary>Waits for a dialog whose "title | message" contains text and returns that line; the dialogs shown
+      /// before it are dropped.</summary>
+      public static string WaitShown(string text)
       {
-         while (RecordingDialogs.Lines.TryDequeue(out var line))
+         string shown = null;
+         WaitUntil(() =>
          {
-            if (line.Contains(text))
-               return true;
-         }
-         return false;
-      }, "a dialog with " + text);
+            while (RecordingDialogs.Lines.TryDequeue(out var line))
+            {
+               if (line.Contains(text))
+               {
+                  shown = line;
+                  return true;
+               }
+            }
+            return false;
+         }, "a dialog with " + text);
+         return shown;
+      }
 
       /// <summary>Taps the named AnimatedButton of a page and waits for its press animation, after which it has run
       /// its callback.</summary>
@@ -156,18 +191,13 @@ namespace DrameTo.Tests.Jobs
          return shown;
       }
 
-      /// <summary>Keeps the title and message of each dialog the app shows (on the UI thread; tests of the dialogs
-      /// themselves show theirs from their own threads), then lets the stand-in show it.</summary>
+      /// <summary>Keeps the title and message of each dialog the app shows, then lets the stand-in show it.</summary>
       sealed class RecordingDialogs : IUserDialogs
       {
          public static readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
          readonly IUserDialogs _shown = UserDialogs.Instance;
 
-         static void Record(string title, string message)
-         {
-            if (Platform.Forms.UiThread.IsCurrent)
-               Lines.Enqueue(title + " | " + message);
-         }
+         static void Record(string title, string message) => Lines.Enqueue(title + " | " + message);
 
          public static void Install()
          {
@@ -188,5 +218,15 @@ namespace DrameTo.Tests.Jobs
          else
             Main.Detail.Navigation.PopAsync();
       });
+
+      /// <summary>Opens the side menu and taps its named row.</summary>
+      public void TapMenu(string name)
+      {
+         OnUi(() => Main.IsPresented = true);
+         TapCell(OnUi(() => Main.Flyout.FindByName<Cell>(name)));
+      }
+
+      /// <summary>Taps a row of a table view (the side menu's, the About page's) as its renderer does.</summary>
+      public static void TapCell(Cell cell) => OnUi(() => ((ITableViewController)cell.Parent).Model.RowSelected(cell));
    }
 }
