@@ -6,42 +6,23 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Acr.UserDialogs;
-using Android.OS;
 using DrameTo.Tests.Ble;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
-using XamarinLibrary.Droid.Dependency;
 using XamarinLibraryNfc.CoreTkwl;
-using XamarinLibraryNfc.Droid.Dependency;
 using XamarinLibraryTkls;
 
 namespace DrameTo.Tests.Jobs
 {
    /// <summary>
-   /// The app started the way Android starts it, against the default simulated sensors, and driven the way a user
-   /// drives it: rows and buttons tapped, dialogs answered through the Acr.UserDialogs stand-in's queue. Every call
-   /// runs on the UI thread. Tests that use it join the "Ble" collection (BluetoothService is static).
+   /// The app started the way Android starts it (its MainActivity created and resumed), against the default
+   /// simulated sensors, and driven the way a user drives it: rows and buttons tapped, dialogs answered through the
+   /// Acr.UserDialogs stand-in's queue. Every call runs on the UI thread. Tests that use it join the "Ble" collection (BluetoothService is static).
    /// </summary>
    public sealed class AppDriver : IDisposable
    {
       public static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(15);
-
-      class AppActivity : FormsAppCompatActivity
-      {
-         protected override void OnCreate(Bundle savedInstanceState)
-         {
-            base.OnCreate(savedInstanceState);
-            DroidManagerScreenBright.InitDependency("DrameTo test");
-            DroidManagerVersion.InitDependency(this);
-            DroidCallingExternalApp.InitDependency(this);
-            DroidManagerToast.InitDependency(this);
-            DroidTklsNfc.InitDependency(this, null);
-            DroidManagerFileSystem.InitDependency(this);
-            LoadApplication(new DrameTo.App());
-         }
-      }
 
       readonly BleFixture _ble;
 
@@ -60,7 +41,7 @@ namespace DrameTo.Tests.Jobs
                foreach (var handler in (field.GetValue(events) as Delegate)?.GetInvocationList().Where(h => h.Target is MainMenuPage) ?? new Delegate[0])
                   typeof(ManagerNfcEvent).GetEvent(field.Name).RemoveEventHandler(events, handler);
          });
-         var activity = Activity = new AppActivity();
+         var activity = Activity = new DrameTo.Droid.MainActivity();
          OnUi(() => { activity.PerformCreate(null); activity.PerformResume(); });
          Main = OnUi(() => (MainPageTkls)Application.Current.MainPage);
       }
@@ -73,7 +54,7 @@ namespace DrameTo.Tests.Jobs
       /// <summary>The app's list took over BluetoothService: the other tests get the fixture's list back.</summary>
       public void Dispose()
       {
-         OnUi(() => DroidTklsNfc.Destroy());
+         OnUi(() => { Activity.PerformPause(); Activity.PerformDestroy(); });
          OnUi(() => BluetoothService.DisconnectAllDevices());
          OnUi(() => BluetoothService.Init(_ble.Devices, (state, isEmpty) => { }, new Dictionary<string, IndividualSensorSettings>(), error => { }));
       }
