@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Platform.Forms;
+using Plugin.BLE.Simulation;
 using TklsConsts;
 using Xunit;
 using XamarinLibraryTkls;
@@ -47,6 +50,29 @@ namespace DrameTo.Tests.Ble
          OnUi(() => start(value => result.TrySetResult(value)));
          Assert.True(result.Task.Wait(TIMEOUT), "timed out");
          return result.Task.Result;
+      }
+
+      /// <summary>Takes the simulated sensor's state now (its public fields, its log and the named private fields)
+      /// and returns what puts it back.</summary>
+      public static Action Keep(string name, params string[] hidden)
+      {
+         var sensor = SimulatedSensors.All.Single(s => s.Name == name);
+         string kept = JsonConvert.SerializeObject(sensor);
+         var log = sensor.Log.ToList();
+         var fields = hidden.Select(f => typeof(SimulatedSensor).GetField(f, BindingFlags.NonPublic | BindingFlags.Instance)).ToArray();
+         var values = fields.Select(f => f.GetValue(sensor) is byte[] bytes ? bytes.Clone() : f.GetValue(sensor)).ToArray();
+         return () =>
+         {
+            JsonConvert.PopulateObject(kept, sensor, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+            sensor.Log = log;
+            for (int i = 0; i < fields.Length; i++)
+            {
+               if (values[i] is byte[] bytes)
+                  bytes.CopyTo((byte[])fields[i].GetValue(sensor), 0);
+               else
+                  fields[i].SetValue(sensor, values[i]);
+            }
+         };
       }
 
       public BaseDeviceBle WaitFor(string name)

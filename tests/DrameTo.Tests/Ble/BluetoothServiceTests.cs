@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using TklsConsts;
 using Xunit;
@@ -8,18 +9,24 @@ using XamarinLibraryTkls.DevicesParam;
 
 namespace DrameTo.Tests.Ble
 {
-   /// <summary>BluetoothService against the default sensors file (stubs/sensors.json).</summary>
+   /// <summary>BluetoothService against the default sensors file (stubs/sensors.json); the sensors written to are
+   /// put back after each test.</summary>
    [Collection("Ble")]
    public class BluetoothServiceTests : IDisposable
    {
       readonly BleFixture _ble;
+      readonly List<Action> _restore = new List<Action>();
 
       public BluetoothServiceTests(BleFixture ble)
       {
          _ble = ble;
       }
 
-      public void Dispose() => BleFixture.OnUi(() => BluetoothService.DisconnectAllDevices());
+      public void Dispose()
+      {
+         BleFixture.OnUi(() => BluetoothService.DisconnectAllDevices());
+         _restore.ForEach(restore => restore());
+      }
 
       [Fact]
       public void ScanListsEachFamilyWithItsAdvertisedReadings()
@@ -62,6 +69,7 @@ namespace DrameTo.Tests.Ble
       [Fact]
       public void AChangeIsWrittenAcknowledgedAndReadBackButRefusedWithAWrongPassword()
       {
+         _restore.Add(BleFixture.Keep("AGLS-200117"));
          var (device, config) = _ble.Connect("AGLS-200117");
          var lls = (DeviceLlsParam)config;
          lls.addr = 7;
@@ -82,6 +90,7 @@ namespace DrameTo.Tests.Ble
       [Fact]
       public void BtIdPinOutputModeAndZeroLevelOfAnAngleSensorRoundTrip()
       {
+         _restore.Add(BleFixture.Keep("AMWL-400089", "_zeroRoll", "_zeroTangage"));
          var (device, config) = _ble.Connect("AMWL-400089");
          var angle = Assert.IsType<DeviceAngleParam>(config);
          Assert.Equal((DeviceAngleOutputMode.InclinationRoll, (short)15), (angle.OutputMode1, angle.LevelUp1));
