@@ -101,8 +101,6 @@ namespace DrameTo.Tests.Jobs
       {
          using var app = new AppDriver(_ble);
          using var amwl = new SensorSession(app, "AMWL-400089");
-         amwl.Sensor.OutputMode[1] = 6;
-         amwl.Sensor.ActiveState[1] = true;
          var config = OpenConfiguration<MenuSettingsAmwlPage>(app, amwl, ConfigurationCellType.EditCheckListItemOutput2Mode, "Vibration");
 
          // output 2 watches the vibration: its on-delay with its hint, and its active state shown by name

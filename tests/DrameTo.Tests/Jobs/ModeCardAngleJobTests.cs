@@ -1,11 +1,9 @@
 using System.Linq;
-using System.Reflection;
 using Acr.UserDialogs;
 using DrameTo.Classes;
 using DrameTo.MyElements;
 using DrameTo.Resource;
 using DrameTo.Tests.Ble;
-using Plugin.BLE.Simulation;
 using TklsConsts;
 using Xamarin.Forms;
 using Xunit;
@@ -83,16 +81,12 @@ namespace DrameTo.Tests.Jobs
          Assert.True(Shown("lTextVibrationPeakValue") < 100);
 
          // the angle as the sensor measures it from the factory's zero, then from the new one
-         var zero = new[] { "_zeroRoll", "_zeroTangage" }.Select(name => typeof(SimulatedSensor).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)).ToArray();
-         var zeroBefore = zero.Select(field => field.GetValue(amwl.Sensor)).ToArray();
-         foreach (var field in zero)
-            field.SetValue(amwl.Sensor, 0.0);
+         var restoreZero = BleFixture.Keep(amwl.Sensor.Name, "_zeroRoll", "_zeroTangage");
          WaitUntil(() => Shown("lVertAngle") >= 2, "the angle");
          Press(view, "bSetAngleZero");
          WaitShown(AGResources.StringSettingsHaveBeenSaved);
          WaitUntil(() => Shown("lVertAngle") <= 1, "the angle from the new zero");
-         for (int i = 0; i < zero.Length; i++)
-            zero[i].SetValue(amwl.Sensor, zeroBefore[i]);
+         restoreZero();
       }
    }
 }
