@@ -11,18 +11,24 @@ using DrameTo.Tests.Ble;
 
 namespace DrameTo.Tests.Logs
 {
-   /// <summary>The event log, the hash and the password reset against the default sensors file.</summary>
+   /// <summary>The event log, the hash and the password reset against the default sensors file; a log cleared is put
+   /// back after the test.</summary>
    [Collection("Ble")]
    public class LogsTests : IDisposable
    {
       readonly BleFixture _ble;
+      readonly List<Action> _restore = new List<Action>();
 
       public LogsTests(BleFixture ble)
       {
          _ble = ble;
       }
 
-      public void Dispose() => BleFixture.OnUi(() => BluetoothService.DisconnectAllDevices());
+      public void Dispose()
+      {
+         BleFixture.OnUi(() => BluetoothService.DisconnectAllDevices());
+         _restore.ForEach(restore => restore());
+      }
 
       static T Answer<T>(BaseDeviceBle device, Func<ManagerConnectEvent, Action<Action<T>>> subscribe, Action send) => BleFixture.Wait<T>(done =>
       {
@@ -62,6 +68,7 @@ namespace DrameTo.Tests.Logs
       [Fact]
       public void ClearingTheLogIsRefusedWithAWrongPasswordAndLeavesTheRemovalWithTheRightOne()
       {
+         _restore.Add(BleFixture.Keep("AGLS-200117"));
          var (device, _) = _ble.Connect("AGLS-200117");
          uint serial = (uint)device.SerialNumberLLS;
          var refused = Logs(device, () => BluetoothService.ClearLogsDevice(device, "wrongpas", serial));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TklsConsts;
 using Xunit;
@@ -11,18 +12,24 @@ using DrameTo.Tests.Ble;
 
 namespace DrameTo.Tests.Tare
 {
-   /// <summary>The tare table and the automatic calibration through BluetoothService and the simulated sensors.</summary>
+   /// <summary>The tare table and the automatic calibration through BluetoothService and the simulated sensors; the
+   /// sensors written to are put back after each test.</summary>
    [Collection("Ble")]
    public class TareTests : IDisposable
    {
       readonly BleFixture _ble;
+      readonly List<Action> _restore = new List<Action>();
 
       public TareTests(BleFixture ble)
       {
          _ble = ble;
       }
 
-      public void Dispose() => BleFixture.OnUi(() => BluetoothService.DisconnectAllDevices());
+      public void Dispose()
+      {
+         BleFixture.OnUi(() => BluetoothService.DisconnectAllDevices());
+         _restore.ForEach(restore => restore());
+      }
 
       /// <summary>Sends the first request, then next on each answer until it sends none; returns the last answer.</summary>
       static TareTableDeviceResult Chain(BaseDeviceBle device, Action first, Func<TareTableDeviceResult, bool> next)
@@ -72,6 +79,7 @@ namespace DrameTo.Tests.Tare
       [Fact]
       public void ATableWrittenPointByPointIsReadBackEqualAndAWrongPasswordChangesNothing()
       {
+         _restore.Add(BleFixture.Keep("TKLS-100234"));
          var (device, _) = _ble.Connect("TKLS-100234");
          TarePoint[] table = Enumerable.Range(0, 12).Select(i => new TarePoint
          {
@@ -113,6 +121,8 @@ namespace DrameTo.Tests.Tare
       [Fact]
       public void AnAutomaticCalibrationStartedPausedAndFinishedGivesItsPointsInOrder()
       {
+         // the calibration pours into the tank and leaves its settings, its readings and a finished table behind
+         _restore.Add(BleFixture.Keep("AGLS-200117", "_fill0", "_autoTare", "_autoReadings", "_finished"));
          var (device, config) = _ble.Connect("AGLS-200117");
          var mode = (DeviceLlsParam)config;
          mode.outFreqMode = 3;
