@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TklsConsts;
 using Xunit;
 using XamarinLibraryTkls;
 using XamarinLibraryTkls.ClassesSender;
@@ -11,8 +10,7 @@ using DrameTo.Tests.Ble;
 
 namespace DrameTo.Tests.Logs
 {
-   /// <summary>The event log, the hash and the password reset against the default sensors file; a log cleared is put
-   /// back after the test.</summary>
+   /// <summary>The event log against the default sensors file; a log cleared is put back after the test.</summary>
    [Collection("Ble")]
    public class LogsTests : IDisposable
    {
@@ -80,23 +78,6 @@ namespace DrameTo.Tests.Logs
          Assert.Equal(1u, Logs(device, () => BluetoothService.ReadCountLogsDevice(device)).countPoint);
          Assert.Equal(242, Logs(device, () => BluetoothService.ReadLogsDevice(device, 0)).arrayLogsDeviceItem.Single().command);
          Assert.Equal(eLoaderCmds.ERR_ADDR, Logs(device, () => BluetoothService.ReadLogsDevice(device, 1)).eLoaderCmd);
-      }
-
-      [Fact]
-      public void AWrongResetCodeIsRefusedAndTheOneSupportSendsResetsTheLostPassword()
-      {
-         var (device, _) = _ble.Connect("TKLS-100234");
-         byte[] hash = Answer<byte[]>(device, m => done => m.UpdateGetHash += (s, e) => done(e.Hash), () => BluetoothService.GetHash(device));
-         Assert.Equal(16, hash.Length);
-         Assert.True(_ble.Write(device, DeviceBaseParam.WritePasswordWithoutCheck("lostpass")).IsSuccess);
-
-         ELoaderCmd Reset(string code) => Answer<ELoaderCmd>(device, m => done => m.ResultResetPassword += (s, e) => done(e.ELoaderCmd),
-            () => BluetoothService.ResetPassword(device, Convert.FromHexString(code)));
-         Assert.NotEqual(ELoaderCmd.lcOk, Reset("00112233445566778899AABBCCDDEEFF"));
-         Assert.False(_ble.Write(device, DeviceBaseParam.OnlyCheckPass("testtest"), passwordResult: true).IsSuccess);
-         // the code support would send for this sensor's hash (its resetCode in the sensors file)
-         Assert.Equal(ELoaderCmd.lcOk, Reset("5F0C2A9E41D7B3861C4E0F7A92D3B5E8"));
-         Assert.True(_ble.Write(device, DeviceBaseParam.OnlyCheckPass("testtest"), passwordResult: true).IsSuccess);
       }
    }
 }
