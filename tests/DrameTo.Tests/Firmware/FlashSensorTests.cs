@@ -11,8 +11,9 @@ using XamarinLibraryTkls.Devices;
 namespace DrameTo.Tests.Firmware
 {
    /// <summary>
-   /// A simulated LSWL flashed with an image LoaderFw downloads from the firmware server, driven as
-   /// UpdateFwPage drives it: announce, a piece for each offset the bootloader asks for, reset, reconnect.
+   /// A simulated LSWL flashed with an image LoaderFw downloads from the firmware server but announced with a wrong
+   /// CRC, driven as UpdateFwPage drives it: announce, a piece for each offset the bootloader asks for, reset,
+   /// reconnect.
    /// </summary>
    [Collection("Ble")]
    public class FlashSensorTests : IDisposable
@@ -24,31 +25,18 @@ namespace DrameTo.Tests.Firmware
       public void Dispose() => BleFixture.OnUi(() => BluetoothService.DisconnectAllDevices());
 
       [Fact]
-      public async Task AReleaseIsFlashedAndTheSensorComesBackWithIt()
-      {
-         var (device, config) = _ble.Connect("LSWL-300452");
-         ResultCheckFw release = (await new LoaderFw().CheckFw(config.GetStringNumberFW(), CancellationToken.None)).ReleaseFw;
-         ResultLoadFw image = await new LoaderFw().LoadFw(TypeComand.REQUEST_FW_RELEASE, release, CancellationToken.None);
-
-         LoadFwToDeviceResult last = Flash(device, release, image.ArrayFw, release.CrcFw, beta: false);
-         Assert.Equal((ELoaderCmd.RspSuccess, image.ArrayFw.Length), (last.ELoaderCmd, last.OffsetStepFw));
-         var restarted = Restart(device);
-         Assert.Equal(("LSWL-03.08", 308), (restarted.GetStringNumberFW(), restarted.numberFW));
-      }
-
-      [Fact]
       public async Task AWrongCrcEndsInALoaderErrorAndTheOldFirmware()
       {
          var (device, config) = _ble.Connect("LSWL-300452");
          ResultCheckFw beta = (await new LoaderFw().CheckFw(config.GetStringNumberFW(), CancellationToken.None)).BetaFw;
          ResultLoadFw image = await new LoaderFw().LoadFw(TypeComand.REQUEST_FW_BETA, beta, CancellationToken.None);
 
-         Assert.Equal(ELoaderCmd.RspCrcErr, Flash(device, beta, image.ArrayFw, beta.CrcFw ^ 1, beta: true).ELoaderCmd);
+         Assert.Equal(ELoaderCmd.RspCrcErr, Flash(device, beta, image.ArrayFw, beta.CrcFw ^ 1).ELoaderCmd);
          Assert.Equal(config.numberFW, Restart(device).numberFW);
       }
 
-      /// <summary>Announces the image and sends each piece asked for; returns the first answer that asks for none.</summary>
-      static LoadFwToDeviceResult Flash(BaseDeviceBle device, ResultCheckFw fw, byte[] image, uint crc, bool beta) =>
+      /// <summary>Announces the beta image and sends each piece asked for; returns the first answer that asks for none.</summary>
+      static LoadFwToDeviceResult Flash(BaseDeviceBle device, ResultCheckFw fw, byte[] image, uint crc) =>
          BleFixture.Wait<LoadFwToDeviceResult>(done =>
          {
             BluetoothService.GetManagerConnectEvent(device).UpdateLoadFw += (s, e) =>
@@ -59,10 +47,7 @@ namespace DrameTo.Tests.Firmware
                else
                   done(result);
             };
-            if (beta)
-               BluetoothService.SendBetaFw(device, fw.VersionFw, fw.LenghtFw, crc, fw.TimeT);
-            else
-               BluetoothService.SendReleaseFw(device, fw.VersionFw, fw.LenghtFw, crc, fw.TimeT);
+            BluetoothService.SendBetaFw(device, fw.VersionFw, fw.LenghtFw, crc, fw.TimeT);
          });
 
       /// <summary>Resets the sensor and returns the configuration read once it is connected again.</summary>

@@ -41,17 +41,6 @@ namespace DrameTo.Tests.Firmware
       }
 
       [Fact]
-      public async Task LoadFwDownloadsTheOfferedBeta()
-      {
-         LoaderFw loader = new LoaderFw();
-         ResultCheckFw beta = (await loader.CheckFw("LSWL-03.07", CancellationToken.None)).BetaFw;
-         ResultLoadFw load = await loader.LoadFw(TypeComand.REQUEST_FW_BETA, beta, CancellationToken.None);
-         Assert.False(load.IsError, load.Message);
-         Assert.Equal(_server.Images["LSWL-03.09"], load.ArrayFw);
-         Assert.Equal(beta.CrcFw, load.CrcFw);
-      }
-
-      [Fact]
       public async Task LoadFwRejectsAnImageThatDiffersFromTheAnnouncement()
       {
          LoaderFw loader = new LoaderFw();

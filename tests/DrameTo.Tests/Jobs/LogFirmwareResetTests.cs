@@ -113,8 +113,7 @@ namespace DrameTo.Tests.Jobs
          });
       }
 
-      /// <summary>LSWL's beta (offered whether it runs 03.07 or the release FlashSensorTests installs), then its
-      /// firmware and log put back.</summary>
+      /// <summary>LSWL's beta, then its firmware and log put back.</summary>
       [Fact]
       public void BetaFirmwareIsDownloadedFlashedAndReportedBySensor()
       {
