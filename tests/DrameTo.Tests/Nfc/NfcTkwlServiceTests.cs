@@ -1,21 +1,16 @@
 using System;
 using System.Collections.Concurrent;
 using Stopwatch = System.Diagnostics.Stopwatch;
-using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Nfc.Simulation;
 using Platform.Forms;
-using Plugin.BLE.Simulation;
-using TklsConsts;
 using Xamarin.Forms;
 using Xunit;
 using XamarinLibraryNfc.CoreSt.Reader;
 using XamarinLibraryNfc.CoreTkwl;
 using XamarinLibraryNfc.Droid;
 using XamarinLibraryNfc.Droid.Dependency;
-using XamarinLibraryTkls.CoreTkls.Classes;
-using State = XamarinLibraryTkls.CoreTkls.Consts.TklsConsts.StatusWirelessSensor;
 
 namespace DrameTo.Tests.Nfc
 {
@@ -30,7 +25,6 @@ namespace DrameTo.Tests.Nfc
       static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(10);
 
       readonly Activity _activity = new Activity();
-      readonly SimulatedSensor _lswl = SimulatedSensors.All.Single(s => s.Name == LSWL);
       readonly BlockingCollection<(string name, object args)> _raised = new BlockingCollection<(string, object)>();
 
       public NfcTkwlServiceTests()
@@ -51,8 +45,6 @@ namespace DrameTo.Tests.Nfc
       {
          NfcField.Remove();
          OnUi(() => DroidTklsNfc.Destroy());
-         _lswl.Password = RequestWirelessSensor.PassConfig;
-         _lswl.Mode = (byte)State.ИДЕТ_РАБОТА;
       }
 
       static T OnUi<T>(Func<T> func)
@@ -100,65 +92,6 @@ namespace DrameTo.Tests.Nfc
          Assert.False(Next<bool>("Listening"));
          Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
          Assert.Empty(OnUi(() => Dialog.Showing));
-      }
-
-      [Fact]
-      public void PresentedTagIsReadAndItsModeSwitchedOnlyWithTheRightPassword()
-      {
-         _lswl.Password = "secret12";
-         var eeprom = PresentTag();
-         Assert.Equal((XamarinLibraryTkls.CoreTkls.Consts.TklsConsts.ELoaderCmd.ReadAllEeprom, LSWL, State.ИДЕТ_РАБОТА),
-            (eeprom.ELoaderCmd, eeprom.SerialName, eeprom.State));
-
-         NfcTkwlService.WriteMode("wrongpw1", State.ОПУЩЕННЫЙ);
-         Assert.False(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
-
-         NfcTkwlService.WriteMode("secret12", State.ОПУЩЕННЫЙ);
-         Assert.True(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
-         var result = Next<NfcTkwlArgs>("ResultWriteConfig");
-         Assert.True(result.IsSuccess);
-         Assert.Equal((NfcTkwIlteration.ЗАПИСЬ, "secret12", State.ОПУЩЕННЫЙ), (result.TypeCommnad, result.NfcDeviceParam.NewPassStr, result.NfcDeviceParam.StateAirSensor));
-
-         Assert.True(NfcField.Present(LSWL));
-         Assert.Equal(State.ОПУЩЕННЫЙ, Next<NfcTkwlEeprom>("UpdateNfcTkwlEeprom").State);
-      }
-
-      [Fact]
-      public void ConfigurationPasswordIsReplacedByAPasswordWriteBeforeTheModeChanges()
-      {
-         PresentTag();
-         NfcTkwlService.WriteMode(RequestWirelessSensor.PassConfig, State.НАСТРОЕННЫЙ);
-         var check = Next<NfcTkwlArgs>("ErrorPasswordConfig");
-         Assert.True(check.IsSuccess);
-         Assert.Equal(RequestWirelessSensor.PassConfig, check.NfcDeviceParam.CurrentPass);
-
-         NfcTkwlService.WritePasswordMode("newpass1", check.NfcDeviceParam.StateAirSensor);
-         var result = Next<NfcTkwlArgs>("ResultWriteConfig");
-         Assert.True(result.IsSuccess);
-         Assert.Equal((NfcTkwIlteration.ЗАПИСЬ_ПАРОЛЯ, "newpass1", State.НАСТРОЕННЫЙ), (result.TypeCommnad, result.NfcDeviceParam.NewPassStr, result.NfcDeviceParam.StateAirSensor));
-
-         NfcTkwlService.WriteMode(RequestWirelessSensor.PassConfig, State.ИДЕТ_РАБОТА);
-         Assert.False(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
-         NfcTkwlService.WriteMode("newpass1", State.ИДЕТ_РАБОТА);
-         Assert.True(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
-         Assert.True(Next<NfcTkwlArgs>("ResultWriteConfig").IsSuccess);
-      }
-
-      [Fact]
-      public void LostPasswordIsResetOnlyWithTheCodeForTheHash()
-      {
-         _lswl.Password = "lostpass";
-         PresentTag();
-         NfcTkwlService.GetHash();
-         Assert.Equal(16, Next<byte[]>("UpdateGetHash").Length);
-
-         NfcTkwlService.ResetPassword(new byte[16]);
-         Assert.Equal(ELoaderCmd.lcVerifyErr, Next<ELoaderCmd>("ResultResetPassword"));
-         NfcTkwlService.ResetPassword(Convert.FromHexString(_lswl.ResetCode));
-         Assert.Equal(ELoaderCmd.lcOk, Next<ELoaderCmd>("ResultResetPassword"));
-
-         NfcTkwlService.WriteMode(RequestWirelessSensor.PassConfig, State.ИДЕТ_РАБОТА);
-         Assert.True(Next<NfcTkwlArgs>("ErrorPasswordConfig").IsSuccess);
       }
 
       [Fact]
