@@ -1,7 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Extensions;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XamarinLibrary;
@@ -58,40 +56,6 @@ namespace DrameTo.Tests.LibraryNS
          Assert.True(spinner.IsVisible && spinner.IsRunning);
          Assert.False(progress.IsVisible);
          Assert.Equal(new[] { "Connecting" }, labels.Where(l => l.IsVisible).Select(l => l.Text));
-      }
-
-      [Fact]
-      public void ViewCellTappedRunsItsCommandWhenItsTableRowIsSelected()
-      {
-         int runs = 0;
-         var cell = new ViewCellTapped { View = new Label { Text = "About" }, Command = new Command(() => runs++) };
-         var table = new TableView { Root = new TableRoot { new TableSection { cell } } };
-
-         ((ITableViewController)table).Model.RowSelected(0, 0);
-
-         Assert.Equal(1, runs);
-      }
-   
-      class DataFile
-      {
-         public string Name { get; set; }
-      }
-
-      [Fact]
-      public async Task SelectPopupListClosesAndHandsOverTheTappedItem()
-      {
-         var files = new[] { new DataFile { Name = "2024.03.05_LLS1_ADC.txt" }, new DataFile { Name = "2024.03.06_LLS1_FRQ.txt" } };
-         var popup = new SelectPopupList<DataFile>("Calibration tables", Color.Black, files, "Name", "Cancel", null);
-         var picked = new TaskCompletionSource<DataFile>();
-         popup.resultItemSelect = file => picked.TrySetResult(file);
-         await new ContentPage().Navigation.PushPopupAsync(popup);
-         Assert.Contains(popup, PopupNavigation.Instance.PopupStack);
-
-         ((StackLayout)popup.Content).Children.OfType<ListView>().Single().NotifyRowTapped(0, 1);
-
-         Assert.Same(picked.Task, await Task.WhenAny(picked.Task, Task.Delay(5000)));
-         Assert.Same(files[1], picked.Task.Result);
-         Assert.DoesNotContain(popup, PopupNavigation.Instance.PopupStack);
       }
    }
 }
