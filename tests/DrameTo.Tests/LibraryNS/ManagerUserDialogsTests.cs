@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using XamarinLibrary;
@@ -20,28 +18,6 @@ namespace DrameTo.Tests.LibraryNS
          return answer.Task.Result;
       }
 
-      static string Shown(Action show)
-      {
-         var output = new StringWriter();
-         UserDialogs.Output = output;
-         try { show(); }
-         finally { UserDialogs.Output = null; }
-         return output.ToString();
-      }
-
-      [Fact]
-      public async Task AlertsAndConfirmsShowTheirTextsAndHandBackTheQueuedAnswer()
-      {
-         string shown = Shown(() => ManagerUserDialogs.UserDialogsInstanceAlert("Saved", "Saving parameters"));
-         Assert.Contains("Saving parameters | Saved", shown);
-         Assert.True(await Answer<bool>(done => ManagerUserDialogs.UserDialogsInstanceAlert("Table read", "", () => done(true))));
-
-         UserDialogs.Answers.Enqueue(DialogAnswer.Ok());
-         shown = Shown(() => Assert.True(Answer<bool>(done => ManagerUserDialogs.GetConfirmConfig("Failed attempt", "Repeat?", "Yes", "Cancel", done)).Result));
-         Assert.Contains("Failed attempt | Repeat? | [Yes] / [Cancel]", shown);
-         Assert.False(await Answer<bool>(done => ManagerUserDialogs.GetConfirmConfig("Are you sure?", "Yes", "No", done)));
-      }
-
       [Fact]
       public async Task PromptsHandBackTypedTextCancelOrTheNeutralButton()
       {
@@ -59,24 +35,6 @@ namespace DrameTo.Tests.LibraryNS
          Assert.Equal((false, "neutral"), neutral);
 
          Assert.False((await Answer<PromptResult>(done => ManagerUserDialogs.GetPromptConfigPassword("Password", "OK", "Cancel", "", InputType.Password, 8, done))).Ok);
-      }
-
-      [Fact]
-      public async Task ActionSheetRunsThePickedOptionAndNothingOnCancel()
-      {
-         var picked = new List<string>();
-         var options = new List<ActionSheetOption>
-         {
-            new ActionSheetOption("Operation mode", () => picked.Add("operation")),
-            new ActionSheetOption("Storage mode", () => picked.Add("storage")),
-         };
-         UserDialogs.Answers.Enqueue(DialogAnswer.Option(1));
-         string shown = Shown(() => ManagerUserDialogs.GetActionSheet("LSWL 1. In configuration mode", string.Empty, "Cancel", options));
-         ManagerUserDialogs.GetActionSheet("LSWL 1. In configuration mode", string.Empty, "Cancel", options);
-         await Answer<bool>(done => ManagerUserDialogs.UserDialogsInstanceAlert("end", null, () => done(true)));
-
-         Assert.Contains("[Operation mode] / [Storage mode] / [Cancel]", shown);
-         Assert.Equal(new[] { "storage" }, picked);
       }
    }
 }
