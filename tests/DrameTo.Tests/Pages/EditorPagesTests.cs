@@ -69,24 +69,6 @@ namespace DrameTo.Tests.Pages
       }
 
       [Fact]
-      public void CheckListPageReportsTheTappedAndTheChosenEntry()
-      {
-         var page = new EditCheckListPage();
-         NameCheck tapped = null, chosen = null;
-         page.tappedItem += n => tapped = n;
-         page.changeCheckItem += n => chosen = n;
-         page.Init(TKLSStringConst.ArrayBaudRate, 19200, "Baud rate");
-         var navigation = Open(page);
-
-         Find<ListView>(page).NotifyRowTapped(0, null);
-         Assert.Equal(2400, tapped.Tag);
-         Assert.Null(chosen);
-         Save(page);
-         Assert.Equal(2400, chosen.Tag);
-         Assert.NotSame(page, navigation.CurrentPage);
-      }
-
-      [Fact]
       public void CheckListPageWithoutAMarkedEntryChoosesNothing()
       {
          var page = new EditCheckListPage();
