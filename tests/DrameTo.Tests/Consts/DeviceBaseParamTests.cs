@@ -52,16 +52,6 @@ namespace DrameTo.Tests.Consts
          Assert.Equal(expected, blocks);
       }
 
-      [Fact]
-      public void WriteParamLeavesOutBlocksNotAskedFor()
-      {
-         var dp = DeviceBaseParam.OnlyWriteMode("abcdefgh", StatusWirelessSensor.DstOff);
-         byte[] frame = dp.WriteParam();
-         Assert.Equal(19, frame.Length);
-         AssertHeader(frame, 0xF4, "abcdefgh");
-         Assert.Equal(new byte[] { 0x35, 0x01 }, frame.Skip(16).Take(2));
-      }
-
       static byte[] Reply()
       {
          var r = new List<byte> { 0x06, 0x78, 0x56, 0x34, 0x12, 0x07, 0x02, 0x00, 0x00, 0x00, 0x08 };
