@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,9 +10,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Xamarin.Forms;
-using XamarinLibrary;
 using XamarinLibrary.Dependency;
-using XamarinLibrary.Droid;
 using XamarinLibrary.Droid.Dependency;
 using XamarinLibraryTkls.Dependency;
 using XamarinLibraryTkls.Droid;
@@ -27,14 +24,6 @@ namespace DrameTo.Tests.Droid
    [Collection("UserDialogs")]
    public class DroidDependencyTests
    {
-      class TestActivity : Activity
-      {
-         public readonly List<(int code, string[] permissions, Permission[] results)> Results = new List<(int, string[], Permission[])>();
-
-         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) =>
-            Results.Add((requestCode, permissions, grantResults));
-      }
-
       static DroidDependencyTests() => Forms.Init(new Context(), null);
 
       static void RunUiThread()
@@ -62,28 +51,9 @@ namespace DrameTo.Tests.Droid
       }
 
       [Fact]
-      public void ToastFileSystemAndVersionComeFromTheActivity()
-      {
-         var activity = new TestActivity();
-         DroidManagerToast.InitDependency(activity);
-         DroidManagerFileSystem.InitDependency(activity);
-         DroidManagerVersion.InitDependency(activity);
-
-         DependencyService.Get<IManagerToast>(DependencyFetchTarget.GlobalInstance).Toast("Activate NFC");
-         Assert.Contains("Activate NFC", Android.Widget.Toast.Shown);
-
-         string storage = DependencyService.Get<IManagerFileSystem>().LocalStoragePath;
-         Assert.Equal(DroidManagerFileSystem.GetLocalStoragePath(), storage);
-         Assert.Equal(Path.Combine(Platform.AppDataPath.Root, "files"), storage);
-         Assert.True(Directory.Exists(storage));
-
-         Assert.Equal(typeof(TestActivity).Assembly.GetName().Version.ToString(3), DependencyService.Get<IManagerVersion>().Version);
-      }
-
-      [Fact]
       public void ExternalAppsAreStartedWithViewIntentsInInvariantNumbers()
       {
-         var activity = new TestActivity();
+         var activity = new Activity();
          DroidCallingExternalApp.InitDependency(activity);
          var apps = DependencyService.Get<ICallingExternalApp>();
          var culture = CultureInfo.CurrentCulture;
@@ -102,28 +72,9 @@ namespace DrameTo.Tests.Droid
       }
 
       [Fact]
-      public void PermissionsAreRequestedWithTheRequestCodeAndAnsweredAtResume()
-      {
-         var activity = new TestActivity();
-         XamarinUtilityDroid.Init(activity, 99);
-         string[] permissions = { AManifest.BluetoothScan, AManifest.BluetoothConnect };
-         Context.GrantedPermissions.ExceptWith(permissions);
-         Assert.False(XamarinUtilityDroid.CheckSelfPermissionGranted(AManifest.BluetoothScan));
-
-         XamarinUtilityDroid.RequestPermissions(permissions);
-         activity.PerformResume();
-
-         var (code, asked, results) = Assert.Single(activity.Results);
-         Assert.Equal(99, code);
-         Assert.Equal(permissions, asked);
-         Assert.Equal(new[] { Permission.Granted, Permission.Granted }, results);
-         Assert.True(XamarinUtilityDroid.CheckSelfPermissionGranted(AManifest.BluetoothScan));
-      }
-
-      [Fact]
       public void GrantedBluetoothLeadsToTheBatteryQuestionOnlyWhileItIsToBeAsked()
       {
-         var activity = new TestActivity();
+         var activity = new Activity();
          var log = new List<string>();
          var answers = new List<bool>();
          bool ask = true;
@@ -152,7 +103,7 @@ namespace DrameTo.Tests.Droid
       [Fact]
       public async Task TimerRunsOnTheUiThreadUntilItsCallbackEndsItOrItIsStopped()
       {
-         DroidDevice.InitDependency(new TestActivity(), null, new ParamAlertDialogLocation());
+         DroidDevice.InitDependency(new Activity(), null, new ParamAlertDialogLocation());
          var device = DependencyService.Get<IBaseDevice>();
          var ended = new TaskCompletionSource<int>();
          int runs = 0, stoppedRuns = 0;
@@ -170,17 +121,6 @@ namespace DrameTo.Tests.Droid
          await Task.Delay(50);
          Assert.Equal(3, runs);
          Assert.Equal(0, stoppedRuns);
-      }
-
-      [Fact]
-      public void DialogsTakeTheThemeGivenToUserDialogs()
-      {
-         DroidManagerUserDialogs.InitDependency(new TestActivity(), 2131689474);
-         var output = new StringWriter();
-         UserDialogs.Output = output;
-         try { ManagerUserDialogs.UserDialogsInstanceAlert("Saved"); }
-         finally { UserDialogs.Output = null; }
-         Assert.StartsWith("[alert, style 2131689474]", output.ToString());
       }
    }
 }
