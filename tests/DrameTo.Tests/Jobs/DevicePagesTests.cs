@@ -163,9 +163,11 @@ namespace DrameTo.Tests.Jobs
          }
       }
 
-      /// <summary>The app keeps the default password, the sensor has its own; both are "testtest" again after the test.</summary>
+      /// <summary>The app keeps the default password, the sensor has its own; after the test the sensor (its password and
+      /// the log of a password written) is as before and the app keeps "testtest" again.</summary>
       void WithPassword(string name, string sensors, Action test)
       {
+         var restore = BleFixture.Keep(name);
          try
          {
             StorePassword(name);
@@ -174,7 +176,7 @@ namespace DrameTo.Tests.Jobs
          }
          finally
          {
-            Sensor(name).Password = "testtest";
+            restore();
             StorePassword(name);
          }
       }
