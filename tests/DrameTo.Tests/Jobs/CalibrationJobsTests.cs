@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Acr.UserDialogs;
 using DrameTo.Classes;
 using DrameTo.MyElements;
@@ -144,13 +143,9 @@ namespace DrameTo.Tests.Jobs
          SettingsClass.SaveSoundFinishAutoTare(0);
          using var app = new AppDriver(_ble);
          var sensor = SimulatedSensors.All.Single(s => s.Name == "TKLS-100234");
-         // the calibration pours into the tank: the level it settles at is put back with the rest
-         var fill0 = typeof(SimulatedSensor).GetField("_fill0", BindingFlags.Instance | BindingFlags.NonPublic);
-         object keptFill0 = fill0.GetValue(sensor);
-         _restore.Add(() => fill0.SetValue(sensor, keptFill0));
+         // the calibration pours into the tank and leaves its settings and a finished table: all put back with the rest
+         _restore.Add(BleFixture.Keep(sensor.Name, "_fill0", "_autoTare", "_autoReadings", "_finished"));
          // the frequency output in its auto-calibration mode, which the menu asks for
-         byte mode = sensor.OutFreqMode;
-         _restore.Add(() => sensor.OutFreqMode = mode);
          sensor.OutFreqMode = 3;
          using var tkls = new SensorSession(app, "TKLS-100234");
          var menu = tkls.OpenMenu<MenuSettingsPage>(app);

@@ -18,15 +18,14 @@ namespace DrameTo.Tests.Jobs
    {
       public const string PASSWORD = "jobsB-42";
 
-      readonly string _name, _sensor, _settings;
-      readonly System.Collections.Generic.List<SimulatedSensor.LogEntry> _log;
+      readonly string _name, _settings;
+      readonly Action _restore;
 
       public SensorSession(AppDriver app, string name)
       {
          _name = name;
          Sensor = SimulatedSensors.All.Single(s => s.Name == name);
-         _sensor = JsonConvert.SerializeObject(Sensor);
-         _log = Sensor.Log.ToList();
+         _restore = Ble.BleFixture.Keep(name);
          Settings = SettingsClass.GetIndividualSensorSettings(name);
          _settings = JsonConvert.SerializeObject(Settings);
          Sensor.Password = Settings.password = PASSWORD;
@@ -54,8 +53,7 @@ namespace DrameTo.Tests.Jobs
 
       public void Dispose()
       {
-         JsonConvert.PopulateObject(_sensor, Sensor, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
-         Sensor.Log = _log;
+         _restore();
          SettingsClass.SaveIndividualSensorSettings(_name, JsonConvert.DeserializeObject<IndividualSensorSettings>(_settings));
       }
    }
