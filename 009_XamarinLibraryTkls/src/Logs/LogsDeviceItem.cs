@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using XamarinLibraryTkls.DevicesParam;
 
 namespace XamarinLibraryTkls
 {
@@ -55,11 +56,7 @@ namespace XamarinLibraryTkls
 
       string Value(int type, int offset, int length)
       {
-         long value = 0;
-         for (int i = Math.Min(length, 8) - 1; i >= 0; i--)
-         {
-            value = (value << 8) | _data[offset + i];
-         }
+         long value = TKLSMeasuringConst.Read(_data, offset, Math.Min(length, 8));
          switch (type)
          {
             // password, Bluetooth identifier, PIN
