@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using TklsConsts;
 using TklsConsts.ClassesSender;
 using XamarinLibraryTkls.ClassesSender;
@@ -22,8 +21,8 @@ namespace XamarinLibraryTkls.CoreTkls.Classes
 
       public override Byte[] WriteParam()
       {
-         // Eight password bytes left zero, since none of these tags needs it, then the tags.
-         return RequestFrame.Frame(245, new Byte[8].Concat(_tags).ToArray());
+         // No password (eight zero bytes), since none of these tags needs it.
+         return new RequestReadParam(string.Empty, _tags).WriteParam();
       }
    }
 }
