@@ -85,7 +85,7 @@ namespace XamarinLibraryTkls.DevicesParam
       private protected override bool Echoes(byte tag, IList<byte> buff, int offset)
       {
          // The zero level has no value to compare: its echo confirms it.
-         return tag == TKAMConfigConst.PARAM_SET_ZERO || TKLSMeasuringConst.Read(buff, offset + 1, Size(tag)) == GetValue(tag);
+         return tag == TKAMConfigConst.PARAM_SET_ZERO || base.Echoes(tag, buff, offset);
       }
 
       private protected override bool IsConfigTag(byte tag)
