@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using DrameTo.Resource;
-using CoreTklsConsts = XamarinLibraryTkls.CoreTkls.Consts.TklsConsts;
 using DrameTo.Classes;
 
 using XamarinLibrary;
@@ -26,6 +25,7 @@ using Xamarin.Essentials;
 
 namespace DrameTo
 {
+	using TklsConsts = XamarinLibraryTkls.CoreTkls.Consts.TklsConsts;
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MainMenuPage : ContentPage
 	{
@@ -69,7 +69,7 @@ namespace DrameTo
                 // not to the last sensor read.
                 _individualSettingsNfc = SettingsClass.GetIndividualSensorSettings(_serialNameNfc);
                 // чтобы убедиться, что это тот, что нужен
-                NfcTkwlService.WriteMode(_individualSettingsNfc.password, CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ);
+                NfcTkwlService.WriteMode(_individualSettingsNfc.password, TklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ);
             }
         }
 		#region Control
@@ -278,14 +278,14 @@ namespace DrameTo
                 {
                     // Subscribers are told only about sensors that ended up in configuration mode,
                     // never about operation or storage.
-                    if (e.NfcDeviceParam.StateAirSensor == CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ)
+                    if (e.NfcDeviceParam.StateAirSensor == TklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ)
                     {
                         SuccessConfigureNfc?.Invoke(this, new ConfigureNfcArgs(_serialNameNfc));
                     }
                 }
                 else if (e.TypeCommnad == NfcTkwIlteration.ЗАПИСЬ_ПАРОЛЯ)
                 {
-                    if (e.NfcDeviceParam.StateAirSensor == CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ)
+                    if (e.NfcDeviceParam.StateAirSensor == TklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ)
                     {
                         SuccessConfigureNfc?.Invoke(this, new ConfigureNfcArgs(_serialNameNfc));
                     }
@@ -302,7 +302,7 @@ namespace DrameTo
              _=App.LoggingService.Info(e.ToString());
             // Only a full EEPROM read starts the dialogs; any other loader command is shown as a
             // plain alert.
-            if (e.ELoaderCmd == CoreTklsConsts.ELoaderCmd.ReadAllEeprom)
+            if (e.ELoaderCmd == TklsConsts.ELoaderCmd.ReadAllEeprom)
             {
                 // The serial from the read becomes the current sensor, and every later write or
                 // save in this page targets it.
@@ -313,7 +313,7 @@ namespace DrameTo
                 // A sensor with factory settings is assumed to use the configuration password,
                 // which is saved first so a cancelled prompt still leaves a usable password
                 // stored.
-                if ( e.State == CoreTklsConsts.StatusWirelessSensor.ПОСТАВЛЕНЫ_ЗАВОДСКИЕ_НАСТРОЙКИ ) // на сенсоре заводские настройки
+                if ( e.State == TklsConsts.StatusWirelessSensor.ПОСТАВЛЕНЫ_ЗАВОДСКИЕ_НАСТРОЙКИ ) // на сенсоре заводские настройки
                 {
                     // заменим пароль
                     _individualSettingsNfc.password = RequestWirelessSensor.PassConfig; // и начнем с него
@@ -340,47 +340,47 @@ namespace DrameTo
                             }
                             // After the password is set the sensor is moved straight to
                             // configuration mode.
-                            NfcTkwlService.WritePasswordMode(_passText, CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ);
+                            NfcTkwlService.WritePasswordMode(_passText, TklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ);
                         }
                     });
                 }
 
-                else if (e.State == CoreTklsConsts.StatusWirelessSensor.ИДЕТ_РАБОТА)
+                else if (e.State == TklsConsts.StatusWirelessSensor.ИДЕТ_РАБОТА)
                 {
                     List<ActionSheetOption> listSensorPut = new List<ActionSheetOption>();
                     listSensorPut.Add(new ActionSheetOption(AGResources.StringPutSensorConfigurationMode, () => 
                     { 
-                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ); 
+                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, TklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ); 
                     }));
                     listSensorPut.Add(new ActionSheetOption(AGResources.StringPutSensorStorageMode, () => 
                     { 
-                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, CoreTklsConsts.StatusWirelessSensor.ОПУЩЕННЫЙ); 
+                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, TklsConsts.StatusWirelessSensor.ОПУЩЕННЫЙ); 
                     }));
                     ManagerUserDialogs.GetActionSheet($"{_serialNameNfc}. {AGResources.StringSensorInOperationMode}", string.Empty, AGResources.StringCancel, listSensorPut);
                 }
-                else if (e.State == CoreTklsConsts.StatusWirelessSensor.ОПУЩЕННЫЙ)
+                else if (e.State == TklsConsts.StatusWirelessSensor.ОПУЩЕННЫЙ)
                 {
                     List<ActionSheetOption> listSensorPut = new List<ActionSheetOption>();
                     listSensorPut.Add(new ActionSheetOption(AGResources.StringPutSensorOperationMode, () => 
                     { 
-                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, CoreTklsConsts.StatusWirelessSensor.ИДЕТ_РАБОТА); 
+                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, TklsConsts.StatusWirelessSensor.ИДЕТ_РАБОТА); 
                     }));
                     listSensorPut.Add(new ActionSheetOption(AGResources.StringPutSensorConfigurationMode, () => 
                     { 
-                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ); 
+                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, TklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ); 
                     }));
                     ManagerUserDialogs.GetActionSheet($"{_serialNameNfc}. {AGResources.StringSensorInStorageMode}", string.Empty, AGResources.StringCancel, listSensorPut);
                 }
-                else if (e.State == CoreTklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ) 
+                else if (e.State == TklsConsts.StatusWirelessSensor.НАСТРОЕННЫЙ) 
                 {
                     List<ActionSheetOption> listSensorPut = new List<ActionSheetOption>();
                     listSensorPut.Add(new ActionSheetOption(AGResources.StringPutSensorOperationMode, () => 
                     { 
-                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, CoreTklsConsts.StatusWirelessSensor.ИДЕТ_РАБОТА); 
+                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, TklsConsts.StatusWirelessSensor.ИДЕТ_РАБОТА); 
                     }));
                     listSensorPut.Add(new ActionSheetOption(AGResources.StringPutSensorStorageMode, () => 
                     { 
-                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, CoreTklsConsts.StatusWirelessSensor.ОПУЩЕННЫЙ); 
+                        NfcTkwlService.WriteMode(_individualSettingsNfc.password, TklsConsts.StatusWirelessSensor.ОПУЩЕННЫЙ); 
                     }));
                     ManagerUserDialogs.GetActionSheet($"{_serialNameNfc}. {AGResources.StringSensorInConfigurationMode}", string.Empty, AGResources.StringCancel, listSensorPut);
                 }
