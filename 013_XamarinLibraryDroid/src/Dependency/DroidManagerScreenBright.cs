@@ -28,16 +28,13 @@ namespace XamarinLibrary.Droid.Dependency
             {
                 // The lock is counted: it is taken once however often the screen is kept on, and
                 // released once.
-                lock (wakeLock)
+                if (allowSleep && wakeLock.IsHeld)
                 {
-                    if (allowSleep && wakeLock.IsHeld)
-                    {
-                        wakeLock.Release();
-                    }
-                    else if (!allowSleep && !wakeLock.IsHeld)
-                    {
-                        wakeLock.Acquire();
-                    }
+                    wakeLock.Release();
+                }
+                else if (!allowSleep && !wakeLock.IsHeld)
+                {
+                    wakeLock.Acquire();
                 }
             }
         }
