@@ -17,14 +17,12 @@ namespace Android.App
       /// The simulated user's answer to a permission dialog: DRAMETO_ANDROID_DENY names the permissions
       /// (comma-separated) that are refused; every other one is granted.
       /// </summary>
-      public static Func<string, bool> AnswerPermission { get; set; } = permission =>
+      static bool AnswerPermission(string permission) =>
          !(System.Environment.GetEnvironmentVariable("DRAMETO_ANDROID_DENY") ?? "").Split(',').Contains(permission);
 
       readonly HashSet<string> _refused = new HashSet<string>();
 
       public Intent Intent { get; set; } = new Intent();
-
-      public bool IsFinishing { get; private set; }
 
       protected virtual void OnCreate(Bundle savedInstanceState)
       {
@@ -46,18 +44,15 @@ namespace Android.App
       {
       }
 
+      /// <summary>
+      /// Android would finish the activity; the host here keeps it until it is stopped.
+      /// </summary>
       public virtual void OnBackPressed()
       {
-         Finish();
       }
 
       public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
       {
-      }
-
-      public void Finish()
-      {
-         IsFinishing = true;
       }
 
       public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);

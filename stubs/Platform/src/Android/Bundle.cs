@@ -14,18 +14,10 @@ namespace Android.OS
 
    public enum BuildVersionCodes
    {
-      JellyBean = 16,
-      Lollipop = 21,
       LollipopMr1 = 22,
       M = 23,
-      N = 24,
-      O = 26,
-      P = 28,
-      Q = 29,
       R = 30,
-      S = 31,
-      Tiramisu = 33,
-      UpsideDownCake = 34
+      Tiramisu = 33
    }
 
    public static class Build
@@ -53,8 +45,8 @@ namespace Android.OS
    }
 
    /// <summary>
-   /// The device's power service. The screen stays on while a ScreenBright wake lock is held; the packages
-   /// in IgnoringBatteryOptimizations are those the user let run unrestricted in the background.
+   /// The device's power service. The screen stays on while a ScreenBright wake lock is held; the user has let
+   /// no package run unrestricted in the background.
    /// </summary>
    public class PowerManager : Java.Lang.Object
    {
@@ -62,11 +54,9 @@ namespace Android.OS
 
       public List<WakeLock> HeldWakeLocks { get; } = new List<WakeLock>();
 
-      public HashSet<string> IgnoringBatteryOptimizations { get; } = new HashSet<string>();
-
       public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(this, levelAndFlags, tag);
 
-      public bool IsIgnoringBatteryOptimizations(string packageName) => IgnoringBatteryOptimizations.Contains(packageName);
+      public bool IsIgnoringBatteryOptimizations(string packageName) => false;
 
       /// <summary>
       /// Reference counted, as on Android: held until released as often as acquired.
@@ -111,7 +101,7 @@ namespace Android.OS
 namespace Android.Locations
 {
    /// <summary>
-   /// The device's location service; EnabledProviders are the location sources switched on (both, at first).
+   /// The device's location service; both location sources are switched on.
    /// </summary>
    public class LocationManager : Java.Lang.Object
    {
@@ -121,9 +111,7 @@ namespace Android.Locations
 
       public const string NetworkProvider = "network";
 
-      public HashSet<string> EnabledProviders { get; } = new HashSet<string> { GpsProvider, NetworkProvider };
-
-      public bool IsProviderEnabled(string provider) => EnabledProviders.Contains(provider);
+      public bool IsProviderEnabled(string provider) => provider == GpsProvider || provider == NetworkProvider;
    }
 }
 

@@ -24,8 +24,6 @@ namespace Android.Graphics
       public byte G => (byte)(_argb >> 8);
       public byte B => (byte)_argb;
 
-      public int ToArgb() => _argb;
-
       public bool Equals(Color other) => _argb == other._argb;
       public override bool Equals(object obj) => obj is Color c && Equals(c);
       public override int GetHashCode() => _argb;
@@ -36,10 +34,7 @@ namespace Android.Graphics
 
    public enum TypefaceStyle
    {
-      Normal = 0,
-      Bold = 1,
-      Italic = 2,
-      BoldItalic = 3
+      Normal = 0
    }
 
    public class Typeface : Java.Lang.Object
@@ -97,11 +92,7 @@ namespace Android.Graphics
    {
       public enum Mode
       {
-         Clear,
-         Src,
-         SrcIn,
-         SrcOver,
-         Multiply
+         Multiply = 4
       }
    }
 

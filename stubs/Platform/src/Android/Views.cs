@@ -1,5 +1,5 @@
 // Stand-in for Android.Views (Android can't run here): a view tree whose views keep what was set on
-// them (layout, background, padding, focus), with touch events as plain objects.
+// them (layout, background, focus; no padding is ever set), with touch events as plain objects.
 using System.Collections.Generic;
 using Android.Content;
 using Android.Graphics;
@@ -10,37 +10,26 @@ namespace Android.Views
    [System.Flags]
    public enum GravityFlags
    {
-      NoGravity = 0,
-      CenterHorizontal = 1,
       Left = 3,
-      Right = 5,
-      CenterVertical = 16,
       Center = 17
    }
 
    public enum MotionEventActions
    {
-      Down = 0,
-      Up = 1,
-      Move = 2,
-      Cancel = 3
+      Move = 2
    }
 
    public class MotionEvent : Java.Lang.Object
    {
-      MotionEvent(MotionEventActions action, float x, float y)
+      MotionEvent(MotionEventActions action)
       {
          Action = action;
-         RawX = x;
-         RawY = y;
       }
 
       public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-         new MotionEvent(action, x, y);
+         new MotionEvent(action);
 
       public MotionEventActions Action { get; }
-      public float RawX { get; }
-      public float RawY { get; }
    }
 
    public class View : Java.Lang.Object
@@ -64,18 +53,8 @@ namespace Android.Views
 
       public Drawable Background { get; private set; }
 
-      public int PaddingLeft { get; private set; }
-      public int PaddingTop { get; private set; }
-      public int PaddingRight { get; private set; }
-      public int PaddingBottom { get; private set; }
-
-      public void SetPadding(int left, int top, int right, int bottom)
-      {
-         PaddingLeft = left;
-         PaddingTop = top;
-         PaddingRight = right;
-         PaddingBottom = bottom;
-      }
+      public int PaddingLeft { get; }
+      public int PaddingRight { get; }
 
       public void SetBackground(Drawable background)
       {
@@ -141,7 +120,6 @@ namespace Android.Views
       public class LayoutParams : Java.Lang.Object
       {
          public const int MatchParent = -1;
-         public const int WrapContent = -2;
 
          public LayoutParams(int width, int height)
          {

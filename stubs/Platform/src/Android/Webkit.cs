@@ -18,26 +18,15 @@ namespace Android.Net.Http
 {
    public enum SslErrorType
    {
-      Notyetvalid = 0,
-      Expired = 1,
-      Idmismatch = 2,
-      Untrusted = 3,
-      DateInvalid = 4,
-      Invalid = 5,
       MaxError = 6
    }
 
+   /// <summary>
+   /// Pages load without TLS checks here, so no SSL error is ever raised.
+   /// </summary>
    public class SslError : Java.Lang.Object
    {
-      public SslError(SslErrorType primaryError, string url)
-      {
-         PrimaryError = primaryError;
-         Url = url;
-      }
-
       public SslErrorType PrimaryError { get; }
-
-      public string Url { get; }
    }
 }
 
@@ -47,9 +36,6 @@ namespace Android.Webkit
    {
       Unknown = -1,
       HostLookup = -2,
-      Connect = -6,
-      Io = -7,
-      Timeout = -8,
       BadUrl = -12,
       File = -13,
       FileNotFound = -14
@@ -58,10 +44,8 @@ namespace Android.Webkit
    public enum CacheModes
    {
       Default = -1,
-      Normal = 0,
       CacheElseNetwork = 1,
-      NoCache = 2,
-      CacheOnly = 3
+      NoCache = 2
    }
 
    public interface IValueCallback
@@ -98,24 +82,18 @@ namespace Android.Webkit
 
    public class WebResourceResponse : Java.Lang.Object
    {
-      public WebResourceResponse(int statusCode, string reasonPhrase)
+      public WebResourceResponse(int statusCode)
       {
          StatusCode = statusCode;
-         ReasonPhrase = reasonPhrase;
       }
 
       public int StatusCode { get; }
-
-      public string ReasonPhrase { get; }
    }
 
    public class SslErrorHandler : Java.Lang.Object
    {
-      public bool IsCancelled { get; private set; }
-
       public void Cancel()
       {
-         IsCancelled = true;
       }
    }
 
@@ -129,13 +107,18 @@ namespace Android.Webkit
       public bool JavaScriptEnabled { get; set; }
       public bool AllowFileAccess { get; set; } = true;
       public CacheModes CacheMode { get; set; } = CacheModes.Default;
-      public bool AppCacheEnabled { get; private set; }
-      public long AppCacheMaxSize { get; private set; }
       public string AppCachePath { get; private set; }
 
-      public void SetAppCacheEnabled(bool flag) => AppCacheEnabled = flag;
+      /// <summary>
+      /// Pages are not cached here, so the cache switch and its size change nothing.
+      /// </summary>
+      public void SetAppCacheEnabled(bool flag)
+      {
+      }
 
-      public void SetAppCacheMaxSize(long appCacheMaxSize) => AppCacheMaxSize = appCacheMaxSize;
+      public void SetAppCacheMaxSize(long appCacheMaxSize)
+      {
+      }
 
       public void SetAppCachePath(string appCachePath) => AppCachePath = appCachePath;
    }
@@ -195,18 +178,18 @@ namespace Android.Webkit
 
       public string Url { get; private set; }
 
-      /// <summary>
-      /// HTML of the page shown, null when it failed to load.
-      /// </summary>
-      public string PageContent { get; private set; }
-
-      public bool IsPaused { get; private set; }
-
       public void SetWebViewClient(WebViewClient client) => WebViewClient = client;
 
-      public void OnPause() => IsPaused = true;
+      /// <summary>
+      /// Pages run no timers here, so there is nothing to pause or resume.
+      /// </summary>
+      public void OnPause()
+      {
+      }
 
-      public void OnResume() => IsPaused = false;
+      public void OnResume()
+      {
+      }
 
       /// <summary>
       /// Loads run to the end at once here, so there is nothing left to stop.
@@ -242,7 +225,6 @@ namespace Android.Webkit
       public void LoadUrl(string url)
       {
          Url = url;
-         PageContent = null;
          _page = null;
          WebViewClient.OnPageStarted(this, url, null);
          var request = new WebResourceRequest { Url = Android.Net.Uri.Parse(url), IsForMainFrame = true };
@@ -260,9 +242,8 @@ namespace Android.Webkit
          }
          else if (status >= 400)
          {
-            WebViewClient.OnReceivedHttpError(this, request, new WebResourceResponse(status, ""));
+            WebViewClient.OnReceivedHttpError(this, request, new WebResourceResponse(status));
          }
-         PageContent = content;
          _page = new Engine();
          foreach (var item in _javascriptInterfaces)
          {

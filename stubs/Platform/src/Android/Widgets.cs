@@ -11,18 +11,6 @@ namespace Android.Text
 {
    public class TextChangedEventArgs : EventArgs
    {
-      public TextChangedEventArgs(string text, int start, int beforeCount, int afterCount)
-      {
-         Text = text;
-         Start = start;
-         BeforeCount = beforeCount;
-         AfterCount = afterCount;
-      }
-
-      public string Text { get; }
-      public int Start { get; }
-      public int BeforeCount { get; }
-      public int AfterCount { get; }
    }
 }
 
@@ -51,7 +39,7 @@ namespace Android.Widget
             _text = value ?? "";
             if (old != _text)
             {
-               TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(_text, 0, old.Length, _text.Length));
+               TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs());
             }
          }
       }
@@ -63,8 +51,6 @@ namespace Android.Widget
       public Typeface Typeface => Paint.Typeface;
 
       public TypefaceStyle TypefaceStyle { get; private set; }
-
-      public int Lines { get; private set; } = -1;
 
       public bool IsSingleLine { get; private set; }
 
@@ -81,7 +67,6 @@ namespace Android.Widget
 
       public void SetLines(int lines)
       {
-         Lines = lines;
       }
 
       public void SetSingleLine(bool singleLine)
@@ -210,17 +195,14 @@ namespace Android.Widget
    {
       public static List<string> Shown { get; } = new List<string>();
 
-      Toast(string text, ToastLength duration)
+      Toast(string text)
       {
          Text = text;
-         Duration = duration;
       }
 
       public string Text { get; }
 
-      public ToastLength Duration { get; }
-
-      public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text, duration);
+      public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
 
       public void Show()
       {
@@ -242,14 +224,8 @@ namespace AndroidX.AppCompat.Widget
 
       public Drawable TrackDrawable { get; } = new Drawable();
 
-      /// <summary>
-      /// Id of the thumb drawable resource set last; 0 for the default thumb.
-      /// </summary>
-      public int ThumbResource { get; private set; }
-
       public void SetThumbResource(int resId)
       {
-         ThumbResource = resId;
          ThumbDrawable = new Drawable();
       }
    }
