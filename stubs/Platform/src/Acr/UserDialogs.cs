@@ -1,10 +1,8 @@
 // Stand-in for Acr.UserDialogs (not served here; no screen to show a dialog on): each dialog is written as
-// one line to Output (the console while Output is null), and the user's answer is taken from Answers, which the caller
-// fills. With no answer queued an alert is closed with OK and any other dialog with Cancel. The answer reaches
+// one line to the console, and the user's answer is taken from Answers, which the caller fills. With no answer queued an alert is closed with OK and any other dialog with Cancel. The answer reaches
 // the dialog's callback on the UI thread, after the call that showed the dialog has returned, as on a device.
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Linq;
 using Platform.Forms;
 
@@ -46,8 +44,6 @@ namespace Acr.UserDialogs
       /// <summary>Answers for the next dialogs, in order.</summary>
       public static ConcurrentQueue<DialogAnswer> Answers { get; } = new ConcurrentQueue<DialogAnswer>();
 
-      public static TextWriter Output { get; set; }
-
       public static void Init(Android.App.Activity activity)
       {
       }
@@ -59,7 +55,7 @@ namespace Acr.UserDialogs
 
          static void Show(string kind, int? style, string title, string message, params string[] buttons)
          {
-            (Output ?? Console.Out).WriteLine($"[{kind}{(style.HasValue ? ", style " + style : "")}] {title} | {message} | " +
+            Console.WriteLine($"[{kind}{(style.HasValue ? ", style " + style : "")}] {title} | {message} | " +
                string.Join(" / ", buttons.Where(b => !string.IsNullOrEmpty(b)).Select(b => "[" + b + "]")));
          }
 

@@ -11,20 +11,19 @@ namespace Xamarin.Forms
    public static class Forms
    {
       static readonly object _lock = new object();
-
-      public static bool IsInitialized { get; private set; }
+      static bool _initialized;
 
       public static void Init(Context activity, Bundle bundle)
       {
          lock (_lock)
          {
-            if (IsInitialized)
+            if (_initialized)
                return;
             Device.PlatformServices = new HeadlessPlatformServices();
             Device.Info = new HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
-            IsInitialized = true;
+            _initialized = true;
          }
       }
    }

@@ -66,9 +66,6 @@ namespace Rg.Plugins.Popup.Extensions
    {
       public static Task PushPopupAsync(this INavigation navigation, PopupPage page, bool animate = true) =>
          PopupNavigation.Instance.PushAsync(page, animate);
-
-      public static Task PopPopupAsync(this INavigation navigation, bool animate = true) =>
-         PopupNavigation.Instance.PopAsync(animate);
    }
 }
 

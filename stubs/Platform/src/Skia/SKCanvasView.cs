@@ -24,8 +24,6 @@ namespace SkiaSharp.Views.Forms
    {
       public event EventHandler<SKPaintSurfaceEventArgs> PaintSurface;
 
-      public SKSize CanvasSize { get; private set; }
-
       protected virtual void OnPaintSurface(SKPaintSurfaceEventArgs e) => PaintSurface?.Invoke(this, e);
 
       public void InvalidateSurface()
@@ -40,7 +38,6 @@ namespace SkiaSharp.Views.Forms
          var info = new SKImageInfo(pixelWidth, pixelHeight, SKColorType.Rgba8888, SKAlphaType.Premul);
          using (var surface = SKSurface.Create(info))
          {
-            CanvasSize = new SKSize(pixelWidth, pixelHeight);
             OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
             surface.Canvas.Flush();
          }
