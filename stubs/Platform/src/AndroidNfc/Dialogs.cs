@@ -21,9 +21,7 @@ namespace Android.Content
 
    public enum DialogButtonType
    {
-      Positive = -1,
-      Negative = -2,
-      Neutral = -3
+      Negative = -2
    }
 }
 
