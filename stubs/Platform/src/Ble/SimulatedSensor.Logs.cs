@@ -13,7 +13,6 @@ namespace Plugin.BLE.Simulation
    public partial class SimulatedSensor
    {
       const byte CMD_CLEAR_LOG = 0xF2, CMD_READ_LOG = 0xFA;
-      const byte LDR_OK = 0x80, LDR_ADDR_ERR = 0x84, LDR_LOCKED = 0x90;
       const int LOG_PAGE = 6;
 
       bool _fwBeta;
@@ -53,17 +52,17 @@ namespace Plugin.BLE.Simulation
                {
                   Log.Clear();
                   AddLog(CMD_CLEAR_LOG, new byte[0]);
-                  b.Add(LDR_OK);
+                  b.Add(RSP_SUCCESS);
                }
                else
                {
-                  b.Add(LDR_LOCKED);
+                  b.Add(RSP_LOCKED);
                }
                break;
             case CMD_READ_LOG:
                if (frame.Length == 10 && frame[8] == 0)
                {
-                  b.Add(LDR_OK);
+                  b.Add(RSP_SUCCESS);
                   b.Add(0);
                   Put(b, Log.Count, 4);
                   break;
@@ -71,11 +70,11 @@ namespace Plugin.BLE.Simulation
                uint start = frame.Length == 14 ? BitConverter.ToUInt32(frame, 9) : uint.MaxValue;
                if (start >= Log.Count)
                {
-                  b.Add(LDR_ADDR_ERR);
+                  b.Add(RSP_ADDR_ERR);
                   break;
                }
                int count = Math.Min(LOG_PAGE, Log.Count - (int)start);
-               b.Add(LDR_OK);
+               b.Add(RSP_SUCCESS);
                b.Add(1);
                Put(b, start, 4);
                b.Add((byte)count);

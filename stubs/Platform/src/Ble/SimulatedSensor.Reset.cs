@@ -11,7 +11,6 @@ namespace Plugin.BLE.Simulation
    public partial class SimulatedSensor
    {
       const byte CMD_RESET_PASSWORD = 0xF0, CMD_GET_HASH = 0xF1;
-      const byte LOADER_OK = 0x80, LOADER_VERIFY_ERROR = 0x88;
 
       public string ResetCode = "";
 
@@ -21,9 +20,9 @@ namespace Plugin.BLE.Simulation
       byte ResetPassword(byte[] frame)
       {
          if (frame.Length != 25 || ResetCode.Length != 32 || !Convert.FromHexString(ResetCode).AsSpan().SequenceEqual(frame.AsSpan(8, 16)))
-            return LOADER_VERIFY_ERROR;
+            return RSP_VERIFY_ERR;
          Password = "testtest";
-         return LOADER_OK;
+         return RSP_SUCCESS;
       }
    }
 }

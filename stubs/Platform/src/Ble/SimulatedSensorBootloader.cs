@@ -13,7 +13,9 @@ namespace Plugin.BLE.Simulation
    public partial class SimulatedSensor
    {
       const byte CMD_FW_RELEASE = 0xE1, CMD_FW_BETA = 0xE2, CMD_FW_PIECE = 0xE3, CMD_RESET_DEVICE = 0xE4;
-      const byte RSP_SUCCESS = 0x80, RSP_LEN_ERR = 0x81, RSP_CMD_ERR = 0x82, RSP_ADDR_ERR = 0x84, RSP_CRC_ERR = 0x85;
+      // the loader's reply codes, which the log, tare and password reset answers start with too
+      const byte RSP_SUCCESS = 0x80, RSP_LEN_ERR = 0x81, RSP_CMD_ERR = 0x82, RSP_ADDR_ERR = 0x84, RSP_CRC_ERR = 0x85,
+         RSP_VERIFY_ERR = 0x88, RSP_LOCKED = 0x90;
       const int FLASH_SIZE = 0x40000, VERSION_SIZE = 16;
 
       string _fwVersion, _fwLoaded;
@@ -23,7 +25,7 @@ namespace Plugin.BLE.Simulation
 
       List<byte> AnnounceFw(byte[] frame)
       {
-         int length = (int)Number(frame, 8 + VERSION_SIZE);
+         int length = (int)BitConverter.ToUInt32(frame, 8 + VERSION_SIZE);
          _fwLoaded = null;
          _fwImage = null;
          _fwOffset = 0;
@@ -31,7 +33,7 @@ namespace Plugin.BLE.Simulation
             return LoaderReply(RSP_LEN_ERR);
          _fwVersion = Text(frame, 8, VERSION_SIZE);
          _fwBeta = frame[7] == CMD_FW_BETA;
-         _fwCrc = Number(frame, 12 + VERSION_SIZE);
+         _fwCrc = BitConverter.ToUInt32(frame, 12 + VERSION_SIZE);
          _fwImage = new byte[length];
          return LoaderReply(RSP_SUCCESS);
       }
@@ -41,7 +43,7 @@ namespace Plugin.BLE.Simulation
          int start = 12 + VERSION_SIZE, size = frame.Length - 1 - start;
          if (_fwImage == null || _fwOffset == _fwImage.Length || Text(frame, 8, VERSION_SIZE) != _fwVersion)
             return LoaderReply(RSP_CMD_ERR);
-         if (Number(frame, 8 + VERSION_SIZE) != _fwOffset)
+         if (BitConverter.ToUInt32(frame, 8 + VERSION_SIZE) != _fwOffset)
             return LoaderReply(RSP_ADDR_ERR);
          if (size <= 0 || _fwOffset + size > _fwImage.Length)
             return LoaderReply(RSP_LEN_ERR);
@@ -77,7 +79,5 @@ namespace Plugin.BLE.Simulation
          Put(b, _fwOffset, 4);
          return b;
       }
-
-      static uint Number(byte[] f, int offset) => (uint)(f[offset] | (f[offset + 1] << 8) | (f[offset + 2] << 16) | (f[offset + 3] << 24));
    }
 }

@@ -30,7 +30,6 @@ namespace Plugin.BLE.Simulation
    public partial class SimulatedSensor
    {
       const byte CMD_AUTO_CALIBRATION = 0xF7, CMD_READ_TARE = 0xF8, CMD_WRITE_TARE = 0xF9;
-      const byte TARE_OK = 0x80, TARE_LEN_ERR = 0x81, TARE_ADDR_ERR = 0x84, TARE_PASSWORD_ERR = 0x90;
       const int TARE_MAX_POINTS = 100, TARE_CHUNK = 10, TARE_POINT_SIZE = 8;
       const byte AUTO_STOP = 0, AUTO_PAUSE = 1, AUTO_START = 2;
 
@@ -57,7 +56,7 @@ namespace Plugin.BLE.Simulation
          {
             case CMD_AUTO_CALIBRATION:
                _autoReadings = frame[8] != 0;
-               return new List<byte> { TARE_OK };
+               return new List<byte> { RSP_SUCCESS };
             case CMD_READ_TARE:
                return ReadTare(frame);
             default:
@@ -67,7 +66,7 @@ namespace Plugin.BLE.Simulation
 
       List<byte> ReadTare(byte[] f)
       {
-         var b = new List<byte> { TARE_OK, f[8] };
+         var b = new List<byte> { RSP_SUCCESS, f[8] };
          if (f[8] == 0)
          {
             Put(b, TareTable.Count, 2);
@@ -75,7 +74,7 @@ namespace Plugin.BLE.Simulation
          }
          int start = f[9] | (f[10] << 8);
          if (start > TareTable.Count)
-            return new List<byte> { TARE_ADDR_ERR };
+            return new List<byte> { RSP_ADDR_ERR };
          int n = Math.Min(Math.Min((int)f[11], TARE_CHUNK), TareTable.Count - start);
          Put(b, start, 2);
          b.Add((byte)n);
@@ -91,12 +90,12 @@ namespace Plugin.BLE.Simulation
       List<byte> WriteTare(byte[] f)
       {
          if (!IsPassword(f, 8))
-            return new List<byte> { TARE_PASSWORD_ERR };
+            return new List<byte> { RSP_LOCKED };
          int start = f[16] | (f[17] << 8), n = f[18];
          if (start > TareTable.Count)
-            return new List<byte> { TARE_ADDR_ERR };
+            return new List<byte> { RSP_ADDR_ERR };
          if (start + n > TARE_MAX_POINTS || f.Length != 20 + n * TARE_POINT_SIZE)
-            return new List<byte> { TARE_LEN_ERR };
+            return new List<byte> { RSP_LEN_ERR };
          TareTable.RemoveRange(start, TareTable.Count - start);
          for (int offset = 19; offset < f.Length - 1; offset += TARE_POINT_SIZE)
          {
@@ -108,7 +107,7 @@ namespace Plugin.BLE.Simulation
             });
          }
          _finished = false;
-         var b = new List<byte> { TARE_OK };
+         var b = new List<byte> { RSP_SUCCESS };
          Put(b, start, 2);
          b.Add((byte)n);
          return b;
