@@ -4,7 +4,7 @@ using SkiaSharp;
 
 namespace Android.Graphics
 {
-   public struct Color : System.IEquatable<Color>
+   public struct Color
    {
       readonly int _argb;
 
@@ -24,11 +24,6 @@ namespace Android.Graphics
       public byte G => (byte)(_argb >> 8);
       public byte B => (byte)_argb;
 
-      public bool Equals(Color other) => _argb == other._argb;
-      public override bool Equals(object obj) => obj is Color c && Equals(c);
-      public override int GetHashCode() => _argb;
-      public static bool operator ==(Color a, Color b) => a.Equals(b);
-      public static bool operator !=(Color a, Color b) => !a.Equals(b);
       public override string ToString() => $"#{(uint)_argb:X8}";
    }
 

@@ -10,12 +10,12 @@ namespace Plugin.BLE.Simulation
 {
    public static class SimulatedSensors
    {
-      public const string EnvironmentVariable = "DRAMETO_SENSORS";
+      const string EnvironmentVariable = "DRAMETO_SENSORS";
 
       static readonly Lazy<SensorsFile> _file = new Lazy<SensorsFile>(Load);
 
       /// <summary>The file the sensors came from.</summary>
-      public static string FilePath
+      static string FilePath
       {
          get
          {
