@@ -4,7 +4,7 @@ using SkiaSharp;
 
 namespace Android.Graphics
 {
-   public struct Color : System.IEquatable<Color>
+   public struct Color
    {
       readonly int _argb;
 
@@ -24,22 +24,12 @@ namespace Android.Graphics
       public byte G => (byte)(_argb >> 8);
       public byte B => (byte)_argb;
 
-      public int ToArgb() => _argb;
-
-      public bool Equals(Color other) => _argb == other._argb;
-      public override bool Equals(object obj) => obj is Color c && Equals(c);
-      public override int GetHashCode() => _argb;
-      public static bool operator ==(Color a, Color b) => a.Equals(b);
-      public static bool operator !=(Color a, Color b) => !a.Equals(b);
       public override string ToString() => $"#{(uint)_argb:X8}";
    }
 
    public enum TypefaceStyle
    {
-      Normal = 0,
-      Bold = 1,
-      Italic = 2,
-      BoldItalic = 3
+      Normal = 0
    }
 
    public class Typeface : Java.Lang.Object
@@ -97,11 +87,7 @@ namespace Android.Graphics
    {
       public enum Mode
       {
-         Clear,
-         Src,
-         SrcIn,
-         SrcOver,
-         Multiply
+         Multiply = 4
       }
    }
 
