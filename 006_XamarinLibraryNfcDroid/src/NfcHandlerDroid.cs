@@ -125,9 +125,6 @@ namespace XamarinLibraryNfc.Droid
                 // the event is raised on the UI thread.
                 device.InitDeviceAsync().ContinueWith(res =>
                 {
-                    // Observed, so a tag lost while connecting is no unhandled error; the operation that
-                    // follows on the device reports it.
-                    _ = res.Exception;
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         CallOnTagDiscovered(device);

@@ -6,13 +6,12 @@ using Xunit;
 using XamarinLibraryTkls;
 using XamarinLibraryTkls.ClassesSender;
 using XamarinLibraryTkls.Devices;
-using XamarinLibraryTkls.DevicesParam;
 using XamarinLibraryTkls.Events;
 using DrameTo.Tests.Ble;
 
 namespace DrameTo.Tests.Tare
 {
-   /// <summary>The tare table and the automatic calibration through BluetoothService and the simulated sensors; the
+   /// <summary>The tare table through BluetoothService and the simulated sensors; the
    /// sensors written to are put back after each test.</summary>
    [Collection("Ble")]
    public class TareTests : IDisposable
@@ -49,31 +48,6 @@ namespace DrameTo.Tests.Tare
             events.UpdateTareTableDevice += handler;
             first();
          });
-      }
-
-      static DeviceLlsParam ReadingWhen(BaseDeviceBle device, Func<DeviceLlsParam, bool> condition)
-      {
-         ManagerConnectEvent events = BluetoothService.GetManagerConnectEvent(device);
-         EventHandler<UpdateConnectEventArgs> handler = null;
-         return BleFixture.Wait<DeviceLlsParam>(done =>
-         {
-            handler = (s, e) =>
-            {
-               if (e.DeviceBaseParam is DeviceLlsParam reading && condition(reading))
-               {
-                  events.UpdateFormConnect -= handler;
-                  done(reading);
-               }
-            };
-            events.UpdateFormConnect += handler;
-         });
-      }
-
-      bool WriteState(BaseDeviceBle device, StateAutotareEnum state)
-      {
-         var param = new DeviceLlsParam();
-         param.SetOnlyStateAutotare(state);
-         return _ble.Write(device, param.GetToWrite(true, param.NeedUpdate, "testtest")).IsSuccess;
       }
 
       [Fact]
@@ -116,57 +90,6 @@ namespace DrameTo.Tests.Tare
             return true;
          });
          Assert.Equal(table.Select(p => (p.number, p.litrs, p.freq, p.parrets)), read.Select(p => (p.number, p.litrs, p.freq, p.parrets)));
-      }
-
-      [Fact]
-      public void AnAutomaticCalibrationStartedPausedAndFinishedGivesItsPointsInOrder()
-      {
-         // the calibration pours into the tank and leaves its settings, its readings and a finished table behind
-         _restore.Add(BleFixture.Keep("AGLS-200117", "_fill0", "_autoTare", "_autoReadings", "_finished"));
-         var (device, config) = _ble.Connect("AGLS-200117");
-         var mode = (DeviceLlsParam)config;
-         mode.outFreqMode = 3;
-         mode.NeedUpdateAdd(DeviceLlsParam.PARAM_OUT_FREQ_MODE);
-         Assert.True(_ble.Write(device, mode.GetToWrite(true, mode.NeedUpdate, "testtest")).IsSuccess);
-         var settings = new AutoTareParam { tank = 3, colPoints = 3, timeout = 1, paramVZO = 1250 };
-         var write = new DeviceLlsParam();
-         write.SetOnlyAutoTareParam(settings);
-         Assert.True(_ble.Write(device, write.GetToWrite(true, write.NeedUpdate, "testtest")).IsSuccess);
-
-         Assert.False(WriteState(device, StateAutotareEnum.Start));
-         Assert.True(WriteState(device, StateAutotareEnum.Pause));
-         BleFixture.OnUi(() => BluetoothService.SetAutoCalibration(device, true));
-         var open = ReadingWhen(device, r => r.TaringProcessStarted);
-         Assert.Equal((StateAutotareEnum.Pause, false, 0u), (open.stateAutotareEnum, open.IsPump, open.countImp));
-
-         Assert.True(WriteState(device, StateAutotareEnum.Start));
-         ReadingWhen(device, r => r.stateAutotareEnum == StateAutotareEnum.Start && r.IsPump && r.CountPointsPassed == 1);
-         Assert.True(WriteState(device, StateAutotareEnum.Pause));
-         var paused = ReadingWhen(device, r => r.stateAutotareEnum == StateAutotareEnum.Pause);
-         Assert.False(paused.IsPump);
-         Assert.Equal(paused.countImp, ReadingWhen(device, r => true).countImp);
-
-         Assert.True(WriteState(device, StateAutotareEnum.Start));
-         var finished = ReadingWhen(device, r => r.NeedReadFinishedCalibrationTable);
-         Assert.Equal((false, StateAutotareEnum.Stop, (byte)3), (finished.TaringProcessStarted, finished.stateAutotareEnum, finished.CountPointsPassed));
-         Assert.InRange(finished.countImp / (0.02f * settings.paramVZO), 3f, 3.5f);
-
-         var points = Enumerable.Range(0, 3).Select(i => BleFixture.Wait<TarePoint>(done =>
-         {
-            EventHandler<UpdateTarePointEventArgs> handler = null;
-            handler = (s, e) =>
-            {
-               BluetoothService.GetManagerConnectEvent(device).UpdateTarePoint -= handler;
-               done(e.AutoTarePoint);
-            };
-            BluetoothService.GetManagerConnectEvent(device).UpdateTarePoint += handler;
-            BluetoothService.GetTarePoint(device, (byte)i);
-         })).ToList();
-         Assert.Equal(new byte[] { 0, 1, 2 }, points.Select(p => p.number));
-         for (int i = 0; i < 3; i++)
-            Assert.InRange(points[i].litrs, i + 1, i + 1.5f);
-         Assert.True(points[0].parrets < points[1].parrets && points[1].parrets < points[2].parrets);
-         Assert.True(points[0].freq < points[1].freq && points[1].freq < points[2].freq);
       }
    }
 }

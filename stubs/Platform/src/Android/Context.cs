@@ -183,12 +183,11 @@ namespace Android.Content.Res
 namespace Android.Util
 {
    /// <summary>
-   /// Screen of the simulated device: DRAMETO_ANDROID_DENSITY pixels per dp (default 3).
+   /// Screen of the simulated device: 3 pixels per dp.
    /// </summary>
    public class DisplayMetrics : Java.Lang.Object
    {
-      public float Density { get; set; } =
-         float.TryParse(System.Environment.GetEnvironmentVariable("DRAMETO_ANDROID_DENSITY"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float density) ? density : 3f;
+      public float Density { get; set; } = 3f;
 
       /// <summary>
       /// Pixels per sp; the user's font scale is 1, so it equals Density.

@@ -29,7 +29,7 @@ namespace Xamarin.Forms.Platform.Android
 
       protected void LoadApplication(Application application)
       {
-         _application = application ?? throw new ArgumentNullException(nameof(application));
+         _application = application;
          Application.SetCurrentApplication(application);
       }
 
