@@ -230,7 +230,8 @@ namespace XamarinLibraryTkls
       /// ErrorPasswordConfig. A write that checks the password (NeedCheckPass) reports a wrong one through
       /// ErrorPasswordConfig, other writes through ResultWriteConfig; a write with the right password reports
       /// through ResultWriteConfig whether the sensor echoed all that was written (and, if it checks the password,
-      /// first ErrorPasswordConfig with success). No answer, or a null param, is a failed write.
+      /// first ErrorPasswordConfig with success). No answer, or a null param, is a failed write. After a write
+      /// that succeeded the configuration is read back, as by ReadConfig.
       /// </summary>
       public static void WriteParam(BaseDeviceBle device, DeviceBaseParam param)
       {
@@ -259,7 +260,12 @@ namespace XamarinLibraryTkls
             }
             if (!param.IsOnlyCheckPass && (isValidPassword || !param.NeedCheckPass))
             {
-               manager.OnResultWriteConfig(new ResultWriteEventArgs(isValidPassword && param.CheckPacket(answer, 8, answer.Length - 9), param));
+               bool written = isValidPassword && param.CheckPacket(answer, 8, answer.Length - 9);
+               manager.OnResultWriteConfig(new ResultWriteEventArgs(written, param));
+               if (written)
+               {
+                  connection.ReadConfig();
+               }
             }
          });
       }

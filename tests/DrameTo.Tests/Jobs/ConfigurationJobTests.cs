@@ -90,10 +90,21 @@ namespace DrameTo.Tests.Jobs
 
          Enter(Open<EditEntryPage>(app, config, ConfigurationCellType.SpinnerFullTankFreq), "2500");
          app.WaitPage<ConfigurationPage>();
+         var output = Open<EditCheckListPage>(app, config, ConfigurationCellType.SpinnerOutFreqMode);
+         TapRow(Find<ListView>(output), item => ((NameCheck)item).Tag == 3);
+         Save(output);
+         app.WaitPage<ConfigurationPage>();
          Press(config, "abWriteSettings");
          WaitShown(AGResources.StringSettingsHaveBeenSaved);
-         Assert.Equal((7, 9600u, uint.Parse(reading), (ushort)2500),
-            (tkls.Sensor.Addr, tkls.Sensor.BaudRate, tkls.Sensor.FullTank, tkls.Sensor.FreqFullTank));
+         Assert.Equal((7, 9600u, uint.Parse(reading), (ushort)2500, (byte)3),
+            (tkls.Sensor.Addr, tkls.Sensor.BaudRate, tkls.Sensor.FullTank, tkls.Sensor.FreqFullTank, tkls.Sensor.OutFreqMode));
+
+         // the written configuration is read back: the sensor's page shows it and its menu opens auto calibration
+         WaitUntil(() => OnUi(() => tkls.Page.FindByName<ListView>("listView").ItemsSource.Cast<ConfigurationCellItem>()
+            .Any(row => row.configurationCellType == ConfigurationCellType.EntryTypeOutputSignal && row.ValueCell == "Auto-calibration")), "the configuration read back");
+         app.Back();
+         Tap(app.WaitPage<MenuSettingsPage>(), "bAutoCalibration");
+         app.WaitPage<AutoCalibrationPage>();
       }
 
       [Fact]
