@@ -138,18 +138,6 @@ namespace DrameTo.Tests.Host
       }
 
       [Fact]
-      public void EntriesAreDrawnByTheExtendedRendererCentredOnlyWhenAsked()
-      {
-         var context = new Android.Content.Context();
-         var centred = (ExtendedEntryRenderer)Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(new Entry { HorizontalTextAlignment = TextAlignment.Center }, context);
-         var start = (ExtendedEntryRenderer)Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(new Entry(), context);
-
-         Assert.Equal(Android.Views.GravityFlags.Center, centred.Control.Gravity);
-         Assert.NotEqual(Android.Views.GravityFlags.Center, start.Control.Gravity);
-         Assert.True(centred.Control.Focusable && centred.Control.FocusableInTouchMode);
-      }
-
-      [Fact]
       public void SendEmailAndLogsAttachesTheCurrentLogAndTheArchivedOnes()
       {
          string archives = Platform.AppDataPath.Map(LoggingService.ArchiveFolder);

@@ -128,6 +128,10 @@ namespace DrameTo.Tests.Jobs
          var rows = OnUi(() => table.listTareCellItem.Select(p => (p.CurrentLevel, p.Value)).ToArray());
          Assert.Equal(("0", "10"), (rows[0].CurrentLevel, rows[1].CurrentLevel));
          Assert.Equal(new[] { "4095", "4095" }, rows.Select(r => r.Value));
+         // a row's entries are drawn by the app's entry renderer, centred
+         var cell = OnUi(() => ((ITemplatedItemsView<Cell>)table.FindByName<ListView>("listViewTare")).TemplatedItems[1]);
+         Assert.Equal(new[] { Android.Views.GravityFlags.Center, Android.Views.GravityFlags.Center },
+            FindAll<ExtendedEntry>(cell).Select(entry => OnUi(() => ((DrameTo.Droid.ExtendedEntryRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(entry)).Control.Gravity)));
 
          // leave the page and come back: the table is still there
          app.Back();

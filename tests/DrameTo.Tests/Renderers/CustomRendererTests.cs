@@ -1,23 +1,33 @@
 using System;
-using System.IO;
+using System.Linq;
 using Android.Content;
-using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
+using DrameTo.Droid;
+using DrameTo.MainMenu;
+using DrameTo.Tests.Ble;
+using DrameTo.Tests.Jobs;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using XamarinCustomRenderers;
 using XamarinCustomRenderers.Droid;
+using XamarinLibraryTklsPages;
 using Xunit;
+using static DrameTo.Tests.Jobs.AppDriver;
 using AColor = Android.Graphics.Color;
+using ListView = Xamarin.Forms.ListView;
 using FormsPlatform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace DrameTo.Tests.Renderers
 {
+   [Collection("Ble")]
    public class CustomRendererTests
    {
       static readonly Context Context = new Context();
+
+      readonly BleFixture _ble;
+
+      public CustomRendererTests(BleFixture ble) => _ble = ble;
 
       static CustomRendererTests() => Forms.Init(Context, null);
 
@@ -49,48 +59,49 @@ namespace DrameTo.Tests.Renderers
          Assert.True(native.Checked);
       }
 
-      [Fact]
-      public void ColoredTableViewFromXamlColoursSeparatorsTextAndSectionFont()
-      {
-         string assets = Directory.CreateTempSubdirectory().FullName;
-         File.WriteAllBytes(Path.Combine(assets, "Font.ttf"), new byte[16]);
-         var context = new Context { Assets = new AssetManager(assets) };
-         var table = new ColoredTableView().LoadFromXaml(
-            "<c:ColoredTableView xmlns='http://xamarin.com/schemas/2014/forms' xmlns:c='clr-namespace:XamarinCustomRenderers;assembly=XamarinCustomRenderers'"
-            + " SeparatorColor='White' TableSectionFontFamily='Font.ttf#Family'><TableRoot>"
-            + "<TableSection Title='Version' TextColor='Yellow'><TextCell Text='1.0' TextColor='Gray' /></TableSection>"
-            + "<TableSection><ViewCell><Label Text='NFC' /></ViewCell></TableSection>"
-            + "</TableRoot></c:ColoredTableView>");
-         Assert.Equal(Color.White, table.SeparatorColor);
+      /// <summary>The platform's renderer of an element on show.</summary>
+      static TRenderer Shown<TRenderer>(VisualElement element) => OnUi(() => (TRenderer)FormsPlatform.GetRenderer(element));
 
-         var list = ((ColoredTableViewRenderer)FormsPlatform.CreateRendererWithContext(table, context)).Control;
-         Assert.Equal(3, list.Adapter.Count);
-         TextView Text(ViewGroup row) => (TextView)((ViewGroup)((ViewGroup)row.GetChildAt(0)).GetChildAt(1)).GetChildAt(0);
-         AColor Separator(ViewGroup row) => ((ColorDrawable)row.GetChildAt(1).Background).Color;
-         var rows = new ViewGroup[3];
-         for (int i = 0; i < 3; i++)
-         {
-            rows[i] = (ViewGroup)list.Adapter.GetView(i, null, list);
-            Assert.Equal(AColor.White, Separator(rows[i]));
-         }
-         Assert.Equal("Version", Text(rows[0]).Text);
-         Assert.Equal("Font.ttf", Text(rows[0]).Typeface.AssetPath);
-         Assert.Equal(AColor.Argb(255, 255, 255, 0), Text(rows[0]).CurrentTextColor);
-         Assert.Null(Text(rows[1]).Typeface.AssetPath);
-         Assert.Equal(AColor.Argb(255, 128, 128, 128), Text(rows[1]).CurrentTextColor);
+      static AColor Separator(ViewGroup list, int row) => ((ColorDrawable)((ViewGroup)list.GetChildAt(row)).GetChildAt(1).Background).Color;
+
+      [Fact]
+      public void SideMenuAndAboutTablesColourTheirSeparatorsAndTheAboutHeadersTakeTheirFont()
+      {
+         using var app = new AppDriver(_ble);
+         var menu = Shown<ColoredTableViewRenderer>(Find<ColoredTableView>(app.Main.Flyout)).Control;
+         Assert.All(Enumerable.Range(0, menu.ChildCount), row => Assert.Equal(AColor.White, Separator(menu, row)));
+
+         app.TapMenu("vctAbout");
+         var about = Shown<ColoredTableViewRenderer>((VisualElement)app.WaitPage<AboutPage>().Content).Control;
+         var header = (TextView)((ViewGroup)((ViewGroup)((ViewGroup)about.GetChildAt(0)).GetChildAt(0)).GetChildAt(1)).GetChildAt(0);
+         Assert.Equal(("RobotoCondensed-SK-Regular.ttf", AColor.Argb(255, 0xFF, 0xCB, 0x02)), (header.Typeface.AssetPath, header.CurrentTextColor));
+         Assert.Equal(new[] { AColor.Argb(255, 0x66, 0x66, 0x66), AColor.Argb(255, 0x66, 0x66, 0x66) }, new[] { Separator(about, 0), Separator(about, 1) });
       }
 
       [Fact]
-      public void ListViewExtendedHidesThePressedHighlightAndRestoresIt()
+      public void SensorPageListHidesThePressedHighlightAndEditorsCentreTheirEntryOnlyWhenAsked()
       {
-         var element = new ListViewExtended { EnableSelection = false };
-         var native = Render<ListViewExtendedRenderer>(element).Control;
-         Assert.Equal(AColor.Transparent, ((ColorDrawable)native.Selector).Color);
-         Assert.Equal(0, native.CacheColorHint.A);
+         using var app = new AppDriver(_ble);
+         using var tkls = new SensorSession(app, "TKLS-100234");
+         var list = Find<ListViewExtended>(tkls.Page);
+         var native = Shown<ListViewExtendedRenderer>(list).Control;
+         Assert.Equal((AColor.Transparent, 0), (((ColorDrawable)native.Selector).Color, native.CacheColorHint.A));
+         OnUi(() => list.EnableSelection = true);
+         Assert.Equal((true, AColor.Black), (native.Selector is StateListDrawable, native.CacheColorHint));
 
-         element.EnableSelection = true;
-         Assert.IsType<StateListDrawable>(native.Selector);
-         Assert.Equal(AColor.Black, native.CacheColorHint);
+         Tap(tkls.OpenMenu<MenuSettingsPage>(app), "bConfiguration");
+         var config = app.WaitPage<ConfigurationPage>();
+         GravityFlags Gravity<TEditor>(ConfigurationCellType row) where TEditor : Page
+         {
+            WaitUntil(() => Find<ListView>(config).ItemsSource != null, "the configuration");
+            TapRow(Find<ListView>(config), item => ((ConfigurationCellItem)item).configurationCellType == row);
+            var entry = Shown<ExtendedEntryRenderer>(Find<Entry>(app.WaitPage<TEditor>())).Control;
+            app.Back();
+            app.WaitPage<ConfigurationPage>();
+            return entry.Gravity;
+         }
+         Assert.Equal(GravityFlags.Center, Gravity<EditStepperPage>(ConfigurationCellType.SpinnerNetAddr));
+         Assert.Equal(GravityFlags.Left, Gravity<EditEntryPage>(ConfigurationCellType.SpinnerFullTankFreq));
       }
 
       [Fact]

@@ -115,7 +115,27 @@ namespace Android.Widget
       {
       }
 
-      public IListAdapter Adapter { get; set; }
+      IListAdapter _adapter;
+
+      /// <summary>
+      /// What the list shows: it lays out a row per item (children of the list) as soon as it has it.
+      /// </summary>
+      public IListAdapter Adapter
+      {
+         get => _adapter;
+         set
+         {
+            _adapter = value;
+            while (ChildCount > 0)
+            {
+               RemoveView(GetChildAt(0));
+            }
+            for (int i = 0; i < (value?.Count ?? 0); i++)
+            {
+               AddView(value.GetView(i, null, this));
+            }
+         }
+      }
 
       /// <summary>
       /// Drawable behind a pressed row; the platform's list selector at first.

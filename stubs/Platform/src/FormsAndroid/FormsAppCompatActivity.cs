@@ -1,10 +1,11 @@
 // Stand-in for FormsAppCompatActivity and Platform of Xamarin.Forms.Platform.Android (Android can't run here):
 // the activity that runs a Forms application through its lifecycle, the pages' appearing and disappearing that
-// Android's page renderers send, and the lookup of a control's renderer.
+// Android's page renderers send, and the renderers of the elements on show.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Xamarin.Forms.Internals;
 using AContext = global::Android.Content.Context;
 using ABundle = global::Android.OS.Bundle;
@@ -51,7 +52,7 @@ namespace Xamarin.Forms.Platform.Android
          {
             _started = true;
             _application.SendStart();
-            PageLifecycle.Follow(_application);
+            PageLifecycle.Follow(_application, this);
          }
       }
 
@@ -68,13 +69,17 @@ namespace Xamarin.Forms.Platform.Android
    public static class Platform
    {
       static readonly HashSet<Assembly> Scanned = new HashSet<Assembly>();
+      static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> Renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
 
       /// <summary>
       /// Makes the renderer registered for the element's type (or the nearest base type) and sets the
       /// element on it. Renderers are taken from the [assembly: ExportRenderer] lines of every loaded
       /// assembly.
       /// </summary>
-      public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, AContext context)
+      public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, AContext context) =>
+         Create(element, context) ?? throw new InvalidOperationException("No renderer for " + element.GetType().Name);
+
+      static IVisualElementRenderer Create(VisualElement element, AContext context)
       {
          lock (Scanned)
          {
@@ -83,10 +88,31 @@ namespace Xamarin.Forms.Platform.Android
                Registrar.RegisterRenderers(assembly.GetCustomAttributes<ExportRendererAttribute>().ToArray<HandlerAttribute>());
             }
          }
-         var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context)
-            ?? throw new InvalidOperationException("No renderer for " + element.GetType().Name);
-         renderer.SetElement(element);
+         var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context);
+         renderer?.SetElement(element);
          return renderer;
+      }
+
+      /// <summary>
+      /// The renderer the platform made for the element on show, else null.
+      /// </summary>
+      public static IVisualElementRenderer GetRenderer(VisualElement bindable) => Renderers.TryGetValue(bindable, out var renderer) ? renderer : null;
+
+      /// <summary>
+      /// Makes, once per element, the renderer of the element and of each element under it that has one
+      /// registered, as a device does when it draws them. Child pages are left to their showing, but those of a
+      /// carousel are drawn with it (Android's pager keeps the pages beside the current one ready).
+      /// </summary>
+      internal static void CreateRenderers(Element element, AContext context)
+      {
+         if (element is VisualElement visual && GetRenderer(visual) == null && Create(visual, context) is IVisualElementRenderer renderer)
+         {
+            Renderers.AddOrUpdate(visual, renderer);
+         }
+         foreach (var child in ((IElementController)element).LogicalChildren.Where(c => !(c is Page) || element is CarouselPage).ToList())
+         {
+            CreateRenderers(child, context);
+         }
       }
    }
 }

@@ -2,6 +2,7 @@
 // renderer is an Android view group that, once an element is set, builds its native control, calls
 // OnElementChanged and then OnElementPropertyChanged on every change of the element.
 using System;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using AContext = global::Android.Content.Context;
 using AView = global::Android.Views.View;
@@ -221,6 +222,10 @@ namespace Xamarin.Forms.Platform.Android
       }
    }
 
+   /// <summary>
+   /// The whole list is on the screen: each row's cell is made, with the renderers of its elements, when the
+   /// list is set and, at the next turn of the UI thread, after its rows change.
+   /// </summary>
    public class ListViewRenderer : ViewRenderer<ListView, AListView>
    {
       public ListViewRenderer(AContext context) : base(context)
@@ -232,8 +237,18 @@ namespace Xamarin.Forms.Platform.Android
          if (e.NewElement != null && Control == null)
          {
             SetNativeControl(new AListView(Context));
+            ((INotifyCollectionChanged)((ITemplatedItemsView<Cell>)e.NewElement).TemplatedItems).CollectionChanged += (s, a) => Device.BeginInvokeOnMainThread(ShowRows);
+            ShowRows();
          }
          base.OnElementChanged(e);
+      }
+
+      void ShowRows()
+      {
+         foreach (Cell cell in ((ITemplatedItemsView<Cell>)Element).TemplatedItems)
+         {
+            Platform.CreateRenderers(cell, Context);
+         }
       }
    }
 
