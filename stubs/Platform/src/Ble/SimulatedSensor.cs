@@ -55,7 +55,7 @@ namespace Plugin.BLE.Simulation
       readonly List<byte> _rx = new List<byte>();
       Random _random;
       double _lastFill, _fill0, _temperature0, _roll0, _tangage0, _vbat0, _zeroRoll, _zeroTangage;
-      bool _moving;
+      int _restTicks;
       int _vibration;
       Action<byte[]> _notify;
       Action _lost;
@@ -81,9 +81,13 @@ namespace Plugin.BLE.Simulation
          lock (_lock)
          {
             _lastFill = Fill;
-            if (_random.NextDouble() < 0.02)
-               _moving = !_moving;
-            Fill = Math.Clamp(Drift(Fill, _fill0, _moving ? 0.01 : 0.0004, 0.05), 0, 1);
+            // now and then the level moves for a second or so, then rests one to two minutes, its raw frequency
+            // steady to a hertz or two
+            if (_restTicks > 0)
+               _restTicks--;
+            else if (_random.NextDouble() < 0.25)
+               _restTicks = 240 + _random.Next(240);
+            Fill = Math.Clamp(Drift(Fill, _fill0, _restTicks == 0 ? 0.01 : 0.00001, 0.05), 0, 1);
             Temperature = Drift(Temperature, _temperature0, 0.1, 2);
             Roll = Drift(Roll, _roll0, 0.2, 2);
             Tangage = Drift(Tangage, _tangage0, 0.2, 2);
