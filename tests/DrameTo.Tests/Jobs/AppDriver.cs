@@ -65,12 +65,12 @@ namespace DrameTo.Tests.Jobs
       /// <summary>The page on top: a popup, else the detail's current page.</summary>
       public Page Current => OnUi(() => (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? ((NavigationPage)Main.Detail).CurrentPage);
 
-      public static void WaitUntil(Func<bool> condition, string what)
+      public static void WaitUntil(Func<bool> condition, string what, TimeSpan? timeout = null)
       {
          var watch = Stopwatch.StartNew();
          while (!OnUi(condition))
          {
-            Assert.True(watch.Elapsed < TIMEOUT, "timed out waiting for " + what);
+            Assert.True(watch.Elapsed < (timeout ?? TIMEOUT), "timed out waiting for " + what);
             Thread.Sleep(50);
          }
       }

@@ -7,6 +7,7 @@ using DrameTo.Classes;
 using DrameTo.MyElements;
 using DrameTo.Resource;
 using DrameTo.Tests.Ble;
+using FFImageLoading.Forms;
 using Plugin.BLE.Simulation;
 using Plugin.SimpleAudioPlayer;
 using Xamarin.Forms;
@@ -135,6 +136,24 @@ namespace DrameTo.Tests.Jobs
          Tap(menu, "bManualCalibration");
          table = Table(app.WaitPage<ManualCalibrationPage>());
          Assert.Equal(rows, OnUi(() => table.listTareCellItem.Select(p => (p.CurrentLevel, p.Value)).ToArray()));
+      }
+
+      [Fact]
+      public void ManualCalibrationWithADelayAddsARowByItselfOnceTheLevelHasRestedAndTheDelayPassed()
+      {
+         SettingsClass.SaveManualTareParam(new ManualTareParam { IsAutoSubstitution = true, TimeFix = 3 });
+         SettingsClass.SaveManualTareBackup(new ManualTareBackup());
+         using var app = new AppDriver(_ble);
+         using var lswl = new SensorSession(app, "LSWL-300452");
+         Tap(lswl.OpenMenu<MenuSettingsLswlPage>(app), "bManualCalibration");
+         var table = Table(app.WaitPage<ManualCalibrationPage>());
+
+         // the level at rest steadies after nine readings; the row waits for the delay
+         WaitUntil(() => ((FileImageSource)table.FindByName<CachedImage>("iStatusLevel").Source).File == "TareTableStable.png", "the level steady", TimeSpan.FromSeconds(40));
+         Assert.Empty(Rows(table));
+         WaitUntil(() => table.listTareCellItem.Count == 1, "a row added by itself", TimeSpan.FromSeconds(40));
+         // the level held, as the page shows it
+         Assert.Equal(OnUi(() => table.FindByName<Label>("ltextLevelAdcFr").Text), Rows(table)[0].Item3.ToString());
       }
 
       [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using DrameTo.MyElements;
 using DrameTo.Resource;
@@ -72,6 +73,8 @@ namespace DrameTo.Tests.Jobs
          var live = OnUi(() => (Label)((StackLayout)use.Parent).Children[0]);
          WaitUntil(() => gauge.FindByName<Label>("lTextLevelFirst").Text == live.Text, "a reading");
          Assert.Equal(AGResources.StringNotStable.ToUpper(), OnUi(() => gauge.FindByName<Label>("lCaptionLevelFirst4").Text));
+         // at rest the level steadies: twenty more readings within 3 Hz of the first (a reading a second)
+         WaitUntil(() => gauge.FindByName<Label>("lCaptionLevelFirst4").Text == AGResources.StringStable.ToUpper(), "the level stable", TimeSpan.FromMinutes(1));
          OnUi(() => use.SendClicked());
          string reading = OnUi(() => Find<Entry>(fullTank).Text);
          Save(fullTank);
