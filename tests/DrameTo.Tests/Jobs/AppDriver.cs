@@ -65,6 +65,9 @@ namespace DrameTo.Tests.Jobs
       /// <summary>The page on top: a popup, else the detail's current page.</summary>
       public Page Current => OnUi(() => (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? ((NavigationPage)Main.Detail).CurrentPage);
 
+      /// <summary>The renderer the platform made for an element on show.</summary>
+      public static TRenderer RendererOf<TRenderer>(VisualElement element) => OnUi(() => (TRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(element));
+
       public static void WaitUntil(Func<bool> condition, string what, TimeSpan? timeout = null)
       {
          var watch = Stopwatch.StartNew();

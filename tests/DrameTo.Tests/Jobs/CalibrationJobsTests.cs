@@ -132,7 +132,7 @@ namespace DrameTo.Tests.Jobs
          // a row's entries are drawn by the app's entry renderer, centred
          var cell = OnUi(() => ((ITemplatedItemsView<Cell>)table.FindByName<ListView>("listViewTare")).TemplatedItems[1]);
          Assert.Equal(new[] { Android.Views.GravityFlags.Center, Android.Views.GravityFlags.Center },
-            FindAll<ExtendedEntry>(cell).Select(entry => OnUi(() => ((DrameTo.Droid.ExtendedEntryRenderer)Xamarin.Forms.Platform.Android.Platform.GetRenderer(entry)).Control.Gravity)));
+            FindAll<ExtendedEntry>(cell).Select(entry => RendererOf<DrameTo.Droid.ExtendedEntryRenderer>(entry).Control.Gravity));
 
          // leave the page and come back: the table is still there
          app.Back();

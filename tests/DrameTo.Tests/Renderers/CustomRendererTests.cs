@@ -59,20 +59,17 @@ namespace DrameTo.Tests.Renderers
          Assert.True(native.Checked);
       }
 
-      /// <summary>The platform's renderer of an element on show.</summary>
-      static TRenderer Shown<TRenderer>(VisualElement element) => OnUi(() => (TRenderer)FormsPlatform.GetRenderer(element));
-
       static AColor Separator(ViewGroup list, int row) => ((ColorDrawable)((ViewGroup)list.GetChildAt(row)).GetChildAt(1).Background).Color;
 
       [Fact]
       public void SideMenuAndAboutTablesColourTheirSeparatorsAndTheAboutHeadersTakeTheirFont()
       {
          using var app = new AppDriver(_ble);
-         var menu = Shown<ColoredTableViewRenderer>(Find<ColoredTableView>(app.Main.Flyout)).Control;
+         var menu = RendererOf<ColoredTableViewRenderer>(Find<ColoredTableView>(app.Main.Flyout)).Control;
          Assert.All(Enumerable.Range(0, menu.ChildCount), row => Assert.Equal(AColor.White, Separator(menu, row)));
 
          app.TapMenu("vctAbout");
-         var about = Shown<ColoredTableViewRenderer>((VisualElement)app.WaitPage<AboutPage>().Content).Control;
+         var about = RendererOf<ColoredTableViewRenderer>((VisualElement)app.WaitPage<AboutPage>().Content).Control;
          var header = (TextView)((ViewGroup)((ViewGroup)((ViewGroup)about.GetChildAt(0)).GetChildAt(0)).GetChildAt(1)).GetChildAt(0);
          Assert.Equal(("RobotoCondensed-SK-Regular.ttf", AColor.Argb(255, 0xFF, 0xCB, 0x02)), (header.Typeface.AssetPath, header.CurrentTextColor));
          Assert.Equal(new[] { AColor.Argb(255, 0x66, 0x66, 0x66), AColor.Argb(255, 0x66, 0x66, 0x66) }, new[] { Separator(about, 0), Separator(about, 1) });
@@ -84,7 +81,7 @@ namespace DrameTo.Tests.Renderers
          using var app = new AppDriver(_ble);
          using var tkls = new SensorSession(app, "TKLS-100234");
          var list = Find<ListViewExtended>(tkls.Page);
-         var native = Shown<ListViewExtendedRenderer>(list).Control;
+         var native = RendererOf<ListViewExtendedRenderer>(list).Control;
          Assert.Equal((AColor.Transparent, 0), (((ColorDrawable)native.Selector).Color, native.CacheColorHint.A));
          OnUi(() => list.EnableSelection = true);
          Assert.Equal((true, AColor.Black), (native.Selector is StateListDrawable, native.CacheColorHint));
@@ -95,7 +92,7 @@ namespace DrameTo.Tests.Renderers
          {
             WaitUntil(() => Find<ListView>(config).ItemsSource != null, "the configuration");
             TapRow(Find<ListView>(config), item => ((ConfigurationCellItem)item).configurationCellType == row);
-            var entry = Shown<ExtendedEntryRenderer>(Find<Entry>(app.WaitPage<TEditor>())).Control;
+            var entry = RendererOf<ExtendedEntryRenderer>(Find<Entry>(app.WaitPage<TEditor>())).Control;
             app.Back();
             app.WaitPage<ConfigurationPage>();
             return entry.Gravity;
