@@ -399,16 +399,15 @@ namespace DrameTo {
                     // The table type comes only from the file name. Any name without "_frq",
                     // matched without regard to case, is read as ADC.
                     TypeValueTableTare typeCalibrationTable = Path.GetFileName(fullFilePath).ToLower().Contains("_frq") ? TypeValueTableTare.FRQ : TypeValueTableTare.ADC;
-                    // Line endings are normalized to the platform newline before splitting. A
-                    // trailing newline would produce an empty last line, and that line would fail
-                    // to parse and make the whole read an error.
+                    // Line endings are normalized to the platform newline before splitting. Empty
+                    // lines, such as the one after a trailing newline, are skipped.
                     String[] lines = File.ReadAllText(fullFilePath).Replace(Environment.NewLine, "\n").Split('\n');
                     List<TarePoint> list = new List<TarePoint>(lines.Length);
                     for(int i = 0; i < lines.Length; i++) {
                         String line = lines[i].Trim();
                         if(line.StartsWith(VEHICLE_MODEL) || line.StartsWith(VEHICLE_NUMBER) || line.StartsWith(VEHICLE_TANK) || line.StartsWith(VEHICLE_COMMENTS))
                             System.Diagnostics.Debug.WriteLine("пропуск информации об машине");
-                        else {
+                        else if(line.Length > 0) {
                             string[] val = line.Split('\t');
                             TarePoint point = new TarePoint();
                             // Points are renumbered by their position in the file, not by any

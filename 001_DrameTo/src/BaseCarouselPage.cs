@@ -97,9 +97,8 @@ namespace DrameTo
             else
             {
                 IBaseBlePage baseBlePage = contentPage as DrameTo.Classes.IBaseBlePage;
-                // When the pushed page is an IBaseBlePage whose DeviceBlePage is null, reading
-                // NameLLS throws inside the continuation.
-                XamarinLibrary.Logs.LogUtility.NavigationLogging(contentPage.GetType().Name, this, XamarinLibrary.Logs.ChangeUiActionType.NavigationPush, baseBlePage?.DeviceBlePage.NameLLS, LogCommentType.ResultOperations);
+                // Pages without a device are logged without a sensor name.
+                XamarinLibrary.Logs.LogUtility.NavigationLogging(contentPage.GetType().Name, this, XamarinLibrary.Logs.ChangeUiActionType.NavigationPush, baseBlePage?.DeviceBlePage?.NameLLS, LogCommentType.ResultOperations);
             }
 
             }, TaskScheduler.FromCurrentSynchronizationContext());

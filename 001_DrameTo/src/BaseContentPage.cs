@@ -123,9 +123,9 @@ namespace DrameTo
             else
             {
                 IBaseBlePage baseBlePage = contentPage as DrameTo.Classes.IBaseBlePage;
-                // When the pushed page is an IBaseBlePage whose DeviceBlePage is null, reading
-                // NameLLS throws. Edit pages without a device are pushed through here too.
-                XamarinLibrary.Logs.LogUtility.NavigationLogging(contentPage.GetType().Name, this, XamarinLibrary.Logs.ChangeUiActionType.NavigationPush, baseBlePage?.DeviceBlePage.NameLLS, LogCommentType.ResultOperations);
+                // Pages without a device, such as the calibration settings, are logged without a
+                // sensor name.
+                XamarinLibrary.Logs.LogUtility.NavigationLogging(contentPage.GetType().Name, this, XamarinLibrary.Logs.ChangeUiActionType.NavigationPush, baseBlePage?.DeviceBlePage?.NameLLS, LogCommentType.ResultOperations);
             }
 
             }, TaskScheduler.FromCurrentSynchronizationContext());

@@ -255,7 +255,7 @@ namespace DrameTo
 				                                                        }
 				                                                        catch (Exception ex)
 				                                                        {
-					                                                        _resetPassworNfcPage.Dispose();
+					                                                        _resetPassworNfcPage?.Dispose();
 					                                                        _resetPassworNfcPage = null;
                                                              _=App.LoggingService.Error($"ResetPassworNfcPage: {ex.Message}");
 				                                                        }

@@ -74,9 +74,9 @@ namespace XamarinCustomRenderers.Droid
                 string failingUrl)
         {
             base.OnReceivedError(view, errorCode, description, failingUrl);
-            // The older error callback is acted on only up to API 23, where the request-based
+            // The older error callback is acted on only below API 23, where the request-based
             // overload is not delivered, so one error is not reported twice.
-            if ((int)Build.VERSION.SdkInt <= (int)BuildVersionCodes.M)
+            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M)
             {
                 IsError = true;
                 if (hybridWebView != null)
@@ -89,6 +89,11 @@ namespace XamarinCustomRenderers.Droid
         public override void OnReceivedError(WebView view, IWebResourceRequest request, WebResourceError error)
         {
             base.OnReceivedError(view, request, error);
+            // A failed part of the page, such as an image, does not fail the page.
+            if (!request.IsForMainFrame)
+            {
+                return;
+            }
             IsError = true;
             if (hybridWebView != null)
             {
@@ -108,6 +113,10 @@ namespace XamarinCustomRenderers.Droid
         public override void OnReceivedHttpError(WebView view, IWebResourceRequest request, WebResourceResponse errorResponse)
         {
             base.OnReceivedHttpError(view, request, errorResponse);
+            if (!request.IsForMainFrame)
+            {
+                return;
+            }
             IsError = true;
             if (hybridWebView != null)
             {

@@ -32,9 +32,9 @@ namespace XamarinCustomRenderers.Droid
             // Text width in pixels plus horizontal padding, e.g. 150 px text with 15 px padding on
             // each side gives 180.
             var width = _control.Paint.MeasureText(_control.Text) + _control.PaddingLeft + _control.PaddingRight;
-            // At a scaled density of 3.0, 180 px becomes 60, so the element gets a width that
-            // tracks the text's scaled size.
-            var dp = width / _control.Context.Resources.DisplayMetrics.ScaledDensity;
+            // At a density of 3.0, 180 px becomes 60 dp; the text's pixels already carry the
+            // user's font scale.
+            var dp = width / _control.Context.Resources.DisplayMetrics.Density;
             _element.SetAutoWidth(dp);
         }
 

@@ -46,10 +46,13 @@ namespace XamarinCustomRenderers.Droid
         {
             base.OnElementChanged(e);
 
-            // The native switch is built once; later element changes reuse it.
-            if (Control == null && e.NewElement != null)
+            if (e.NewElement != null)
             {
                 _switchExtended = e.NewElement;
+            }
+            // The native switch is built once; a later element takes it over with its own state.
+            if (Control == null && e.NewElement != null)
+            {
                 var switchCompat = new SwitchCompat(_context);
                 switchCompat.LayoutParameters = new Android.Views.ViewGroup.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
                 if (_idThumbResource != 0)
@@ -63,6 +66,15 @@ namespace XamarinCustomRenderers.Droid
                 // Runs after SetNativeControl because UpdateViewCheck reads Control.
                 UpdateViewCheck();
                 switchCompat.CheckedChange += SwitchCompat_CheckedChange;
+            }
+            else if (e.NewElement != null)
+            {
+                // Set unsubscribed, as for a new switch, so the element's own value is not raised
+                // as a toggle.
+                Control.CheckedChange -= SwitchCompat_CheckedChange;
+                Control.Checked = _switchExtended.IsToggled;
+                Control.CheckedChange += SwitchCompat_CheckedChange;
+                UpdateViewCheck();
             }
         }
 

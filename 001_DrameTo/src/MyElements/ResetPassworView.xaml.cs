@@ -64,9 +64,8 @@ namespace DrameTo.MyElements
                 }
                 else
                 {
-                    // A null hash shows the literal text "null", which is not empty, so the send
-                    // button will still e-mail it rather than raising the "No hash" alert.
-                    view.entryHash.Text = "null";
+                    // A null hash empties the entry, so the send button raises the "No hash" alert.
+                    view.entryHash.Text = string.Empty;
                 }
             }
         }

@@ -103,7 +103,8 @@ namespace DrameTo.SKControls
                     var top = bottom - fact;
 
                     var rectLevel = new SKRect(left, top, right, bottom);
-                    e.Surface.Canvas.DrawRect(rectLevel, new SKPaint() { Style = SKPaintStyle.Fill,Color=colorFuel });
+                    using (var paint = new SKPaint() { Style = SKPaintStyle.Fill,Color=colorFuel })
+                        e.Surface.Canvas.DrawRect(rectLevel, paint);
                 }
             }
         }

@@ -41,7 +41,8 @@ namespace DrameTo.Tests.Renderers
          var element = new SwitchExtended { IsToggled = true, CheckedColor = Color.Lime, UnCheckedColor = Color.Red, ThumbColor = Color.Blue };
          bool? toggled = null;
          element.Toggled += (s, e) => toggled = e.Value;
-         var native = Render<SwitchExtendedDroid>(element).Control;
+         var renderer = Render<SwitchExtendedDroid>(element);
+         var native = renderer.Control;
          Assert.True(native.Checked);
          Assert.Equal(AColor.Argb(255, 0, 255, 0), Filter(native.TrackDrawable));
          Assert.Equal(AColor.Argb(255, 0, 0, 255), Filter(native.ThumbDrawable));
@@ -57,6 +58,13 @@ namespace DrameTo.Tests.Renderers
 
          element.IsToggled = true;
          Assert.True(native.Checked);
+
+         // a recycled cell hands the renderer another switch
+         var recycled = new SwitchExtended { CheckedColor = Color.Lime, UnCheckedColor = Color.Red, ThumbColor = Color.Red };
+         renderer.SetElement(recycled);
+         Assert.Equal((false, AColor.Argb(255, 255, 0, 0)), (native.Checked, Filter(native.ThumbDrawable)));
+         native.Toggle();
+         Assert.True(recycled.IsToggled);
       }
 
       static AColor Separator(ViewGroup list, int row) => ((ColorDrawable)((ViewGroup)list.GetChildAt(row)).GetChildAt(1).Background).Color;
@@ -124,6 +132,14 @@ namespace DrameTo.Tests.Renderers
 
          date.BorderWidth = 3;
          Assert.Equal(6, ((GradientDrawable)natives[0].Background).StrokeWidth);
+
+         // with the user's font scale at 1.3 the text is wider in pixels and so in dp
+         var largeFont = new Context();
+         largeFont.Resources.DisplayMetrics.ScaledDensity = 3.9f;
+         var large = new RoundBorderDatePicker { Format = "dd MMMM yyyy", Date = new DateTime(2024, 5, 12) };
+         FormsPlatform.CreateRendererWithContext(large, largeFont);
+         large.Date = new DateTime(2024, 5, 13);
+         Assert.True(large.WidthRequest > date.WidthRequest * 1.2);
       }
 
       [Fact]

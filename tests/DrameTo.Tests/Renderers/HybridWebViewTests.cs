@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Android.Content;
+using Android.OS;
 using Xamarin.Forms;
 using XamarinCustomRenderers;
 using XamarinCustomRenderers.Droid;
@@ -16,7 +17,7 @@ namespace DrameTo.Tests.Renderers
 {
    public class HybridWebViewTests : IDisposable
    {
-      const string MapPage = "<html><body><script>function focusCar(){ invokeCarFocusChangeState(true); }</script></body></html>";
+      const string MapPage = "<html><body><img src=\"/car.png\"><script>function focusCar(){ invokeCarFocusChangeState(true); }</script></body></html>";
 
       readonly HttpListener _server = new HttpListener();
       readonly string _site;
@@ -88,10 +89,16 @@ namespace DrameTo.Tests.Renderers
          Assert.Equal($"navigated {_site}gone Failure", Next());
 
          string missing = new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".html")).AbsoluteUri;
-         element.Renderer.CustomLoad(missing);
-         Next();
-         Assert.Equal("error General FileNotFound net::ERR_FILE_NOT_FOUND", Next());
-         Assert.Equal($"navigated {missing} Failure", Next());
+         var sdk = Build.VERSION.SdkInt;
+         Build.VERSION.SdkInt = BuildVersionCodes.M;
+         try
+         {
+            element.Renderer.CustomLoad(missing);
+            Next();
+            Assert.Equal("error General FileNotFound net::ERR_FILE_NOT_FOUND", Next());
+            Assert.Equal($"navigated {missing} Failure", Next());
+         }
+         finally { Build.VERSION.SdkInt = sdk; }
       }
    }
 }

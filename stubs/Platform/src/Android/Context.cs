@@ -190,9 +190,9 @@ namespace Android.Util
       public float Density { get; set; } = 3f;
 
       /// <summary>
-      /// Pixels per sp; the user's font scale is 1, so it equals Density.
+      /// Pixels per sp: Density times the user's font scale, 1 unless set.
       /// </summary>
-      public float ScaledDensity => Density;
+      public float ScaledDensity { get; set; } = 3f;
    }
 }
 

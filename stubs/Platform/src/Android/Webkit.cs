@@ -1,6 +1,6 @@
 // Stand-in for Android.Webkit and Android.Net.Http (Android can't run here): a WebView that loads file: and
-// http(s): pages, tells its WebViewClient what happened, runs the page's scripts with a real JavaScript
-// interpreter (Jint) and lets them call the Java objects added as JavaScript interfaces.
+// http(s): pages with their images, tells its WebViewClient what happened, runs the page's scripts with a real
+// JavaScript interpreter (Jint) and lets them call the Java objects added as JavaScript interfaces.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -227,22 +227,11 @@ namespace Android.Webkit
          Url = url;
          _page = null;
          WebViewClient.OnPageStarted(this, url, null);
-         var request = new WebResourceRequest { Url = Android.Net.Uri.Parse(url), IsForMainFrame = true };
-         var (content, status, error) = Fetch(url);
-         if (error != null)
+         string content = Load(url, true);
+         // the page's images load with it; before API 23 only the page's own errors are told
+         foreach (Match image in Regex.Matches(content ?? "", @"<img[^>]*\ssrc=""([^""]*)""", RegexOptions.IgnoreCase))
          {
-            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
-            {
-               WebViewClient.OnReceivedError(this, request, error);
-            }
-            else
-            {
-               WebViewClient.OnReceivedError(this, error.ErrorCode, error.Description, url);
-            }
-         }
-         else if (status >= 400)
-         {
-            WebViewClient.OnReceivedHttpError(this, request, new WebResourceResponse(status));
+            Load(new System.Uri(new System.Uri(url), image.Groups[1].Value).AbsoluteUri, false);
          }
          _page = new Engine();
          foreach (var item in _javascriptInterfaces)
@@ -257,6 +246,28 @@ namespace Android.Webkit
             }
          }
          WebViewClient.OnPageFinished(this, url);
+      }
+
+      string Load(string url, bool isForMainFrame)
+      {
+         var request = new WebResourceRequest { Url = Android.Net.Uri.Parse(url), IsForMainFrame = isForMainFrame };
+         var (content, status, error) = Fetch(url);
+         if (error != null)
+         {
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M)
+            {
+               WebViewClient.OnReceivedError(this, request, error);
+            }
+            else if (isForMainFrame)
+            {
+               WebViewClient.OnReceivedError(this, error.ErrorCode, error.Description, url);
+            }
+         }
+         else if (status >= 400)
+         {
+            WebViewClient.OnReceivedHttpError(this, request, new WebResourceResponse(status));
+         }
+         return content;
       }
 
       /// <summary>
