@@ -1,4 +1,4 @@
-// Stands in for the firmware update server that LoaderFw (003) asks for new sensor firmware and
+// Stands in for the firmware update server that LoaderFw (FrimwareTools) asks for new sensor firmware and
 // downloads it from. Usage: FirmwareServer [folder] [port]; the folder holds firmware.txt and the
 // images (default: the images folder beside the program), the port defaults to 5077 and 0 picks a
 // free one. It listens on this machine only and prints "Listening on 127.0.0.1:port" when ready.
@@ -17,9 +17,9 @@ namespace FirmwareServer
 {
     static class Program
     {
-        // Request and answer codes: the values of 003's TypeComand.
+        // Request and answer codes: the values of FrimwareTools' TypeComand.
         const byte RequestFwRelease = 0, RequestFwBeta = 1, RequestStepFwRelease = 4, RequestStepFwBeta = 5, ResponseError = 8;
-        // Error codes: the values of 003's TypeServerError.
+        // Error codes: the values of FrimwareTools' TypeServerError.
         const byte ErrorUnknownType = 3, ErrorUnknown = 4, ErrorNoNewVersion = 5, ErrorVersionOutOfDate = 6, ErrorDeviceNoSupport = 7;
         const int PieceSize = 256;
 

@@ -15,7 +15,7 @@ using XamarinLibraryNfc.Droid.Dependency;
 namespace DrameTo.Tests.Nfc
 {
    /// <summary>
-   /// NfcTkwlService on 006's reader (registered by DroidTklsNfc) and the simulated tag of LSWL-300452 from the
+   /// NfcTkwlService on XamarinLibraryNfc.Droid's reader (registered by DroidTklsNfc) and the simulated tag of LSWL-300452 from the
    /// default sensors file. In the Ble collection, as the sensor is the one Bluetooth reaches.
    /// </summary>
    [Collection("Ble")]
@@ -84,7 +84,7 @@ namespace DrameTo.Tests.Nfc
          Assert.False(Next<bool>("Listening"));
          Assert.Empty(OnUi(() => Dialog.Showing));
 
-         // 006's reader with a window of 0.3 s instead of the handler's 60 s.
+         // XamarinLibraryNfc.Droid's reader with a window of 0.3 s instead of the handler's 60 s.
          var reader = new ReaderNfcDevice(_activity, (NfcHandlerDroid)DependencyService.Get<INfcHandler>(), null);
          OnUi(() => reader.StartListening(TimeSpan.FromMilliseconds(300), false));
          var watch = Stopwatch.StartNew();

@@ -166,7 +166,7 @@ namespace Android.Nfc
 namespace Android.Nfc.Tech
 {
    /// <summary>
-   /// ISO 15693 access to a tag. The simulated sensors' tags take the frames of 004 through Transceive and
+   /// ISO 15693 access to a tag. The simulated sensors' tags take the frames of TklsConsts through Transceive and
    /// answer them as the sensor does.
    /// </summary>
    public sealed class NfcV : Java.Lang.Object

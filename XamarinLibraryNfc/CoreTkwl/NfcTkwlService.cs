@@ -12,7 +12,7 @@ using TklsConstsNfc = XamarinLibraryTkls.CoreTkls.Consts.TklsConsts;
 namespace XamarinLibraryNfc.CoreTkwl
 {
    /// <summary>
-   /// Talks to the wireless sensors (LSWL, AMWL) through their NFC tags with the frames of 004: reads the serial
+   /// Talks to the wireless sensors (LSWL, AMWL) through their NFC tags with the frames of TklsConsts: reads the serial
    /// and mode of a presented tag, switches the mode, sets the password, and resets a lost password with the
    /// code support sends for the sensor's hash. Each operation runs on the tag found last; one the tag could not
    /// complete (gone, no answer) is reported through TagOperationError, and Repeat runs it on the next tag.

@@ -6,7 +6,7 @@ namespace XamarinLibraryTkls.CoreTkls.Consts
    public static class TklsConsts
    {
       /// <summary>
-      /// Mode of a wireless sensor: the byte of its status block (004 TklsConsts.StatusWirelessSensor).
+      /// Mode of a wireless sensor: the byte of its status block (TklsConsts.StatusWirelessSensor).
       /// </summary>
       public enum StatusWirelessSensor : byte
       {
