@@ -44,7 +44,7 @@ namespace XamarinLibraryTkls.Droid.Dependency
             }
 
             var locationManager = (LocationManager)activity.GetSystemService(Context.LocationService);
-            if ((int)Build.VERSION.SdkInt <= (int)BuildVersionCodes.R
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.R
                 && !locationManager.IsProviderEnabled(LocationManager.GpsProvider)
                 && !locationManager.IsProviderEnabled(LocationManager.NetworkProvider))
             {
@@ -55,7 +55,7 @@ namespace XamarinLibraryTkls.Droid.Dependency
 
             var powerManager = (PowerManager)activity.GetSystemService(Context.PowerService);
             var param = paramAlertDialogLocation;
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.M
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M
                 && param?.getCheckBatteryOptimization?.Invoke() == true
                 && !powerManager.IsIgnoringBatteryOptimizations(activity.PackageName))
             {
