@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using TklsConsts;
 using XamarinLibraryTkls.DevicesParam;
 
 namespace XamarinLibraryTkls
@@ -60,15 +61,15 @@ namespace XamarinLibraryTkls
          switch (type)
          {
             // password, Bluetooth identifier, PIN
-            case 0x12:
-            case 0x2C:
-            case 0x2F:
+            case TKLSConfigConst.PARAM_SET_PASS:
+            case TKLSConfigConst.PARAM_BLUETOOTH_ID:
+            case TKLSConfigConst.PARAM_BT_PIN:
                return Text(offset, length);
             // auto issue: mode, interval
-            case 0x29:
+            case DeviceLlsParam.PARAM_AUTO_ISSUE:
                return $"{value & 0xFF}, {value >> 8}";
             // output range: at the empty tank - at the full tank
-            case 0x2E:
+            case DeviceLlsParam.PARAM_RANGE_OUT_LEVELS:
                return $"{value & 0xFFFF} - {value >> 16}";
             default:
                return value.ToString();
