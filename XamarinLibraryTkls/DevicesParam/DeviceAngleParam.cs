@@ -10,9 +10,6 @@ namespace XamarinLibraryTkls.DevicesParam
    /// </summary>
    public class DeviceAngleParam : DeviceTagParam
    {
-      /// <summary>The vibration reading.</summary>
-      const byte VIBRATION = TKAMConfigConst.PARAM_VIBRATION;
-
       /// <summary>The tags a configuration read asks for.</summary>
       internal static readonly byte[] ReadTags =
       {
@@ -90,7 +87,7 @@ namespace XamarinLibraryTkls.DevicesParam
 
       private protected override bool IsConfigTag(byte tag)
       {
-         return tag != VIBRATION && base.IsConfigTag(tag);
+         return tag != TKAMConfigConst.PARAM_VIBRATION && base.IsConfigTag(tag);
       }
 
       private protected override int Size(byte tag)
@@ -101,7 +98,7 @@ namespace XamarinLibraryTkls.DevicesParam
             case TKAMConfigConst.PARAM_OUTPUT_MODE_1:
             case TKAMConfigConst.PARAM_OUTPUT_MODE_2:
                return 1;
-            case VIBRATION:
+            case TKAMConfigConst.PARAM_VIBRATION:
             case TKAMConfigConst.PARAM_LEVEL_UP_1:
             case TKAMConfigConst.PARAM_LEVEL_UP_2:
             case TKAMConfigConst.PARAM_LEVEL_DOWN_1:
@@ -154,7 +151,7 @@ namespace XamarinLibraryTkls.DevicesParam
             case TKAMConfigConst.PARAM_DELAY_BEGIN_2: DelayBegin2 = (ushort)value; break;
             case TKAMConfigConst.PARAM_DELAY_END_1: DelayEnd1 = (ushort)value; break;
             case TKAMConfigConst.PARAM_DELAY_END_2: DelayEnd2 = (ushort)value; break;
-            case VIBRATION: Vibration = (short)value; break;
+            case TKAMConfigConst.PARAM_VIBRATION: Vibration = (short)value; break;
             case TKLSMeasuringConst.TEMPERATURE: Temperature = (sbyte)value; break;
             case TKLSMeasuringConst.ROLL: Roll = (short)value; break;
             case TKLSMeasuringConst.TANGAGE: Tangage = (short)value; break;
