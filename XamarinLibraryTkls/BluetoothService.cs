@@ -246,7 +246,7 @@ namespace XamarinLibraryTkls
             connection.Send(null, answer => manager.OnResultWriteConfig(new ResultWriteEventArgs(false, new DeviceBaseParam())));
             return;
          }
-         connection.Send(Frame(param.IsOnlyCheckPass ? (Func<byte[]>)param.CheckPass : param.WriteParam), answer =>
+         connection.Send(Frame(param.IsOnlyCheckPass ? param.CheckPass : param.WriteParam), answer =>
          {
             if (answer == null)
             {
