@@ -145,8 +145,8 @@ namespace TklsConsts
 			wr [13] = passToWrite[5];
 			wr [14] = passToWrite[6];
 			wr [15] = passToWrite[7];
-			// The tag byte here equals the frame length 0x12.
-			wr[16] = 0x12;
+			// The one tag asked for is the password's.
+			wr[16] = TKLSConfigConst.PARAM_SET_PASS;
 			wr[17] = TKLSConfigConst.CRC_1wire(wr, 0, 17);
 			return wr;
 		}
@@ -336,7 +336,7 @@ namespace TklsConsts
 					return true;
 				case TKLSConfigConst.PARAM_STATUS_SENSOR_AIR:
 					deviceBaseParam.StateAirSensor = (StatusWirelessSensor)buff[offset+1];
-					offset += 2;
+					offset += TKLSConfigConst.BLOCK_SIZE_STATUS_AIR_SENSOR;
 					NeedUpdateAdd (bytesNeedUpdatePars, TKLSConfigConst.PARAM_STATUS_SENSOR_AIR);
 					return true;
 				case TKLSConfigConst.PARAM_BLUETOOTH_ID:
@@ -396,7 +396,7 @@ namespace TklsConsts
 					if(((byte)StateAirSensor) == buff[offset+1]){
 						bytesNeedUpdateCheck.Remove (TKLSConfigConst.PARAM_STATUS_SENSOR_AIR);
 					}
-					offset += 2;
+					offset += TKLSConfigConst.BLOCK_SIZE_STATUS_AIR_SENSOR;
 					return true;
 				default:
 					return false;
