@@ -14,9 +14,9 @@ namespace FrimwareTools.Server
         {
             Type = type;
             int i = versionFw.IndexOf('-');
-            string[] nn = versionFw.Substring(i + 1).Split('.');
+            string[] parts = versionFw.Substring(i + 1).Split('.');
             PrefixFW = versionFw.Substring(0, i);
-            NumberFW = int.Parse(nn[0]) * 100 + int.Parse(nn[1]);
+            NumberFW = int.Parse(parts[0]) * 100 + int.Parse(parts[1]);
             LenghtFw = lenghtFw;
             CrcFw = crcFw;
             TimeT = time_t;
