@@ -42,8 +42,6 @@ namespace DrameTo.Droid
 
             if (e.NewElement != null)
             {
-                var entry = e.NewElement as Entry;
-
                 // Focusability is switched off and then on again, so the native control always
                 // ends with both flags true whatever state it had before.
                 Control.Focusable = false;
@@ -52,7 +50,7 @@ namespace DrameTo.Droid
                 Control.FocusableInTouchMode = true;
 
                 // Only Center is mapped here; other alignments leave the native gravity as it was.
-                if (entry.HorizontalTextAlignment == global::Xamarin.Forms.TextAlignment.Center)
+                if (e.NewElement.HorizontalTextAlignment == global::Xamarin.Forms.TextAlignment.Center)
                 {
                     Control.Gravity = Android.Views.GravityFlags.Center;
                 }
@@ -130,7 +128,7 @@ namespace DrameTo.Droid
 
             // SDK above R (API 31 and up) uses the Bluetooth scan and connect permissions; R and
             // older need fine location for Bluetooth scanning instead.
-            if ((int)Build.VERSION.SdkInt > (int)BuildVersionCodes.R)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.R)
             {
                 if (XamarinUtilityDroid.CheckSelfPermissionGranted(Android.Manifest.Permission.BluetoothScan))
                 {
