@@ -60,11 +60,11 @@ namespace XamarinCustomRenderers.Droid
             {
                 var view = base.GetView(position, convertView, parent);
 
-                var c = GetCellForPosition(position);
+                var cell = GetCellForPosition(position);
 
-                switch (c)
+                switch (cell)
                 {
-                    case TextCell _:
+                    case TextCell textCell:
                         try
                         {
                             var cTv = (LinearLayout)view;
@@ -74,7 +74,7 @@ namespace XamarinCustomRenderers.Droid
                             // row unstyled.
                             var tv = (TextView)((LinearLayout)((LinearLayout)cTv.GetChildAt(0)).GetChildAt(1)).GetChildAt(0);
                             var viewSeparator = cTv.GetChildAt(1);
-                            tv.SetTextColor(((TextCell)c).TextColor.ToAndroid());
+                            tv.SetTextColor(textCell.TextColor.ToAndroid());
 
                             if (_listIdxHeaderSection.Contains(position))
                             {

@@ -278,7 +278,7 @@ namespace XamarinCustomRenderers.Droid
                 // Enable cache.
                 webView.Settings.SetAppCacheMaxSize(CACHE_SIZE_MB * 1024 * 1024);
                 webView.Settings.SetAppCachePath(Context.CacheDir.AbsolutePath);
-                _ = webView.Settings.AllowFileAccess = true;
+                webView.Settings.AllowFileAccess = true;
                 if (e.NewElement != null)
                 {
                     // Applies the element's cache preference once the native view exists, as

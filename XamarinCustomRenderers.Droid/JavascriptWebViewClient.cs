@@ -76,7 +76,7 @@ namespace XamarinCustomRenderers.Droid
             base.OnReceivedError(view, errorCode, description, failingUrl);
             // The older error callback is acted on only below API 23, where the request-based
             // overload is not delivered, so one error is not reported twice.
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M)
             {
                 IsError = true;
                 if (hybridWebView != null)

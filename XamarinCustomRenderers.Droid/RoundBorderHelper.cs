@@ -42,12 +42,11 @@ namespace XamarinCustomRenderers.Droid
         {
 
 
-            var view = _control;
             var gd = new GradientDrawable();
             // BorderWidth is truncated to int before doubling, so 1.5 gives a 2 px stroke.
             gd.SetStroke((int)_element.BorderWidth * 2, _element.BorderColor.ToAndroid());
             gd.SetCornerRadius((float)_element.BorderRadius);
-            view.SetBackground(gd);
+            _control.SetBackground(gd);
 
 
         }
