@@ -86,14 +86,14 @@ namespace XamarinLibraryNfc.Droid
                         .SetNegativeButton(Resource.String.mtrl_picker_cancel, new NfcDialogCancel(_readerNfcDevice))
                         .Create();
 
-                    ((Dialog)_adScaningNfc).Show();
+                    _adScaningNfc.Show();
                 }
             }
             else
             {
                 if (_adScaningNfc != null)
                 {
-                    ((Dialog)_adScaningNfc).Dismiss();
+                    _adScaningNfc.Dismiss();
                     // Cleared so the next start builds a fresh dialog with the current message.
                     _adScaningNfc = null;
                 }
