@@ -62,7 +62,7 @@ namespace XamarinLibraryNfc.Droid
                 {
                     var tagDetected = new Intent(_activity, _activity.GetType()).AddFlags(ActivityFlags.SingleTop);
                     PendingIntent pendingIntent;
-                    if ((int)Build.VERSION.SdkInt > 30)
+                    if (Build.VERSION.SdkInt > BuildVersionCodes.R)
                     {
                         pendingIntent = PendingIntent.GetActivity(_activity, 0, tagDetected, PendingIntentFlags.Mutable);
                     }
