@@ -28,7 +28,7 @@ namespace XamarinLibraryNfc.Droid
             }
         }
 
-        bool _stopped;
+        bool _paused;
 
         readonly Action<string> _logInfo;
         bool _isListening;
@@ -132,9 +132,9 @@ namespace XamarinLibraryNfc.Droid
         internal void OnResume()
         {
             // The flag pairs pause with resume, so repeated calls act once.
-            if (_stopped)
+            if (_paused)
             {
-                _stopped = false;
+                _paused = false;
                 if (_isListening)
                 {
                     StartListening(_timeOut, true);
@@ -144,11 +144,11 @@ namespace XamarinLibraryNfc.Droid
 
         internal void OnPause()
         {
-            if (!_stopped)
+            if (!_paused)
             {
                 // The listening flag and dialog stay as they are while paused, so OnResume knows
                 // to re-enable reading.
-                _stopped = true;
+                _paused = true;
                 if (_isListening)
                 {
                     DisableNfc();
