@@ -10,22 +10,22 @@ namespace XamarinLibraryTkls.DevicesParam
    /// </summary>
    public class DeviceLlsParam : DeviceTagParam
    {
-      public const byte PARAM_ADDR = (byte)ParametersDevice.Addr;
-      public const byte PARAM_PROTOCOL = (byte)ParametersDevice.Protocol;
-      public const byte PARAM_BAUD_RATE = (byte)ParametersDevice.BaudRate;
-      public const byte PARAM_FULL_TANK = (byte)ParametersDevice.FullTank;
-      public const byte PARAM_EMPTY_TANK = (byte)ParametersDevice.EmptyTank;
-      public const byte PARAM_AVERAGING_TIME = (byte)ParametersDevice.AveragingTime;
-      public const byte PARAM_TYPE_AVERAGING = (byte)ParametersDevice.TypeAveraging;
-      public const byte PARAM_FREQ_FULL_TANK = (byte)ParametersDevice.FreqFullTank;
-      public const byte PARAM_FREQ_EMPTY_TANK = (byte)ParametersDevice.FreqEmptyTank;
-      public const byte PARAM_OUT_FORMAT = (byte)ParametersDevice.OutFormat;
-      public const byte PARAM_OUT_FREQ_MODE = (byte)ParametersDevice.TypeOutFreqMode;
-      public const byte PARAM_RANGE_OUT = (byte)ParametersDevice.TypeRangeOut;
+      public const byte PARAM_ADDR = 0x00;
+      public const byte PARAM_PROTOCOL = 0x01;
+      public const byte PARAM_BAUD_RATE = 0x02;
+      public const byte PARAM_FULL_TANK = 0x03;
+      public const byte PARAM_EMPTY_TANK = 0x04;
+      public const byte PARAM_AVERAGING_TIME = 0x05;
+      public const byte PARAM_TYPE_AVERAGING = 0x0E;
+      public const byte PARAM_FREQ_FULL_TANK = 0x10;
+      public const byte PARAM_FREQ_EMPTY_TANK = 0x11;
+      public const byte PARAM_OUT_FORMAT = 0x1A;
+      public const byte PARAM_OUT_FREQ_MODE = 0x22;
+      public const byte PARAM_RANGE_OUT = 0x23;
       /// <summary>Mode, then interval.</summary>
-      public const byte PARAM_AUTO_ISSUE = (byte)ParametersDevice.ModeAutoIssue;
+      public const byte PARAM_AUTO_ISSUE = 0x29;
       /// <summary>Minimum level, then maximum level, 2 bytes each.</summary>
-      public const byte PARAM_RANGE_OUT_LEVELS = (byte)ParametersDevice.RangeOutEmpty;
+      public const byte PARAM_RANGE_OUT_LEVELS = 0x2E;
       public const byte PARAM_ACC_ACTIVATE = 0x3A;
       /// <summary>Auto-calibration settings: tank (2 bytes), points, deviation, period, pump tank (2), pulses per
       /// litre ×100 (3).</summary>
