@@ -101,9 +101,9 @@ namespace DrameTo.ViewModels
                 configurationCellTypeOutputSignal = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellTypeOutputSignal, TKLSStringConst.SearchByTag(TKLSStringConst.ArrayTypeOutputSignal, llsParam.outFreqMode));
                 configurationCellFrequencyFullTank = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellFrequencyFullTank, llsParam.freqFullTank.ToString());
                 configurationCellFrequencyEmptyTank = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellFrequencyEmptyTank, llsParam.freqEmptyTank.ToString());
-                string temp = llsParam.GetStringBtId();
+                string stringBtId = llsParam.GetStringBtId();
                 // An empty identifier shows the same dash placeholder the cell starts with.
-                configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellBtId, temp.Length > 0 ? temp : "-------");
+                configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellBtId, stringBtId.Length > 0 ? stringBtId : "-------");
                 // The auto-transfer rows are checked by reference before reinserting them, so
                 // calling Init again never duplicates them.
                 if (!listConfigurationCellItem.Contains(configurationCellAutomaticDataTransfer))
@@ -138,10 +138,8 @@ namespace DrameTo.ViewModels
                 }
                 // The min and max level rows show the output range values for the empty and full
                 // tank.
-                int rangeOutEmpty = llsParam.rangeOutEmpty;
-                int rangeOutFull = llsParam.rangeOutFull;
-                configurationCellMinLevel = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellMinLevel, rangeOutEmpty.ToString());
-                configurationCellMaxLevel = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellMaxLevel, rangeOutFull.ToString());
+                configurationCellMinLevel = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellMinLevel, llsParam.rangeOutEmpty.ToString());
+                configurationCellMaxLevel = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellMaxLevel, llsParam.rangeOutFull.ToString());
             }
         }
     }

@@ -15,20 +15,20 @@ namespace DrameTo.ViewModels
     /// </summary>
     internal class AMWLItemBle : LsItemBleBase
     {
-        private ConfigurationCellItem configurationCellVrFw = new ConfigurationCellItem(AGResources.StringFirmwareVersion, "0", (byte)0, ConfigurationCellType.CELL_STRING_DATA);
-        private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem(AGResources.StringIdentifier, "-------", (byte)0, ConfigurationCellType.CELL_STRING_DATA_DEVICE);
-        private ConfigurationCellItem configurationCellOutputMode1 = new ConfigurationCellItem(AGResourcesTkam.StringOutputMode1, "0", (byte)0, ConfigurationCellType.CELL_LIST_OUTPUT_MODE_1);
-        private ConfigurationCellItem configurationCellOutputMode2 = new ConfigurationCellItem(AGResourcesTkam.StringOutputMode2, "0", (byte)0, ConfigurationCellType.CELL_LIST_OUTPUT_MODE_2);
+        private ConfigurationCellItem configurationCellVrFw = new ConfigurationCellItem(AGResources.StringFirmwareVersion, "0", 0, ConfigurationCellType.CELL_STRING_DATA);
+        private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem(AGResources.StringIdentifier, "-------", 0, ConfigurationCellType.CELL_STRING_DATA_DEVICE);
+        private ConfigurationCellItem configurationCellOutputMode1 = new ConfigurationCellItem(AGResourcesTkam.StringOutputMode1, "0", 0, ConfigurationCellType.CELL_LIST_OUTPUT_MODE_1);
+        private ConfigurationCellItem configurationCellOutputMode2 = new ConfigurationCellItem(AGResourcesTkam.StringOutputMode2, "0", 0, ConfigurationCellType.CELL_LIST_OUTPUT_MODE_2);
 
         internal AMWLItemBle() : base()
         {
             PrefixFw = TklsConsts.TypePrefixFw.AMWL;
 
             listConfigurationCellItem.Add(configurationCellVrFw);
-            listConfigurationCellItem.Add(new ConfigurationCellItem(string.Empty, string.Empty, (byte)0, ConfigurationCellType.CELL_LABEL_EMPTY));
+            listConfigurationCellItem.Add(new ConfigurationCellItem(string.Empty, string.Empty, 0, ConfigurationCellType.CELL_LABEL_EMPTY));
 
             listConfigurationCellItem.Add(configurationCellBtId);
-            listConfigurationCellItem.Add(new ConfigurationCellItem(string.Empty, string.Empty, (byte)0, ConfigurationCellType.CELL_LABEL_EMPTY));
+            listConfigurationCellItem.Add(new ConfigurationCellItem(string.Empty, string.Empty, 0, ConfigurationCellType.CELL_LABEL_EMPTY));
 
             listConfigurationCellItem.Add(configurationCellOutputMode1);
             listConfigurationCellItem.Add(configurationCellOutputMode2);

@@ -151,7 +151,7 @@ namespace DrameTo.ViewModels
 
             // Anything other than a DeviceLlsParam leaves every cell at its constructor
             // placeholder; nothing here is cleared or reset.
-            if (deviceBaseParam is DevicesParam.DeviceLlsParam deviceFrParam == true)
+            if (deviceBaseParam is DevicesParam.DeviceLlsParam deviceFrParam)
             {
 
                 // UpdateValueCell takes the list and returns the item, so each field is reassigned
@@ -165,9 +165,9 @@ namespace DrameTo.ViewModels
                     configurationCellEmptyTank, deviceFrParam.emptyTank.ToString());
                 // An empty identifier falls back to the same dashes the cell starts with, so a
                 // sensor that reports none looks the same as one not read yet.
-                string m = deviceFrParam.GetStringBtId();
+                string stringBtId = deviceFrParam.GetStringBtId();
                 configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                   configurationCellBtId, m.Length > 0 ? m : "-------");
+                   configurationCellBtId, stringBtId.Length > 0 ? stringBtId : "-------");
 
                 // The minimum output level takes rangeOutEmpty and the maximum takes rangeOutFull,
                 // pairing the output range with the empty and full tank ends.
@@ -188,7 +188,7 @@ namespace DrameTo.ViewModels
                 // The numeric output format is shown as the matching text from
                 // ArrayFormatIndications rather than as a number.
                 configurationCellFormatIndications = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                   configurationCellFormatIndications, TKLSStringConst.SearchByTag(TKLSStringConst.ArrayFormatIndications, (int)deviceFrParam.outFormat));
+                   configurationCellFormatIndications, TKLSStringConst.SearchByTag(TKLSStringConst.ArrayFormatIndications, deviceFrParam.outFormat));
             }
 
         }

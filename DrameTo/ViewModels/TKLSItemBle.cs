@@ -153,11 +153,11 @@ namespace DrameTo.ViewModels
                 {
                     switch (deviceLlsParam.rangeOut)
                     {
-                        case (byte)0:
+                        case 0:
                             minRange = 0;
                             maxRange = 4095;
                             break;
-                        case (byte)1:
+                        case 1:
                             minRange = 0;
                             maxRange = 1023;
                             break;
