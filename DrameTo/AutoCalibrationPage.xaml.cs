@@ -249,7 +249,7 @@ namespace DrameTo
                     DeviceLlsParam deviceLLsParam = e.LastDeviceBaseParam as DeviceLlsParam;
                     //ОСНОВНЫЕ (стартовые) параметры автотарирования
                     //Случай запуска автотарирования (переход состояния автотарирования на "пауза")
-                    if (deviceLLsParam.NeedUpdateContains(36))
+                    if (deviceLLsParam.NeedUpdateContains(DeviceLlsParam.PARAM_AUTO_TARE))
                     {
                         //Запись состояния в ожидании нажатия на кнопку -Старт
                         DeviceLlsParam deviceLLsParamNew = new DeviceLlsParam();
@@ -259,7 +259,7 @@ namespace DrameTo
                     }
                     else
                     //Запись состояния автотарирования (конец включения автотарирования)
-                    if (deviceLLsParam.NeedUpdateContains(37))
+                    if (deviceLLsParam.NeedUpdateContains(DeviceLlsParam.PARAM_STATE_AUTOTARE))
                     {
 
                         //ДОПОЛНИТЕЛЬНЫЕ параметры автотарирования

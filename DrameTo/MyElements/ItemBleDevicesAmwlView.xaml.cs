@@ -91,7 +91,7 @@ namespace DrameTo.MyElements
             {
                 // When the reading still lists item 14 as needing update, the zero-level command
                 // carries the password; otherwise a plain password write is used.
-                if (param.NeedUpdateContains(14))
+                if (param.NeedUpdateContains(TKAMConfigConst.PARAM_SET_ZERO))
                 {
                     var s = DeviceAngleParam.WritePasswordLevelZeroWithoutCheck(newPassword);
                     if (s != null)
@@ -107,7 +107,7 @@ namespace DrameTo.MyElements
         {
             if (oldDeviceBaseParam is DeviceAngleParam param)
             {
-                if (param.NeedUpdateContains(14))
+                if (param.NeedUpdateContains(TKAMConfigConst.PARAM_SET_ZERO))
                 {
                     // With item 14 pending, the password check and the zero-level write go out as
                     // one command instead of a bare check.

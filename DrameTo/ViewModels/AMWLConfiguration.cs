@@ -30,13 +30,13 @@ namespace DrameTo.ViewModels
         /// The numeric constructor argument becomes the cell's bUpdate code, which is passed to
         /// NeedUpdateAdd when the cell is edited.
         /// </summary>
-        private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem(AGResources.StringIdentifier, "-------", 44, ConfigurationCellType.EditEntryItemBtId);
-        private ConfigurationCellItem configurationCellPassword = new ConfigurationCellItem(AGResources.StringPassword, string.Empty, 18, ConfigurationCellType.EditEntryItemPassword);
-        private ConfigurationCellItem configurationCellPinEnabled = new ConfigurationCellItem(AGResources.StringPINActivation, "0", 48, ConfigurationCellType.EditEntryItemPinEnabled);
-        private ConfigurationCellItem configurationCellPin = new ConfigurationCellItem(AGResources.StringPIN, "0", 47, ConfigurationCellType.EditEntryItemPin);
+        private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem(AGResources.StringIdentifier, "-------", TKLSConfigConst.PARAM_BLUETOOTH_ID, ConfigurationCellType.EditEntryItemBtId);
+        private ConfigurationCellItem configurationCellPassword = new ConfigurationCellItem(AGResources.StringPassword, string.Empty, TKLSConfigConst.PARAM_SET_PASS, ConfigurationCellType.EditEntryItemPassword);
+        private ConfigurationCellItem configurationCellPinEnabled = new ConfigurationCellItem(AGResources.StringPINActivation, "0", TKLSConfigConst.PARAM_ADVERTISING, ConfigurationCellType.EditEntryItemPinEnabled);
+        private ConfigurationCellItem configurationCellPin = new ConfigurationCellItem(AGResources.StringPIN, "0", TKLSConfigConst.PARAM_BT_PIN, ConfigurationCellType.EditEntryItemPin);
 
-        private ConfigurationCellItem configurationCellOutputMode1 = new ConfigurationCellItem(AGResourcesTkam.StringOperationMode, "0", 32, ConfigurationCellType.EditCheckListItemOutput1Mode);
-        private ConfigurationCellItem configurationCellOutputMode2 = new ConfigurationCellItem(AGResourcesTkam.StringOperationMode, "0", 33, ConfigurationCellType.EditCheckListItemOutput2Mode);
+        private ConfigurationCellItem configurationCellOutputMode1 = new ConfigurationCellItem(AGResourcesTkam.StringOperationMode, "0", TKAMConfigConst.PARAM_OUTPUT_MODE_1, ConfigurationCellType.EditCheckListItemOutput1Mode);
+        private ConfigurationCellItem configurationCellOutputMode2 = new ConfigurationCellItem(AGResourcesTkam.StringOperationMode, "0", TKAMConfigConst.PARAM_OUTPUT_MODE_2, ConfigurationCellType.EditCheckListItemOutput2Mode);
 
 
         private ConfigurationCellItem configurationCellSettingsOutputMode1 = new ConfigurationCellItem(AGResourcesTkam.StringOperationModeSettings, string.Empty, 0, ConfigurationCellType.SettingsOutput1Mode);
@@ -46,11 +46,11 @@ namespace DrameTo.ViewModels
         /// These codes are overwritten per output in OpenSettingsOutputMode before any of these
         /// cells can be edited.
         /// </summary>
-        private ConfigurationCellItem configurationCellActiveStateOutput = new ConfigurationCellItem(AGResourcesTkam.StringActiveStateOutput, "0",  32, ConfigurationCellType.EditCheckListItemActiveStateOutput);
-        private ConfigurationCellItem configurationCellOutRangeLevelUp = new ConfigurationCellItem(AGResourcesTkam.StringUpperThreshold, "0", 34, ConfigurationCellType.EditEntryItemOutRangeLevelUp);
-        private ConfigurationCellItem configurationCellOutRangeLevelDown = new ConfigurationCellItem(AGResourcesTkam.StringLowerThreshold, "0", 36, ConfigurationCellType.EditEntryItemOutRangeLevelDown);
-        private ConfigurationCellItem configurationCellDipperDelayBegin = new ConfigurationCellItem(AGResourcesTkam.StringPowerOnDelay, "0", 38, ConfigurationCellType.EditEntryItemDelayBegin);
-        private ConfigurationCellItem configurationCellDipperDelayEnd = new ConfigurationCellItem(AGResourcesTkam.StringPowerOffDelay, "0", 40, ConfigurationCellType.EditEntryItemDelayEnd);
+        private ConfigurationCellItem configurationCellActiveStateOutput = new ConfigurationCellItem(AGResourcesTkam.StringActiveStateOutput, "0",  TKAMConfigConst.PARAM_OUTPUT_MODE_1, ConfigurationCellType.EditCheckListItemActiveStateOutput);
+        private ConfigurationCellItem configurationCellOutRangeLevelUp = new ConfigurationCellItem(AGResourcesTkam.StringUpperThreshold, "0", TKAMConfigConst.PARAM_LEVEL_UP_1, ConfigurationCellType.EditEntryItemOutRangeLevelUp);
+        private ConfigurationCellItem configurationCellOutRangeLevelDown = new ConfigurationCellItem(AGResourcesTkam.StringLowerThreshold, "0", TKAMConfigConst.PARAM_LEVEL_DOWN_1, ConfigurationCellType.EditEntryItemOutRangeLevelDown);
+        private ConfigurationCellItem configurationCellDipperDelayBegin = new ConfigurationCellItem(AGResourcesTkam.StringPowerOnDelay, "0", TKAMConfigConst.PARAM_DELAY_BEGIN_1, ConfigurationCellType.EditEntryItemDelayBegin);
+        private ConfigurationCellItem configurationCellDipperDelayEnd = new ConfigurationCellItem(AGResourcesTkam.StringPowerOffDelay, "0", TKAMConfigConst.PARAM_DELAY_END_1, ConfigurationCellType.EditEntryItemDelayEnd);
 
         internal AMWLConfiguration(IndividualSensorSettings individualSensorSettings)
         : base(individualSensorSettings)
@@ -377,19 +377,19 @@ namespace DrameTo.ViewModels
                 // Output 2 uses the odd codes one higher: 33, 35, 37, 39 and 41. Any new
                 // per-output cell must follow the same pairing, or its edit is flagged for the
                 // wrong output.
-                configurationCellActiveStateOutput.bUpdate = 32;
-                configurationCellOutRangeLevelUp.bUpdate = 34;
-                configurationCellOutRangeLevelDown.bUpdate = 36;
-                configurationCellDipperDelayBegin.bUpdate = 38;
-                configurationCellDipperDelayEnd.bUpdate = 40;
+                configurationCellActiveStateOutput.bUpdate = TKAMConfigConst.PARAM_OUTPUT_MODE_1;
+                configurationCellOutRangeLevelUp.bUpdate = TKAMConfigConst.PARAM_LEVEL_UP_1;
+                configurationCellOutRangeLevelDown.bUpdate = TKAMConfigConst.PARAM_LEVEL_DOWN_1;
+                configurationCellDipperDelayBegin.bUpdate = TKAMConfigConst.PARAM_DELAY_BEGIN_1;
+                configurationCellDipperDelayEnd.bUpdate = TKAMConfigConst.PARAM_DELAY_END_1;
             }
             else
             {
-                configurationCellActiveStateOutput.bUpdate = 33;
-                configurationCellOutRangeLevelUp.bUpdate = 35;
-                configurationCellOutRangeLevelDown.bUpdate = 37;
-                configurationCellDipperDelayBegin.bUpdate = 39;
-                configurationCellDipperDelayEnd.bUpdate = 41;
+                configurationCellActiveStateOutput.bUpdate = TKAMConfigConst.PARAM_OUTPUT_MODE_2;
+                configurationCellOutRangeLevelUp.bUpdate = TKAMConfigConst.PARAM_LEVEL_UP_2;
+                configurationCellOutRangeLevelDown.bUpdate = TKAMConfigConst.PARAM_LEVEL_DOWN_2;
+                configurationCellDipperDelayBegin.bUpdate = TKAMConfigConst.PARAM_DELAY_BEGIN_2;
+                configurationCellDipperDelayEnd.bUpdate = TKAMConfigConst.PARAM_DELAY_END_2;
             }
 
             configurationSubPage.ItemTapped += (ConfigurationCellItem configurationCell) =>

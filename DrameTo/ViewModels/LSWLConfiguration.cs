@@ -29,59 +29,59 @@ namespace DrameTo.ViewModels
 		private ConfigurationCellItem configurationCellFullTank = new ConfigurationCellItem
 																  (AGResources.StringFullTank, 
 																   "0", 
-																   3, 
+																   (byte)ParametersDevice.FullTank, 
 																   ConfigurationCellType.CellWagLlsFullTank);
 		private ConfigurationCellItem configurationCellEmptyTank = new ConfigurationCellItem
 																	(AGResources.StringEmptyTank,
 																	 "0",
-																	 4,
+																	 (byte)ParametersDevice.EmptyTank,
 																	 ConfigurationCellType.CellWagLlsEmptyTank);
 		private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem
 															  (AGResources.StringIdentifier,
 															   "-------",
-															   44,
+															   (byte)ParametersDevice.BtId,
 															   ConfigurationCellType.CellWLlsBtId);
 		private ConfigurationCellItem configurationCellIntervalAveraging =
 																	new ConfigurationCellItem
 																	(AGResources.StringAveragingInterval,
 																	 "0",
-																	 5,
+																	 (byte)ParametersDevice.AveragingTime,
 																	 ConfigurationCellType.CellWLlsIntervalAveraging);
 		private ConfigurationCellItem configurationCellFormatIndications =
 																	new ConfigurationCellItem
 																	(AGResources.StringReadingsFormat,
 																	 "0",
-																	 26,
+																	 (byte)ParametersDevice.OutFormat,
 																	 ConfigurationCellType.CellWLlsFormatIndications);
 		private ConfigurationCellItem configurationCellMinLevel = new ConfigurationCellItem
 																	 (AGResources.StringMinLevel,
 																	  "0",
-																	  46,
+																	  (byte)ParametersDevice.RangeOutEmpty,
 																	  ConfigurationCellType.CellLlsMinLevel);
 		private ConfigurationCellItem configurationCellMaxLevel = new ConfigurationCellItem
 																	 (AGResources.StringMaxLevel,
 																	  "0",
-																	  46,
+																	  (byte)ParametersDevice.RangeOutEmpty,
 																	  ConfigurationCellType.CellLlsMaxLevel);
 		private ConfigurationCellItem configurationCellPinEnabled = new ConfigurationCellItem
 																	 (AGResources.StringPINActivation,
 																	  "0",
-																	  48,
+																	  (byte)ParametersDevice.PinEnabled,
 																	  ConfigurationCellType.CellWLlsPinEnabled);
 		private ConfigurationCellItem configurationCellPin = new ConfigurationCellItem
 																(AGResources.StringPIN,
 																 "0",
-																 47,
+																 (byte)ParametersDevice.Pin,
 																 ConfigurationCellType.CellWLlsPin);
 		private ConfigurationCellItem configurationAccActivate = new ConfigurationCellItem
 																	(AGResources.StringAccActivate,
 																	 "0",
-																	 58,
+																	 DeviceLlsParam.PARAM_ACC_ACTIVATE,
 																	 ConfigurationCellType.CellAccActivate);
 		private ConfigurationCellItem configurationCellPassword = new ConfigurationCellItem
 																  (AGResources.StringPassword,
 																   string.Empty,
-																   18,
+																   (byte)ParametersDevice.Password,
 																   ConfigurationCellType.CellWLlsPass);
 
 		/// <summary>

@@ -22,27 +22,27 @@ namespace DrameTo.ViewModels
     {
         private DeviceLlsParam deviceLlsParam;
 
-        private ConfigurationCellItem configurationCellFullTank = new ConfigurationCellItem(AGResources.StringFullTank, "0", 3, ConfigurationCellType.SpinnerCalibrC0);
-        private ConfigurationCellItem configurationCellEmptyTank = new ConfigurationCellItem(AGResources.StringEmptyTank, "0", 4, ConfigurationCellType.SpinnerCalibrC1);
-        private ConfigurationCellItem configurationCellAddr = new ConfigurationCellItem(AGResources.StringNetworkAddress, "0", 0, ConfigurationCellType.SpinnerNetAddr);
-        private ConfigurationCellItem configurationCellBaudRate = new ConfigurationCellItem(AGResources.StringBaudRate, "0", 2, ConfigurationCellType.SpinnerBaudRate);
-        private ConfigurationCellItem configurationCellProtocol = new ConfigurationCellItem(AGResources.StringFormatModbus, "0", 1, ConfigurationCellType.SpinnerProtocol);
-        private ConfigurationCellItem configurationCellAveragingMethod = new ConfigurationCellItem(AGResources.StringAveragingMethod, "0", 14, ConfigurationCellType.SpinnerTypeAveraging);
-        private ConfigurationCellItem configurationCellIntervalAveraging = new ConfigurationCellItem(AGResources.StringAveragingInterval, "0", 5, ConfigurationCellType.SpinnerAveragingTime);
-        private ConfigurationCellItem configurationCellFormatIndications = new ConfigurationCellItem(AGResources.StringReadingsFormat, "0", 26, ConfigurationCellType.SpinnerFormat);
-        private ConfigurationCellItem configurationCellRange = new ConfigurationCellItem(AGResources.StringRange, "0", 35, ConfigurationCellType.SpinnerDiapasonOut);
-        private ConfigurationCellItem configurationCellTypeOutputSignal = new ConfigurationCellItem(AGResources.StringOutputSignalType, "0", 34, ConfigurationCellType.SpinnerOutFreqMode);
-        private ConfigurationCellItem configurationCellFrequencyFullTank = new ConfigurationCellItem(AGResources.StringFullTankFrequency, "0", 16, ConfigurationCellType.SpinnerFullTankFreq);
-        private ConfigurationCellItem configurationCellFrequencyEmptyTank = new ConfigurationCellItem(AGResources.StringEmptyTankFrequency, "0", 17, ConfigurationCellType.SpinnerEmptyTankFreq);
-        private ConfigurationCellItem configurationCellPassword = new ConfigurationCellItem(AGResources.StringPassword, string.Empty, 18, ConfigurationCellType.SpinnerPassword);
-        private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem(AGResources.StringIdentifier, "-------", 44, ConfigurationCellType.SpinnerArrayBtId);
-        private ConfigurationCellItem configurationCellAutomaticDataTransfer = new ConfigurationCellItem(AGResources.StringAutomaticDataTransfer, "0", 41, ConfigurationCellType.SpinnerModeAutoIssue);
-        private ConfigurationCellItem configurationCellAutoTransferInterval = new ConfigurationCellItem(AGResources.StringAutoTransferInterval, "0", 41, ConfigurationCellType.SpinnerIntervalIssue);
-        private ConfigurationCellItem configurationCellMinLevel = new ConfigurationCellItem(AGResources.StringMinLevel, "0", 46, ConfigurationCellType.SpinnerRangeOutEmpty);
-        private ConfigurationCellItem configurationCellMaxLevel = new ConfigurationCellItem(AGResources.StringMaxLevel, "0", 46, ConfigurationCellType.SpinnerRangeOutFull);
-        private ConfigurationCellItem configurationCellPinEnabled = new ConfigurationCellItem(AGResources.StringPINActivation, "0", 48, ConfigurationCellType.SpinnerPinEnabled);
-        private ConfigurationCellItem configurationCellAdFormat = new ConfigurationCellItem(AGResources.StringDataFormat, "0", 48, ConfigurationCellType.SpinnerOldAdvertising);
-        private ConfigurationCellItem configurationCellPin = new ConfigurationCellItem(AGResources.StringPIN, "0", 47, ConfigurationCellType.SpinnerArrayPin);
+        private ConfigurationCellItem configurationCellFullTank = new ConfigurationCellItem(AGResources.StringFullTank, "0", (byte)ParametersDevice.FullTank, ConfigurationCellType.SpinnerCalibrC0);
+        private ConfigurationCellItem configurationCellEmptyTank = new ConfigurationCellItem(AGResources.StringEmptyTank, "0", (byte)ParametersDevice.EmptyTank, ConfigurationCellType.SpinnerCalibrC1);
+        private ConfigurationCellItem configurationCellAddr = new ConfigurationCellItem(AGResources.StringNetworkAddress, "0", (byte)ParametersDevice.Addr, ConfigurationCellType.SpinnerNetAddr);
+        private ConfigurationCellItem configurationCellBaudRate = new ConfigurationCellItem(AGResources.StringBaudRate, "0", (byte)ParametersDevice.BaudRate, ConfigurationCellType.SpinnerBaudRate);
+        private ConfigurationCellItem configurationCellProtocol = new ConfigurationCellItem(AGResources.StringFormatModbus, "0", (byte)ParametersDevice.Protocol, ConfigurationCellType.SpinnerProtocol);
+        private ConfigurationCellItem configurationCellAveragingMethod = new ConfigurationCellItem(AGResources.StringAveragingMethod, "0", (byte)ParametersDevice.TypeAveraging, ConfigurationCellType.SpinnerTypeAveraging);
+        private ConfigurationCellItem configurationCellIntervalAveraging = new ConfigurationCellItem(AGResources.StringAveragingInterval, "0", (byte)ParametersDevice.AveragingTime, ConfigurationCellType.SpinnerAveragingTime);
+        private ConfigurationCellItem configurationCellFormatIndications = new ConfigurationCellItem(AGResources.StringReadingsFormat, "0", (byte)ParametersDevice.OutFormat, ConfigurationCellType.SpinnerFormat);
+        private ConfigurationCellItem configurationCellRange = new ConfigurationCellItem(AGResources.StringRange, "0", (byte)ParametersDevice.TypeRangeOut, ConfigurationCellType.SpinnerDiapasonOut);
+        private ConfigurationCellItem configurationCellTypeOutputSignal = new ConfigurationCellItem(AGResources.StringOutputSignalType, "0", (byte)ParametersDevice.TypeOutFreqMode, ConfigurationCellType.SpinnerOutFreqMode);
+        private ConfigurationCellItem configurationCellFrequencyFullTank = new ConfigurationCellItem(AGResources.StringFullTankFrequency, "0", (byte)ParametersDevice.FreqFullTank, ConfigurationCellType.SpinnerFullTankFreq);
+        private ConfigurationCellItem configurationCellFrequencyEmptyTank = new ConfigurationCellItem(AGResources.StringEmptyTankFrequency, "0", (byte)ParametersDevice.FreqEmptyTank, ConfigurationCellType.SpinnerEmptyTankFreq);
+        private ConfigurationCellItem configurationCellPassword = new ConfigurationCellItem(AGResources.StringPassword, string.Empty, (byte)ParametersDevice.Password, ConfigurationCellType.SpinnerPassword);
+        private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem(AGResources.StringIdentifier, "-------", (byte)ParametersDevice.BtId, ConfigurationCellType.SpinnerArrayBtId);
+        private ConfigurationCellItem configurationCellAutomaticDataTransfer = new ConfigurationCellItem(AGResources.StringAutomaticDataTransfer, "0", (byte)ParametersDevice.ModeAutoIssue, ConfigurationCellType.SpinnerModeAutoIssue);
+        private ConfigurationCellItem configurationCellAutoTransferInterval = new ConfigurationCellItem(AGResources.StringAutoTransferInterval, "0", (byte)ParametersDevice.ModeAutoIssue, ConfigurationCellType.SpinnerIntervalIssue);
+        private ConfigurationCellItem configurationCellMinLevel = new ConfigurationCellItem(AGResources.StringMinLevel, "0", (byte)ParametersDevice.RangeOutEmpty, ConfigurationCellType.SpinnerRangeOutEmpty);
+        private ConfigurationCellItem configurationCellMaxLevel = new ConfigurationCellItem(AGResources.StringMaxLevel, "0", (byte)ParametersDevice.RangeOutEmpty, ConfigurationCellType.SpinnerRangeOutFull);
+        private ConfigurationCellItem configurationCellPinEnabled = new ConfigurationCellItem(AGResources.StringPINActivation, "0", (byte)ParametersDevice.PinEnabled, ConfigurationCellType.SpinnerPinEnabled);
+        private ConfigurationCellItem configurationCellAdFormat = new ConfigurationCellItem(AGResources.StringDataFormat, "0", (byte)ParametersDevice.PinEnabled, ConfigurationCellType.SpinnerOldAdvertising);
+        private ConfigurationCellItem configurationCellPin = new ConfigurationCellItem(AGResources.StringPIN, "0", (byte)ParametersDevice.Pin, ConfigurationCellType.SpinnerArrayPin);
 
         /// <summary>
         /// Конфигурация для АЦПУ_Датчик уровня ДУТЛС
