@@ -137,7 +137,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.ProtocolModbus:
                     editCheckListPage = new EditCheckListPage();
-                    editCheckListPage.Init(TKLSStringConst.ArrayFormatModbus, (int)deviceLlsParam.protocol, configurationCell.NameCell);
+                    editCheckListPage.Init(TKLSStringConst.ArrayFormatModbus, deviceLlsParam.protocol, configurationCell.NameCell);
                     editCheckListPage.changeCheckItem += (nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
@@ -147,7 +147,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.TypeAveraging:
                     editCheckListPage = new EditCheckListPage();
-                    editCheckListPage.Init(TKLSStringConst.ArrayTypeAveraging, (int)deviceLlsParam.typeAveraging, configurationCell.NameCell);
+                    editCheckListPage.Init(TKLSStringConst.ArrayTypeAveraging, deviceLlsParam.typeAveraging, configurationCell.NameCell);
                     editCheckListPage.changeCheckItem += (nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
@@ -185,7 +185,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.LsOutFormat:
                     editCheckListPage = new EditCheckListPage();
-                    editCheckListPage.Init(TKLSStringConst.ArrayFormatIndications, (int)deviceLlsParam.outFormat, configurationCell.NameCell);
+                    editCheckListPage.Init(TKLSStringConst.ArrayFormatIndications, deviceLlsParam.outFormat, configurationCell.NameCell);
                     editCheckListPage.changeCheckItem += (nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
@@ -195,7 +195,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.LsRange:
                     editCheckListPage = new EditCheckListPage();
-                    editCheckListPage.Init(TKLSStringConst.ArrayRange, (int)deviceLlsParam.rangeOut, configurationCell.NameCell);
+                    editCheckListPage.Init(TKLSStringConst.ArrayRange, deviceLlsParam.rangeOut, configurationCell.NameCell);
                     editCheckListPage.changeCheckItem += (nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
@@ -205,7 +205,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.LsOutSignal:
                     editCheckListPage = new EditCheckListPage();
-                    editCheckListPage.Init(TKLSStringConst.ArrayTypeOutputSignal, (int)deviceLlsParam.outFreqMode, configurationCell.NameCell);
+                    editCheckListPage.Init(TKLSStringConst.ArrayTypeOutputSignal, deviceLlsParam.outFreqMode, configurationCell.NameCell);
                     editCheckListPage.changeCheckItem += (nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
@@ -267,8 +267,8 @@ namespace DrameTo.ViewModels
                     };
                     // The tank calibration editor shows the live raw frequency, so the user can
                     // copy the current reading as the full or empty value.
-                    EmptyFullTankView emptyFullTankView1 = new EmptyFullTankView();
-                    editEntryPage.Init(deviceLlsParam.fullTank.ToString(), Keyboard.Numeric, colorPlaceholder, string.Empty, configurationCell.NameCell, string.Empty, deviceLlsParam.rawFreq.ToString(), string.Empty, true, 6, emptyFullTankView1, false);
+                    EmptyFullTankView emptyFullTankViewFull = new EmptyFullTankView();
+                    editEntryPage.Init(deviceLlsParam.fullTank.ToString(), Keyboard.Numeric, colorPlaceholder, string.Empty, configurationCell.NameCell, string.Empty, deviceLlsParam.rawFreq.ToString(), string.Empty, true, 6, emptyFullTankViewFull, false);
 
                     var managerConnectEventFull = BluetoothService.GetManagerConnectEvent(deviceLls);
                     // Live readings only refresh the page while the device is connected and
@@ -280,7 +280,7 @@ namespace DrameTo.ViewModels
                             if (e.DeviceBaseParam is DeviceLlsParam deviceLlsParamUpdate)
                             {
                                 editEntryPage.UpdateValue(deviceLlsParamUpdate.rawFreq.ToString());
-                                emptyFullTankView1.UpdateValue(e.IsConnect, deviceLlsParamUpdate);
+                                emptyFullTankViewFull.UpdateValue(e.IsConnect, deviceLlsParamUpdate);
                             }
                         }
                     });
@@ -289,12 +289,12 @@ namespace DrameTo.ViewModels
                     editEntryPage.Appearing += (s1, e1) =>
                     {
                         managerConnectEventFull.UpdateFormConnect += updateFormConnectFull;
-                        managerConnectEventFull.UpdateFormConfig += emptyFullTankView1.UpdateConnect;
+                        managerConnectEventFull.UpdateFormConfig += emptyFullTankViewFull.UpdateConnect;
                     };
                     editEntryPage.Disappearing += (s2, e2) =>
                     {
                         managerConnectEventFull.UpdateFormConnect -= updateFormConnectFull;
-                        managerConnectEventFull.UpdateFormConfig -= emptyFullTankView1.UpdateConnect;
+                        managerConnectEventFull.UpdateFormConfig -= emptyFullTankViewFull.UpdateConnect;
                     };
                     break;
                 case ConfigurationCellType.LsEmpty:
@@ -310,8 +310,8 @@ namespace DrameTo.ViewModels
                         }
                         return false;
                     };
-                    EmptyFullTankView emptyFullTankView2 = new EmptyFullTankView();
-                    editEntryPage.Init(deviceLlsParam.emptyTank.ToString(), Keyboard.Numeric, colorPlaceholder, string.Empty, configurationCell.NameCell, string.Empty, deviceLlsParam.rawFreq.ToString(), string.Empty, true, 6, emptyFullTankView2, false);
+                    EmptyFullTankView emptyFullTankViewEmpty = new EmptyFullTankView();
+                    editEntryPage.Init(deviceLlsParam.emptyTank.ToString(), Keyboard.Numeric, colorPlaceholder, string.Empty, configurationCell.NameCell, string.Empty, deviceLlsParam.rawFreq.ToString(), string.Empty, true, 6, emptyFullTankViewEmpty, false);
 
                     var managerConnectEventEmpty = BluetoothService.GetManagerConnectEvent(deviceLls);
                     var updateFormConnectEmpty = new EventHandler<UpdateConnectEventArgs>((sender, e) =>
@@ -321,19 +321,19 @@ namespace DrameTo.ViewModels
                             if (e.DeviceBaseParam is DeviceLlsParam deviceLlsParamUpdate)
                             {
                                 editEntryPage.UpdateValue(deviceLlsParamUpdate.rawFreq.ToString());
-                                emptyFullTankView2.UpdateValue(e.IsConnect, deviceLlsParamUpdate);
+                                emptyFullTankViewEmpty.UpdateValue(e.IsConnect, deviceLlsParamUpdate);
                             }
                         }
                     });
                     editEntryPage.Appearing += (s1, e1) =>
                     {
                         managerConnectEventEmpty.UpdateFormConnect += updateFormConnectEmpty;
-                        managerConnectEventEmpty.UpdateFormConfig += emptyFullTankView2.UpdateConnect;
+                        managerConnectEventEmpty.UpdateFormConfig += emptyFullTankViewEmpty.UpdateConnect;
                     };
                     editEntryPage.Disappearing += (s2, e2) =>
                     {
                         managerConnectEventEmpty.UpdateFormConnect -= updateFormConnectEmpty;
-                        managerConnectEventEmpty.UpdateFormConfig -= emptyFullTankView2.UpdateConnect;
+                        managerConnectEventEmpty.UpdateFormConfig -= emptyFullTankViewEmpty.UpdateConnect;
                     };
                     break;
                 case ConfigurationCellType.Password:
@@ -435,7 +435,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.LsAutomaticDataTransfer:
                     editCheckListPage = new EditCheckListPage();
-                    editCheckListPage.Init(TKLSStringConst.ArrayModeAutoIssue, (int)deviceLlsParam.modeAutoIssue, configurationCell.NameCell);
+                    editCheckListPage.Init(TKLSStringConst.ArrayModeAutoIssue, deviceLlsParam.modeAutoIssue, configurationCell.NameCell);
                     editCheckListPage.changeCheckItem += (nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);

@@ -175,13 +175,13 @@ namespace DrameTo.ViewModels
                         {
                             try
                             {
-                                byte[] BtIdArray = Encoding.UTF8.GetBytes(newTag);
-                                if (BtIdArray.Length == 8)
+                                byte[] passArray = Encoding.UTF8.GetBytes(newTag);
+                                if (passArray.Length == 8)
                                 {
                                     _deviceAngleParam.NeedUpdateAdd(configurationCell.bUpdate);
                                     // The new password is kept separately in NewPassArray and is
                                     // never shown in a cell.
-                                    _deviceAngleParam.NewPassArray = BtIdArray;
+                                    _deviceAngleParam.NewPassArray = passArray;
                                     return true;
                                 }
                             }
@@ -232,15 +232,15 @@ namespace DrameTo.ViewModels
                         {
                             if (newTag.All((c)=> char.IsDigit(c) || char.IsLetter(c)))
                             {
-                                byte[] BtIdArray = Encoding.UTF8.GetBytes(newTag);
+                                byte[] pinArray = Encoding.UTF8.GetBytes(newTag);
                                 // char.IsLetter also accepts non-ASCII letters. The byte-length
                                 // check rejects those, because they take more than one UTF-8 byte.
                                 // Only 4 single-byte characters end up in the 4-byte pin array.
-                                if (BtIdArray.Length == newTag.Length && BtIdArray.Length == 4)
+                                if (pinArray.Length == newTag.Length && pinArray.Length == 4)
                                 {
                                     _deviceAngleParam.NeedUpdateAdd(configurationCell.bUpdate);
                                     _deviceAngleParam.pin = new byte[4];
-                                    Array.Copy(BtIdArray, _deviceAngleParam.pin, BtIdArray.Length);
+                                    Array.Copy(pinArray, _deviceAngleParam.pin, pinArray.Length);
 
                                     configurationCellPin = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCell, newTag);
                                     return true;
@@ -265,8 +265,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.EditCheckListItemOutput1Mode:
                     checkListPage = new EditCheckListPage();
-                    int outputMode1 = (int)_deviceAngleParam.OutputMode1;
-                    checkListPage.Init(TKLSStringConst.ArrayOutputsModeAmwl, outputMode1, configurationCell.NameCell, string.Empty);
+                    checkListPage.Init(TKLSStringConst.ArrayOutputsModeAmwl, (int)_deviceAngleParam.OutputMode1, configurationCell.NameCell, string.Empty);
                     checkListPage.changeCheckItem += (nameCheck) =>
                     {
                         _deviceAngleParam.NeedUpdateAdd(configurationCell.bUpdate);
@@ -278,8 +277,7 @@ namespace DrameTo.ViewModels
                     break;
                 case ConfigurationCellType.EditCheckListItemOutput2Mode:
                     checkListPage = new EditCheckListPage();
-                    int outputMode2 = (int)_deviceAngleParam.OutputMode2;
-                    checkListPage.Init(TKLSStringConst.ArrayOutputsModeAmwl, outputMode2, configurationCell.NameCell, string.Empty);
+                    checkListPage.Init(TKLSStringConst.ArrayOutputsModeAmwl, (int)_deviceAngleParam.OutputMode2, configurationCell.NameCell, string.Empty);
                     checkListPage.changeCheckItem += (nameCheck) =>
                     {
                         _deviceAngleParam.NeedUpdateAdd(configurationCell.bUpdate);

@@ -139,15 +139,15 @@ namespace DrameTo.ViewModels
 					editEntryPage = new EditEntryPage();
 					editEntryPage.changeEntryItem = (string newTag) =>
 													{
-														uint i;
+														uint newUint;
 
 														// Non-numeric, negative or larger-than-uint input is
 														// rejected and leaves the parameters untouched;
 														// returning false keeps the editor open.
-														if (UInt32.TryParse(newTag, out i))
+														if (UInt32.TryParse(newTag, out newUint))
 														{
 															deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
-															deviceLlsParam.fullTank = i;
+															deviceLlsParam.fullTank = newUint;
 															configurationCellFullTank = ConfigurationCellItem.UpdateValueCell
 																		   (listConfigurationCellItem,
 																			configurationCell,
@@ -175,7 +175,7 @@ namespace DrameTo.ViewModels
 					// Live updates come from the device's connection events while this page is
 					// shown.
 					ManagerConnectEvent managerConnectEvent = BluetoothService.GetManagerConnectEvent(deviceLls);
-					EventHandler<UpdateConnectEventArgs> ufcBlock = (sender, e) =>
+					EventHandler<UpdateConnectEventArgs> updateFormConnect = (sender, e) =>
 						{
 							if (e.IsConnect)
 							{
@@ -193,12 +193,12 @@ namespace DrameTo.ViewModels
 					// handlers from piling up or outliving the page when it is reopened.
 					editEntryPage.Appearing += (s1, e1) =>
 											   {
-												   managerConnectEvent.UpdateFormConnect += ufcBlock;
+												   managerConnectEvent.UpdateFormConnect += updateFormConnect;
 												   managerConnectEvent.UpdateFormConfig += emptyFullTankView.UpdateConnect;
 											   };
 					editEntryPage.Disappearing += (s2, e2) =>
 												  {
-													  managerConnectEvent.UpdateFormConnect -= ufcBlock;
+													  managerConnectEvent.UpdateFormConnect -= updateFormConnect;
 													  managerConnectEvent.UpdateFormConfig -= emptyFullTankView.UpdateConnect;
 												  };
 				}
@@ -210,14 +210,14 @@ namespace DrameTo.ViewModels
 					editEntryPage = new EditEntryPage();
 					editEntryPage.changeEntryItem = (string newTag) =>
 													{
-														uint i;
+														uint newUint;
 
 														// Same rules as for the full tank value: only text
 														// that parses as uint is accepted.
-														if (UInt32.TryParse(newTag, out i))
+														if (UInt32.TryParse(newTag, out newUint))
 														{
 															deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
-															deviceLlsParam.emptyTank = i;
+															deviceLlsParam.emptyTank = newUint;
 															configurationCellEmptyTank = ConfigurationCellItem.UpdateValueCell
 																		   (listConfigurationCellItem,
 																			configurationCell,
@@ -243,7 +243,7 @@ namespace DrameTo.ViewModels
 									   false);
 
 					ManagerConnectEvent managerConnectEvent = BluetoothService.GetManagerConnectEvent(deviceLls);
-					EventHandler<UpdateConnectEventArgs> ufcBlock = (sender, e) =>
+					EventHandler<UpdateConnectEventArgs> updateFormConnect = (sender, e) =>
 						{
 							if (e.IsConnect)
 							{
@@ -256,12 +256,12 @@ namespace DrameTo.ViewModels
 						};
 					editEntryPage.Appearing += (s1, e1) =>
 											   {
-												   managerConnectEvent.UpdateFormConnect += ufcBlock;
+												   managerConnectEvent.UpdateFormConnect += updateFormConnect;
 												   managerConnectEvent.UpdateFormConfig += emptyFullTankView.UpdateConnect;
 											   };
 					editEntryPage.Disappearing += (s2, e2) =>
 												  {
-													  managerConnectEvent.UpdateFormConnect -= ufcBlock;
+													  managerConnectEvent.UpdateFormConnect -= updateFormConnect;
 													  managerConnectEvent.UpdateFormConfig -= emptyFullTankView.UpdateConnect;
 												  };
 				}
@@ -693,7 +693,7 @@ namespace DrameTo.ViewModels
 		{
 			if (deviceLlsParam != null)
 			{
-				bool flag = true;
+				bool isValid = true;
 
 				// Equal empty and full calibration values leave no span to map a level onto, so
 				// the write is refused.
@@ -701,16 +701,16 @@ namespace DrameTo.ViewModels
 				{
 					ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringIncorretEmptyFullTankCalibration,
 																AGResources.StringError);
-					flag = false;
+					isValid = false;
 				}
 				else if (deviceLlsParam.rangeOutEmpty == deviceLlsParam.rangeOutFull)
 				{
 					ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringMaximumMinimumLevelsError,
 																AGResources.StringError);
-					flag = false;
+					isValid = false;
 				}
 
-				return flag ? deviceLlsParam : null;
+				return isValid ? deviceLlsParam : null;
 			}
 			return null;
 		}
