@@ -90,7 +90,7 @@ namespace DrameTo
             {
                 vwLoading1.IsVisible = false;
                 vwLoading2.IsVisible = false;
-                DeviceBaseParam deviceBaseParam = e.LastDeviceBaseParam as DeviceBaseParam;
+                DeviceBaseParam deviceBaseParam = e.LastDeviceBaseParam;
                 // A password write reports its own error; any other write gets the generic saved
                 // or failed message.
                 if (deviceBaseParam.NeedUpdateContains((byte)SettingsAddressItem.PasswordConfig))
@@ -137,7 +137,7 @@ namespace DrameTo
                 vwLoading2.IsVisible = false;
                 if (e.IsSuccess)
                 {
-                    DeviceBaseParam deviceBaseParam = e.LastDeviceBaseParam as DeviceBaseParam;
+                    DeviceBaseParam deviceBaseParam = e.LastDeviceBaseParam;
                     // The sensor reports success with its default password still in use; the user
                     // must set a new one before the settings menu opens, so the stored password is
                     // not updated on this path.
@@ -222,7 +222,7 @@ namespace DrameTo
                                 // The entered password is only checked here, not written; the
                                 // result comes back through this same handler, which saves it on
                                 // success.
-                                deviceParameters = _itemBleLsView.CheckPass(newText, e.LastDeviceBaseParam as DeviceBaseParam);
+                                deviceParameters = _itemBleLsView.CheckPass(newText, e.LastDeviceBaseParam);
                             }
                             else
                             {

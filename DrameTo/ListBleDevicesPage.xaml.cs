@@ -199,9 +199,9 @@ namespace DrameTo
                     {
                         // The firmware check applies only to DeviceLls; other device types open
                         // without it.
-                        if (selectDeviceLls is DeviceLls tmp)
+                        if (selectDeviceLls is DeviceLls deviceLls)
                         {
-                            if (tmp.IsVeryOldFirmware)
+                            if (deviceLls.IsVeryOldFirmware)
                             {
                                 ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringUpdateSensorFirmware);
 

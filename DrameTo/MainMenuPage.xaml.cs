@@ -115,9 +115,9 @@ namespace DrameTo
 
             vctSupport.Command = new Command(() => { ShowMenuPage(new SupportPage()); });
             vctSettings.Command = new Command(() => { 
-                SettingsPage sp = new SettingsPage();
-                sp.Init();
-                ShowMenuPage(sp); 
+                SettingsPage settingsPage = new SettingsPage();
+                settingsPage.Init();
+                ShowMenuPage(settingsPage); 
             });
             vctNFC.Command = new Command(() =>
             {
