@@ -80,14 +80,14 @@ namespace DrameTo
 			// The spinner stays up until the first UpdateConfigForm with a connection hides it.
 			vwLoading.SetActivityIndicator(AGResources.StringUpdate);
 			vwLoading.IsVisible = true;
-			var ememt = BluetoothService.GetManagerConnectEvent(deviceBle);
-			if (ememt != null)
+			var managerConnectEvent = BluetoothService.GetManagerConnectEvent(deviceBle);
+			if (managerConnectEvent != null)
 			{
 				// Handlers are attached before ReadConfig so the first reply is not missed;
 				// Dispose detaches the same three.
-				ememt.ErrorPasswordConfig += ErrorPasswordConfig;
-				ememt.ResultWriteConfig += ResultWriteSettings;
-				ememt.UpdateFormConfig += UpdateConfigForm;
+				managerConnectEvent.ErrorPasswordConfig += ErrorPasswordConfig;
+				managerConnectEvent.ResultWriteConfig += ResultWriteSettings;
+				managerConnectEvent.UpdateFormConfig += UpdateConfigForm;
 			}
 			BluetoothService.ReadConfig(deviceBle);
 		}
@@ -186,12 +186,12 @@ namespace DrameTo
 			{
 				_disposable = true;
 				ClearChildPage();
-				var ememt = BluetoothService.GetManagerConnectEvent(_deviceBle);
-				if (ememt != null)
+				var managerConnectEvent = BluetoothService.GetManagerConnectEvent(_deviceBle);
+				if (managerConnectEvent != null)
 				{
-					ememt.ErrorPasswordConfig -= ErrorPasswordConfig;
-					ememt.ResultWriteConfig -= ResultWriteSettings;
-					ememt.UpdateFormConfig -= UpdateConfigForm;
+					managerConnectEvent.ErrorPasswordConfig -= ErrorPasswordConfig;
+					managerConnectEvent.ResultWriteConfig -= ResultWriteSettings;
+					managerConnectEvent.UpdateFormConfig -= UpdateConfigForm;
 				}
 			}
 		}

@@ -78,9 +78,9 @@ namespace DrameTo
             base.Init(deviceBle, individualSensorSettings);
             // The manager may be absent for this device; the page then never receives connection
             // updates and the loading view keeps its XAML default of hidden.
-            ManagerConnectEvent mce = BluetoothService.GetManagerConnectEvent(deviceBle);
-            if (mce != null)
-                mce.UpdateFormConfig += UpdateConfigForm;
+            ManagerConnectEvent managerConnectEvent = BluetoothService.GetManagerConnectEvent(deviceBle);
+            if (managerConnectEvent != null)
+                managerConnectEvent.UpdateFormConfig += UpdateConfigForm;
         }
 
         private void UpdateConfigForm(object sender, UpdateConnectEventArgs e)
@@ -108,9 +108,9 @@ namespace DrameTo
                 // Uses the same lookup as Init so the handler is removed from the manager it was
                 // added to; otherwise the manager keeps this page alive and updates it after
                 // disposal.
-                ManagerConnectEvent mce = BluetoothService.GetManagerConnectEvent(_deviceBle);
-                if (mce != null)
-                    mce.UpdateFormConfig -= UpdateConfigForm;
+                ManagerConnectEvent managerConnectEvent = BluetoothService.GetManagerConnectEvent(_deviceBle);
+                if (managerConnectEvent != null)
+                    managerConnectEvent.UpdateFormConfig -= UpdateConfigForm;
             }
         }
         #endregion

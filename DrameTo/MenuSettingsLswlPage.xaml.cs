@@ -91,9 +91,9 @@ namespace DrameTo
             // The same connect-event manager is looked up again in Dispose to unsubscribe; without
             // that, the manager keeps this page alive and keeps updating its indicator after it is
             // gone.
-            var c = BluetoothService.GetManagerConnectEvent(deviceBle);
-            if(c != null)
-                c.UpdateFormConfig += UpdateConfigForm;
+            var managerConnectEvent = BluetoothService.GetManagerConnectEvent(deviceBle);
+            if(managerConnectEvent != null)
+                managerConnectEvent.UpdateFormConfig += UpdateConfigForm;
         }
         void UpdateConfigForm(object sender, UpdateConnectEventArgs e)
         {
@@ -119,9 +119,9 @@ namespace DrameTo
             { 
                 _disposable = true;
                 ClearChildPage();
-                var c = BluetoothService.GetManagerConnectEvent(_deviceBle);
-                if (c != null)
-                    c.UpdateFormConfig -= UpdateConfigForm;
+                var managerConnectEvent = BluetoothService.GetManagerConnectEvent(_deviceBle);
+                if (managerConnectEvent != null)
+                    managerConnectEvent.UpdateFormConfig -= UpdateConfigForm;
             }
         }
     }
