@@ -136,7 +136,7 @@ namespace DrameTo
 			// The selected mode is copied into the shared parameter object just before
 			// serialising, so only the final choice is written.
 			_deviceLlsParam.StateAirSensor = _statusWirelessSensor;
-			BluetoothService.WriteParam(_deviceBle, _deviceLlsParam.GetToWrite(true, new List<byte>() { 53 }, _individualSensorSettings.password));
+			BluetoothService.WriteParam(_deviceBle, _deviceLlsParam.GetToWrite(true, new List<byte>() { TKLSConfigConst.PARAM_STATUS_SENSOR_AIR }, _individualSensorSettings.password));
 			vwLoading.SetActivityIndicator(Resource.AGResources.StringSavingParameters);
 			vwLoading.IsVisible = true;
 		}

@@ -128,7 +128,7 @@ namespace DrameTo.PopupPages
                 }
             };
             
-            var tableView = new Grid
+            var buttonsGrid = new Grid
             {
                 ColumnDefinitions = new ColumnDefinitionCollection()
                 {
@@ -142,9 +142,9 @@ namespace DrameTo.PopupPages
                 }
             };
 
-            tableView.Children.Add(btnPrev, 0, 0);
-            tableView.Children.Add(btnOk, 1, 0);
-            tableView.Children.Add(btnNext, 2, 0);
+            buttonsGrid.Children.Add(btnPrev, 0, 0);
+            buttonsGrid.Children.Add(btnOk, 1, 0);
+            buttonsGrid.Children.Add(btnNext, 2, 0);
 
             var labelNameLLS = new Label { Text = deviceLls.NameLLS, TextColor = (Color)Application.Current.Resources["TextColor"], FontSize = 22 };
             labelNameLLS.Margin = new Thickness(10);
@@ -189,7 +189,7 @@ namespace DrameTo.PopupPages
                                 new StackLayout { Orientation = StackOrientation.Horizontal,Children = { labelDate,labelTime} },
                                 new BoxView { HeightRequest=1,HorizontalOptions=LayoutOptions.FillAndExpand, Color= Color.White},
                                 listView,
-                                tableView
+                                buttonsGrid
                             }
             };
                   

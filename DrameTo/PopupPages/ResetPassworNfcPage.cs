@@ -60,11 +60,11 @@ namespace DrameTo.PopupPages
             var grid = new Grid { Padding = new Thickness(5, 12, 5, 5), ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } }, RowDefinitions = { new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) } } };
             grid.Children.Add(closing, 0, 0);
 
-            var stacLayout = new StackLayout() { Spacing=0,Margin = new Thickness(40,30), BackgroundColor= (Color)Application.Current.Resources["BarBackgroundColor"], VerticalOptions = LayoutOptions.Center, HorizontalOptions=LayoutOptions.Center };
-            stacLayout.Children.Add(_resetPassworView);
-            stacLayout.Children.Add(grid);
+            var stackLayout = new StackLayout() { Spacing=0,Margin = new Thickness(40,30), BackgroundColor= (Color)Application.Current.Resources["BarBackgroundColor"], VerticalOptions = LayoutOptions.Center, HorizontalOptions=LayoutOptions.Center };
+            stackLayout.Children.Add(_resetPassworView);
+            stackLayout.Children.Add(grid);
 
-            Content = stacLayout;
+            Content = stackLayout;
 
             // Semi-transparent black dims the page beneath the popup.
             BackgroundColor = new Color(0, 0, 0, 0.4);
