@@ -9,8 +9,6 @@ using XamarinCustomRenderers;
 using XamarinLibrary;
 using XamarinLibrary.Dependency;
 
-using XCB = XamarinLibrary.ViewCellTapped;
-
 namespace DrameTo.MainMenu
 {
     [XamlCompilation (XamlCompilationOptions.Compile)]
@@ -70,7 +68,7 @@ namespace DrameTo.MainMenu
 			};
 
 
-			var rowAddress = new XCB{
+			var rowAddress = new ViewCellTapped{
 				View = new Label{
 					FontFamily = fontFamily,
 					FontSize = sizeFontCell,
@@ -107,12 +105,12 @@ namespace DrameTo.MainMenu
 
 			// One tappable row per entry, in array order, each using the entry's own caption and
 			// command. An empty array leaves the phones section with no rows.
-			XCB[] rowsPhones = new ViewCellTapped[XamarinUtility.arrayPhones.Length];
+			ViewCellTapped[] rowsPhones = new ViewCellTapped[XamarinUtility.arrayPhones.Length];
 
 
 			for (int i = 0; i < rowsPhones.Length; i ++) {
 				var phone = XamarinUtility.arrayPhones [i];
-				rowsPhones [i] = new XCB{
+				rowsPhones [i] = new ViewCellTapped{
 					View = new Label{
 						FontFamily = fontFamily,
 						FontSize = sizeFontCell,
@@ -126,7 +124,7 @@ namespace DrameTo.MainMenu
 				};
 			}
 
-			var rowEMail = new XCB{ 
+			var rowEMail = new ViewCellTapped{ 
 				View = new Label{
 					FontFamily = fontFamily,
 					FontSize = sizeFontCell,
@@ -141,7 +139,7 @@ namespace DrameTo.MainMenu
 				}),
 			};
 
-			var rowSkype = new XCB{
+			var rowSkype = new ViewCellTapped{
 				View = new Label{
 					FontFamily = fontFamily,
 					FontSize = sizeFontCell,

@@ -112,7 +112,7 @@ namespace DrameTo.MainMenu {
 
                 EditCheckListPage editCheckListPage = null;
                 EditEntryPage editEntryPage = null;
-                EditStepperPage editNumberEntryPage = null;
+                EditStepperPage editStepperPage = null;
 
                 switch (configurationCell.configurationCellType) {
 
@@ -194,9 +194,9 @@ namespace DrameTo.MainMenu {
                     _itemContentPage = editEntryPage;
                     NavigationPushAsync(editEntryPage);
                 }
-                else if (editNumberEntryPage != null) {
-                    _itemContentPage = editNumberEntryPage;
-                    NavigationPushAsync(editNumberEntryPage);
+                else if (editStepperPage != null) {
+                    _itemContentPage = editStepperPage;
+                    NavigationPushAsync(editStepperPage);
                 }
             }
         }
