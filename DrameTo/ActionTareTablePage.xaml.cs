@@ -133,8 +133,8 @@ namespace DrameTo {
                             // Items are shown by their "Name" property, which is the bare file
                             // name from DataFile.
                             var popupList = new SelectPopupList<DataFile>(AGResources.StringListCalibrationTables, Color.Black, result.iListFiles, "Name", AGResources.StringCancel, null);
-                            popupList.resultItemSelect = (nfcResult) => {
-                                ReadFileTareTable(nfcResult.Path).ContinueWith((resF) => {
+                            popupList.resultItemSelect = (dataFile) => {
+                                ReadFileTareTable(dataFile.Path).ContinueWith((resF) => {
                                     var resultF = resF.Result;
                                     if(resultF.IsError) {
                                         ManagerUserDialogs.UserDialogsInstanceAlert(resultF.Message, AGResources.StringError);
@@ -190,7 +190,7 @@ namespace DrameTo {
                             // condition above ensures the length is greater than 1). Each
                             // acknowledgment then triggers the next point in
                             // UpdateTareTableDevice.
-                            BluetoothService.WriteTareTableDevice(_deviceBle, _individualSensorSettings.password, writeTareTable, 0, writeTareTable.Length > 1 ? 1u : (uint)writeTareTable.Length);
+                            BluetoothService.WriteTareTableDevice(_deviceBle, _individualSensorSettings.password, writeTareTable, 0, writeTareTable.Length > SIZE_SEGMENT ? SIZE_SEGMENT : (uint)writeTareTable.Length);
                         }
                     } else {
                         ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringIncorrectCalibrationTable, AGResources.StringError);
@@ -267,7 +267,7 @@ namespace DrameTo {
                             uint lenght = (uint)writeTareTable.Length - end;
                             // The remaining length is capped at one point, the same as the first
                             // write.
-                            lenght = lenght > 1 ? 1 : lenght;
+                            lenght = lenght > SIZE_SEGMENT ? SIZE_SEGMENT : lenght;
                             BluetoothService.WriteTareTableDevice(_deviceBle, _individualSensorSettings.password, writeTareTable, end, lenght);                            
                         }
                     }
