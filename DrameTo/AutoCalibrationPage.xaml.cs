@@ -329,7 +329,7 @@ namespace DrameTo
                         }
 
                         //Объем залитого топлива в л
-                        tareTableView.FilledFuel = (float)deviceLLsParam.countImp / (0.02f * (float)autoTareParam.paramVZO);
+                        tareTableView.FilledFuel = deviceLLsParam.countImp / (0.02f * autoTareParam.paramVZO);
                         //Выходная частота датчика на ВЧ «выход» в Гц, с точностью три цифры после запятой;
                         tareTableView.OutFreq = deviceLLsParam.outFreq;
                         //АЦП уровня ТОПЛИВА в баке [0-65535]
@@ -407,7 +407,7 @@ namespace DrameTo
                     BluetoothService.SetAutoCalibration(_deviceBle, true);                    
 
                     //Объем залитого топлива в л
-                    tareTableView.FilledFuel = (float)deviceLLsParam.countImp / (0.02f * (float)autoTareParam.paramVZO);                    
+                    tareTableView.FilledFuel = deviceLLsParam.countImp / (0.02f * autoTareParam.paramVZO);                    
                     //Выходная частота датчика на ВЧ «выход» в Гц, с точностью три цифры после запятой;
                     tareTableView.OutFreq = deviceLLsParam.outFreq;
                     //АЦП уровня ТОПЛИВА в баке [0-65535]

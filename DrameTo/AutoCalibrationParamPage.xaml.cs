@@ -96,7 +96,7 @@ namespace DrameTo
                 EditCheckListPage editCheckListPage = null;
                 EditStepperPage editStepperPage = null;
                 
-                switch ((ConfigurationCellType)configurationCell.configurationCellType)
+                switch (configurationCell.configurationCellType)
                 {
                     case ConfigurationCellType.cellEntryVolumeTareTank: //volumeTank
                         editEntryPage = new EditEntryPage();
