@@ -144,7 +144,7 @@ namespace DrameTo
         {
             if (e.IsConnect && e.DeviceBaseParam is XamarinLibraryTkls.DevicesParam.DeviceLlsParam)
             {
-                var p = (XamarinLibraryTkls.DevicesParam.DeviceLlsParam)e.DeviceBaseParam;
+                var deviceLlsParam = (XamarinLibraryTkls.DevicesParam.DeviceLlsParam)e.DeviceBaseParam;
 
                 tareTableView.FilledFuel = 0;
 
@@ -154,8 +154,8 @@ namespace DrameTo
                 // reconnecting is taken as it is.
                 if (levelValueFilter == -1)
                 {
-                    levelValueFilter = p.levelTank;
-                    freqValueFilter = p.outFreq;
+                    levelValueFilter = deviceLlsParam.levelTank;
+                    freqValueFilter = deviceLlsParam.outFreq;
                     countValueFilter = 0;
                 }
                 else
@@ -163,7 +163,7 @@ namespace DrameTo
                     // A reading within the deviation keeps the held level and frequency, so small
                     // jitter never moves the displayed value. With deviation 2 and a held level of
                     // 100, readings from 98 to 102 count as steady.
-                    if (Math.Abs(levelValueFilter - p.levelTank) <= manualTareParam.deviation)
+                    if (Math.Abs(levelValueFilter - deviceLlsParam.levelTank) <= manualTareParam.deviation)
                     {
                         if (countValueFilter < NUMBER_MEASUREMENTS)
                         {
@@ -186,8 +186,8 @@ namespace DrameTo
                         if (countValueFilter > 0)
                             tareTableView.AnimationLevel(true);
 
-                        levelValueFilter = p.levelTank;
-                        freqValueFilter = p.outFreq;
+                        levelValueFilter = deviceLlsParam.levelTank;
+                        freqValueFilter = deviceLlsParam.outFreq;
                         countValueFilter = 0;
                     }
                 }
