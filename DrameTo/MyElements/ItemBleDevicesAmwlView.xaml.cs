@@ -93,9 +93,9 @@ namespace DrameTo.MyElements
                 // carries the password; otherwise a plain password write is used.
                 if (param.NeedUpdateContains(TKAMConfigConst.PARAM_SET_ZERO))
                 {
-                    var s = DeviceAngleParam.WritePasswordLevelZeroWithoutCheck(newPassword);
-                    if (s != null)
-                        return s;
+                    var zeroLevelParam = DeviceAngleParam.WritePasswordLevelZeroWithoutCheck(newPassword);
+                    if (zeroLevelParam != null)
+                        return zeroLevelParam;
                 }
             }
             // Also reached when the zero-level builder returns null, so a password write is always

@@ -44,24 +44,24 @@ namespace DrameTo.MyElements
 
         public void SetInfo(CalculationDrawParam calculationDrawParam, DeviceBaseParam deviceBaseParam, sbyte deviceLlsError)
         {
-            if (deviceBaseParam is DeviceLlsParam p)
+            if (deviceBaseParam is DeviceLlsParam deviceLlsParam)
             {
                 // Without calculation parameters the tank is drawn at 0%, while the raw values
                 // below are still shown.
-                var lp = calculationDrawParam?.GetLevelPercent(p.levelTank) ?? 0;
-                tankControl.SetPercentLevel(lp);
-                ltextTemperature.Text = p.temperature.ToString();
-                ltextLevelFirst.Text = p.rawFreq.ToString();
-                ltextLevelAdc.Text = p.levelTank.ToString();
-                ltextLevelBattery.Text = p.VbatMv.ToString();
-                ltextVerticalDeviation.Text = p.AngleVert.ToString();
+                var levelPercent = calculationDrawParam?.GetLevelPercent(deviceLlsParam.levelTank) ?? 0;
+                tankControl.SetPercentLevel(levelPercent);
+                ltextTemperature.Text = deviceLlsParam.temperature.ToString();
+                ltextLevelFirst.Text = deviceLlsParam.rawFreq.ToString();
+                ltextLevelAdc.Text = deviceLlsParam.levelTank.ToString();
+                ltextLevelBattery.Text = deviceLlsParam.VbatMv.ToString();
+                ltextVerticalDeviation.Text = deviceLlsParam.AngleVert.ToString();
 
                 // Any nonzero error code hides the percentage and stability, because they would
                 // derive from an invalid reading.
                 if (deviceLlsError == 0)
                 {
-                    lLevelPercent.Text = $"{lp:d}%";
-                    if (p.IsStableStatus)
+                    lLevelPercent.Text = $"{levelPercent:d}%";
+                    if (deviceLlsParam.IsStableStatus)
                     {
                         lStatusStable.TextColor = _colorG;
                         lStatusStable.Text = AGResources.StringStable;
@@ -79,7 +79,7 @@ namespace DrameTo.MyElements
                     lStatusStable.Text = "----------";
                 }
 
-                if (p.VbatMv > CRITICAL_V_BAT_MV)
+                if (deviceLlsParam.VbatMv > CRITICAL_V_BAT_MV)
                 {
                     ltextLevelBattery.TextColor = _colorY;
                     ltextmv.TextColor = _colorY;

@@ -23,28 +23,28 @@ namespace DrameTo.MyElements
 
         public void SetInfo(CalculationDrawParam calculationDrawParam, DeviceBaseParam deviceBaseParam, sbyte deviceLlsError)
         {
-            if (deviceBaseParam is DeviceLlsParam d)
+            if (deviceBaseParam is DeviceLlsParam deviceLlsParam)
             {
                 // With no calculation parameters the fill level falls back to 0 percent rather
                 // than failing.
-                int levelPercent = calculationDrawParam?.GetLevelPercent(d.levelTank) ?? 0;
+                int levelPercent = calculationDrawParam?.GetLevelPercent(deviceLlsParam.levelTank) ?? 0;
                 tankControl.SetPercentLevel(levelPercent);
 
-                angleControl.SetAngle(d.roll, d.tangage);
-                ltextAngleTangage.Text = d.tangage.ToString();
-                ltextAngleRoll.Text = d.roll.ToString();
+                angleControl.SetAngle(deviceLlsParam.roll, deviceLlsParam.tangage);
+                ltextAngleTangage.Text = deviceLlsParam.tangage.ToString();
+                ltextAngleRoll.Text = deviceLlsParam.roll.ToString();
 
-                ltextTemperature.Text = d.temperature.ToString();
-                ltextFr.Text = d.outFreq.ToString();
-                ltextLevelFirst.Text = d.rawFreq.ToString();
-                ltextLevelAdc.Text = d.levelTank.ToString();
+                ltextTemperature.Text = deviceLlsParam.temperature.ToString();
+                ltextFr.Text = deviceLlsParam.outFreq.ToString();
+                ltextLevelFirst.Text = deviceLlsParam.rawFreq.ToString();
+                ltextLevelAdc.Text = deviceLlsParam.levelTank.ToString();
 
                 // A nonzero sensor error hides the percentage and stability state, since the level
                 // cannot be relied on, while the raw readings above still show.
                 if (deviceLlsError == 0)
                 {
                     lLevelPercent.Text = $"{levelPercent:d}%";
-                    if (d.IsStableStatus)
+                    if (deviceLlsParam.IsStableStatus)
                     {
                         lStatusStable.TextColor = _colorG;
                         lStatusStable.Text = Resource.AGResources.StringStable;
