@@ -55,7 +55,7 @@ namespace DrameTo.MyElements
             // unchanged.
             if (isConnect)
             {
-                int val = (int)newparam.rawFreq;
+                int val = newparam.rawFreq;
 
                 lTextLevelFirst.Text = val.ToString();
 

@@ -89,7 +89,7 @@ namespace DrameTo.MyElements
         }
 
 
-        private DrameTo.Dependency.IBasePlatformTkls iBasePlatformPrinera =
+        private DrameTo.Dependency.IBasePlatformTkls iBasePlatformTkls =
             DependencyService.Get<DrameTo.Dependency.IBasePlatformTkls>();
 
 
@@ -125,7 +125,7 @@ namespace DrameTo.MyElements
                     // Without a mail client the send is skipped and an alert is shown instead.
                     if (emailTask.CanSendEmail)
                     {
-                        emailTask.SendEmail(iBasePlatformPrinera.SendEmail("support@service.example", "Reset password", string.Empty, entryHash.Text));
+                        emailTask.SendEmail(iBasePlatformTkls.SendEmail("support@service.example", "Reset password", string.Empty, entryHash.Text));
                     }
                     else
                     {
