@@ -84,8 +84,8 @@ namespace DrameTo.SKControls
             {
                 float newHeight = e.Info.Height - offsetY * 2;
                 float newWidth = e.Info.Width - offsetX * 2;
-                float stretchY = newHeight / (float)bitmapAngle.Height,
-                      stretchX = newWidth / (float)bitmapAngle.Width;
+                float stretchY = newHeight / bitmapAngle.Height,
+                      stretchX = newWidth / bitmapAngle.Width;
                 float stretchCoef;
                 // Aspect fit: the smaller stretch factor wins, so the image fits inside the canvas
                 // minus 30 px on each side. Example: on a 400x600 canvas with a 200x200 image,
@@ -93,12 +93,12 @@ namespace DrameTo.SKControls
                 // drawn height becomes 340.
                 if(stretchY>stretchX)
                 {
-                    newHeight = (float)bitmapAngle.Height * stretchX;
+                    newHeight = bitmapAngle.Height * stretchX;
                     stretchCoef = stretchX;
                 }
                 else
                 {
-                    newWidth = (float)bitmapAngle.Width * stretchY;
+                    newWidth = bitmapAngle.Width * stretchY;
                     stretchCoef = stretchY;
                 }
 
@@ -120,8 +120,8 @@ namespace DrameTo.SKControls
                 // The spot is drawn only when both angles are within -90..90.
                 if (bitmapSpot != null && roll0 >= -90 && roll0 <= 90 && tangage0>=-90 && tangage0<=90)
                 {
-                    float hhs = bitmapSpot.Height * stretchCoef / 2f;
-                    float whs = bitmapSpot.Width * stretchCoef / 2f;
+                    float halfSpotHeight = bitmapSpot.Height * stretchCoef / 2f;
+                    float halfSpotWidth = bitmapSpot.Width * stretchCoef / 2f;
 
                     float right= rightOffset * stretchCoef + halfCanvasWidth;
                     float left = leftOffset * stretchCoef + halfCanvasWidth;
@@ -132,10 +132,10 @@ namespace DrameTo.SKControls
                     // top edge, because top is less than bottom. Example: with a stretch of 1 and
                     // a centre of 200, left is -50 and right is 450, so roll 45 gives 500*45/180 +
                     // 200 = 325.
-                    float xx = (right - left) * roll0 / 180f + (right + left) / 2f;
-                    float yy = (top - bottom) * tangage0 / 180f + (top + bottom) / 2f;
+                    float spotX = (right - left) * roll0 / 180f + (right + left) / 2f;
+                    float spotY = (top - bottom) * tangage0 / 180f + (top + bottom) / 2f;
 
-                    targetAngle = new SKRect(xx - whs, yy - hhs, xx + whs, yy + hhs);
+                    targetAngle = new SKRect(spotX - halfSpotWidth, spotY - halfSpotHeight, spotX + halfSpotWidth, spotY + halfSpotHeight);
                     e.Surface.Canvas.DrawBitmap(bitmapSpot, sourceSpot, targetAngle);
                 }
             }

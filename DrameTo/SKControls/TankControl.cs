@@ -61,17 +61,17 @@ namespace DrameTo.SKControls
             {
                 float newHeight = e.Info.Height - offsetY * 2;
                 float newWidth = e.Info.Width - offsetX * 2;
-                float stretchY = newHeight / (float)bitmapTank.Height,
-                      stretchX = newWidth / (float)bitmapTank.Width;
+                float stretchY = newHeight / bitmapTank.Height,
+                      stretchX = newWidth / bitmapTank.Width;
                 float stretchCoef;
                 if (stretchY > stretchX)
                 {
-                    newHeight = (float)bitmapTank.Height * stretchX;
+                    newHeight = bitmapTank.Height * stretchX;
                     stretchCoef=stretchX;
                 }
                 else
                 {
-                    newWidth = (float)bitmapTank.Width * stretchY;
+                    newWidth = bitmapTank.Width * stretchY;
                     stretchCoef = stretchY;
                 }
 
@@ -99,8 +99,8 @@ namespace DrameTo.SKControls
                     float left = halfCanvasWidth+leftOffset*stretchCoef;
                     // Example: with stretchCoef 0.5 and 50%, the fill is 856 * 0.5 * 0.5 = 214 px
                     // tall above the scaled bottom.
-                    var fact = tbLevel*stretchCoef* pct;
-                    var top = bottom - fact;
+                    var fillHeight = tbLevel*stretchCoef* pct;
+                    var top = bottom - fillHeight;
 
                     var rectLevel = new SKRect(left, top, right, bottom);
                     using (var paint = new SKPaint() { Style = SKPaintStyle.Fill,Color=colorFuel })
