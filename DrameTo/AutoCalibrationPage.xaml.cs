@@ -249,7 +249,7 @@ namespace DrameTo
                     DeviceLlsParam deviceLLsParam = e.LastDeviceBaseParam as DeviceLlsParam;
                     //ОСНОВНЫЕ (стартовые) параметры автотарирования
                     //Случай запуска автотарирования (переход состояния автотарирования на "пауза")
-                    if (deviceLLsParam.NeedUpdateContains(36))
+                    if (deviceLLsParam.NeedUpdateContains(DeviceLlsParam.PARAM_AUTO_TARE))
                     {
                         //Запись состояния в ожидании нажатия на кнопку -Старт
                         DeviceLlsParam deviceLLsParamNew = new DeviceLlsParam();
@@ -259,7 +259,7 @@ namespace DrameTo
                     }
                     else
                     //Запись состояния автотарирования (конец включения автотарирования)
-                    if (deviceLLsParam.NeedUpdateContains(37))
+                    if (deviceLLsParam.NeedUpdateContains(DeviceLlsParam.PARAM_STATE_AUTOTARE))
                     {
 
                         //ДОПОЛНИТЕЛЬНЫЕ параметры автотарирования
@@ -329,7 +329,7 @@ namespace DrameTo
                         }
 
                         //Объем залитого топлива в л
-                        tareTableView.FilledFuel = (float)deviceLLsParam.countImp / (0.02f * (float)autoTareParam.paramVZO);
+                        tareTableView.FilledFuel = deviceLLsParam.countImp / (0.02f * autoTareParam.paramVZO);
                         //Выходная частота датчика на ВЧ «выход» в Гц, с точностью три цифры после запятой;
                         tareTableView.OutFreq = deviceLLsParam.outFreq;
                         //АЦП уровня ТОПЛИВА в баке [0-65535]
@@ -407,7 +407,7 @@ namespace DrameTo
                     BluetoothService.SetAutoCalibration(_deviceBle, true);                    
 
                     //Объем залитого топлива в л
-                    tareTableView.FilledFuel = (float)deviceLLsParam.countImp / (0.02f * (float)autoTareParam.paramVZO);                    
+                    tareTableView.FilledFuel = deviceLLsParam.countImp / (0.02f * autoTareParam.paramVZO);                    
                     //Выходная частота датчика на ВЧ «выход» в Гц, с точностью три цифры после запятой;
                     tareTableView.OutFreq = deviceLLsParam.outFreq;
                     //АЦП уровня ТОПЛИВА в баке [0-65535]

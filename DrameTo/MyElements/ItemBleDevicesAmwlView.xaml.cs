@@ -91,11 +91,11 @@ namespace DrameTo.MyElements
             {
                 // When the reading still lists item 14 as needing update, the zero-level command
                 // carries the password; otherwise a plain password write is used.
-                if (param.NeedUpdateContains(14))
+                if (param.NeedUpdateContains(TKAMConfigConst.PARAM_SET_ZERO))
                 {
-                    var s = DeviceAngleParam.WritePasswordLevelZeroWithoutCheck(newPassword);
-                    if (s != null)
-                        return s;
+                    var zeroLevelParam = DeviceAngleParam.WritePasswordLevelZeroWithoutCheck(newPassword);
+                    if (zeroLevelParam != null)
+                        return zeroLevelParam;
                 }
             }
             // Also reached when the zero-level builder returns null, so a password write is always
@@ -107,7 +107,7 @@ namespace DrameTo.MyElements
         {
             if (oldDeviceBaseParam is DeviceAngleParam param)
             {
-                if (param.NeedUpdateContains(14))
+                if (param.NeedUpdateContains(TKAMConfigConst.PARAM_SET_ZERO))
                 {
                     // With item 14 pending, the password check and the zero-level write go out as
                     // one command instead of a bare check.

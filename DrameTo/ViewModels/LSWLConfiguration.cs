@@ -29,59 +29,59 @@ namespace DrameTo.ViewModels
 		private ConfigurationCellItem configurationCellFullTank = new ConfigurationCellItem
 																  (AGResources.StringFullTank, 
 																   "0", 
-																   3, 
+																   (byte)ParametersDevice.FullTank, 
 																   ConfigurationCellType.CellWagLlsFullTank);
 		private ConfigurationCellItem configurationCellEmptyTank = new ConfigurationCellItem
 																	(AGResources.StringEmptyTank,
 																	 "0",
-																	 4,
+																	 (byte)ParametersDevice.EmptyTank,
 																	 ConfigurationCellType.CellWagLlsEmptyTank);
 		private ConfigurationCellItem configurationCellBtId = new ConfigurationCellItem
 															  (AGResources.StringIdentifier,
 															   "-------",
-															   44,
+															   (byte)ParametersDevice.BtId,
 															   ConfigurationCellType.CellWLlsBtId);
 		private ConfigurationCellItem configurationCellIntervalAveraging =
 																	new ConfigurationCellItem
 																	(AGResources.StringAveragingInterval,
 																	 "0",
-																	 5,
+																	 (byte)ParametersDevice.AveragingTime,
 																	 ConfigurationCellType.CellWLlsIntervalAveraging);
 		private ConfigurationCellItem configurationCellFormatIndications =
 																	new ConfigurationCellItem
 																	(AGResources.StringReadingsFormat,
 																	 "0",
-																	 26,
+																	 (byte)ParametersDevice.OutFormat,
 																	 ConfigurationCellType.CellWLlsFormatIndications);
 		private ConfigurationCellItem configurationCellMinLevel = new ConfigurationCellItem
 																	 (AGResources.StringMinLevel,
 																	  "0",
-																	  46,
+																	  (byte)ParametersDevice.RangeOutEmpty,
 																	  ConfigurationCellType.CellLlsMinLevel);
 		private ConfigurationCellItem configurationCellMaxLevel = new ConfigurationCellItem
 																	 (AGResources.StringMaxLevel,
 																	  "0",
-																	  46,
+																	  (byte)ParametersDevice.RangeOutEmpty,
 																	  ConfigurationCellType.CellLlsMaxLevel);
 		private ConfigurationCellItem configurationCellPinEnabled = new ConfigurationCellItem
 																	 (AGResources.StringPINActivation,
 																	  "0",
-																	  48,
+																	  (byte)ParametersDevice.PinEnabled,
 																	  ConfigurationCellType.CellWLlsPinEnabled);
 		private ConfigurationCellItem configurationCellPin = new ConfigurationCellItem
 																(AGResources.StringPIN,
 																 "0",
-																 47,
+																 (byte)ParametersDevice.Pin,
 																 ConfigurationCellType.CellWLlsPin);
 		private ConfigurationCellItem configurationAccActivate = new ConfigurationCellItem
 																	(AGResources.StringAccActivate,
 																	 "0",
-																	 58,
+																	 DeviceLlsParam.PARAM_ACC_ACTIVATE,
 																	 ConfigurationCellType.CellAccActivate);
 		private ConfigurationCellItem configurationCellPassword = new ConfigurationCellItem
 																  (AGResources.StringPassword,
 																   string.Empty,
-																   18,
+																   (byte)ParametersDevice.Password,
 																   ConfigurationCellType.CellWLlsPass);
 
 		/// <summary>
@@ -139,15 +139,15 @@ namespace DrameTo.ViewModels
 					editEntryPage = new EditEntryPage();
 					editEntryPage.changeEntryItem = (string newTag) =>
 													{
-														uint i;
+														uint newUint;
 
 														// Non-numeric, negative or larger-than-uint input is
 														// rejected and leaves the parameters untouched;
 														// returning false keeps the editor open.
-														if (UInt32.TryParse(newTag, out i))
+														if (UInt32.TryParse(newTag, out newUint))
 														{
 															deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
-															deviceLlsParam.fullTank = i;
+															deviceLlsParam.fullTank = newUint;
 															configurationCellFullTank = ConfigurationCellItem.UpdateValueCell
 																		   (listConfigurationCellItem,
 																			configurationCell,
@@ -175,7 +175,7 @@ namespace DrameTo.ViewModels
 					// Live updates come from the device's connection events while this page is
 					// shown.
 					ManagerConnectEvent managerConnectEvent = BluetoothService.GetManagerConnectEvent(deviceLls);
-					EventHandler<UpdateConnectEventArgs> ufcBlock = (sender, e) =>
+					EventHandler<UpdateConnectEventArgs> updateFormConnect = (sender, e) =>
 						{
 							if (e.IsConnect)
 							{
@@ -193,12 +193,12 @@ namespace DrameTo.ViewModels
 					// handlers from piling up or outliving the page when it is reopened.
 					editEntryPage.Appearing += (s1, e1) =>
 											   {
-												   managerConnectEvent.UpdateFormConnect += ufcBlock;
+												   managerConnectEvent.UpdateFormConnect += updateFormConnect;
 												   managerConnectEvent.UpdateFormConfig += emptyFullTankView.UpdateConnect;
 											   };
 					editEntryPage.Disappearing += (s2, e2) =>
 												  {
-													  managerConnectEvent.UpdateFormConnect -= ufcBlock;
+													  managerConnectEvent.UpdateFormConnect -= updateFormConnect;
 													  managerConnectEvent.UpdateFormConfig -= emptyFullTankView.UpdateConnect;
 												  };
 				}
@@ -210,14 +210,14 @@ namespace DrameTo.ViewModels
 					editEntryPage = new EditEntryPage();
 					editEntryPage.changeEntryItem = (string newTag) =>
 													{
-														uint i;
+														uint newUint;
 
 														// Same rules as for the full tank value: only text
 														// that parses as uint is accepted.
-														if (UInt32.TryParse(newTag, out i))
+														if (UInt32.TryParse(newTag, out newUint))
 														{
 															deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
-															deviceLlsParam.emptyTank = i;
+															deviceLlsParam.emptyTank = newUint;
 															configurationCellEmptyTank = ConfigurationCellItem.UpdateValueCell
 																		   (listConfigurationCellItem,
 																			configurationCell,
@@ -243,7 +243,7 @@ namespace DrameTo.ViewModels
 									   false);
 
 					ManagerConnectEvent managerConnectEvent = BluetoothService.GetManagerConnectEvent(deviceLls);
-					EventHandler<UpdateConnectEventArgs> ufcBlock = (sender, e) =>
+					EventHandler<UpdateConnectEventArgs> updateFormConnect = (sender, e) =>
 						{
 							if (e.IsConnect)
 							{
@@ -256,12 +256,12 @@ namespace DrameTo.ViewModels
 						};
 					editEntryPage.Appearing += (s1, e1) =>
 											   {
-												   managerConnectEvent.UpdateFormConnect += ufcBlock;
+												   managerConnectEvent.UpdateFormConnect += updateFormConnect;
 												   managerConnectEvent.UpdateFormConfig += emptyFullTankView.UpdateConnect;
 											   };
 					editEntryPage.Disappearing += (s2, e2) =>
 												  {
-													  managerConnectEvent.UpdateFormConnect -= ufcBlock;
+													  managerConnectEvent.UpdateFormConnect -= updateFormConnect;
 													  managerConnectEvent.UpdateFormConfig -= emptyFullTankView.UpdateConnect;
 												  };
 				}
@@ -693,7 +693,7 @@ namespace DrameTo.ViewModels
 		{
 			if (deviceLlsParam != null)
 			{
-				bool flag = true;
+				bool isValid = true;
 
 				// Equal empty and full calibration values leave no span to map a level onto, so
 				// the write is refused.
@@ -701,16 +701,16 @@ namespace DrameTo.ViewModels
 				{
 					ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringIncorretEmptyFullTankCalibration,
 																AGResources.StringError);
-					flag = false;
+					isValid = false;
 				}
 				else if (deviceLlsParam.rangeOutEmpty == deviceLlsParam.rangeOutFull)
 				{
 					ManagerUserDialogs.UserDialogsInstanceAlert(AGResources.StringMaximumMinimumLevelsError,
 																AGResources.StringError);
-					flag = false;
+					isValid = false;
 				}
 
-				return flag ? deviceLlsParam : null;
+				return isValid ? deviceLlsParam : null;
 			}
 			return null;
 		}
