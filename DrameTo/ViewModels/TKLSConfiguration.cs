@@ -114,17 +114,17 @@ namespace DrameTo.ViewModels
         {
             var textPlaceholderColor = (Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["TextPlaceholderColor"];
 
-            EditCheckListPage ecl = null;
-            EditEntryPage eep = null;
-            EditStepperPage esp = null;
+            EditCheckListPage editCheckListPage = null;
+            EditEntryPage editEntryPage = null;
+            EditStepperPage editStepperPage = null;
 
             // Every branch sets at most one page variable. Cases without a branch, and unknown
             // types, return null, which means no editor opens.
             switch (configurationCell.configurationCellType)
             {
                 case ConfigurationCellType.SpinnerCalibrC0:
-                    eep = new EditEntryPage();
-                    eep.changeEntryItem = (string newTag) =>
+                    editEntryPage = new EditEntryPage();
+                    editEntryPage.changeEntryItem = (string newTag) =>
                     {
                         uint newUint;
                         // Only a non-negative integer is accepted. Otherwise false is returned and
@@ -142,7 +142,7 @@ namespace DrameTo.ViewModels
                     // The raw frequency is passed as the live value shown next to the entry, so
                     // the current reading can be copied into the calibration point. Input is
                     // limited to 6 characters.
-                    eep.Init(deviceLlsParam.fullTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
+                    editEntryPage.Init(deviceLlsParam.fullTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
                         string.Empty, deviceLlsParam.rawFreq.ToString(), string.Empty, true, 6, emptyFullTankFull, false);
 
                     ManagerConnectEvent managerConnectEventFull = BluetoothService.GetManagerConnectEvent(deviceLls);
@@ -158,7 +158,7 @@ namespace DrameTo.ViewModels
                             DeviceLlsParam deviceLlsParam = e.DeviceBaseParam as DeviceLlsParam;
                             if (deviceLlsParam != null)
                             {
-                                eep.UpdateValue(deviceLlsParam.rawFreq.ToString());
+                                editEntryPage.UpdateValue(deviceLlsParam.rawFreq.ToString());
                                 emptyFullTankFull.UpdateValue(e.IsConnect, deviceLlsParam);
                             }
                         }
@@ -166,20 +166,20 @@ namespace DrameTo.ViewModels
                     // Handlers are attached on Appearing and detached on Disappearing. Live
                     // updates therefore reach only the visible page, and the shared connection
                     // manager does not keep the page alive after it closes.
-                    eep.Appearing += delegate(object s1, EventArgs e1)
+                    editEntryPage.Appearing += delegate(object s1, EventArgs e1)
                     {
                         managerConnectEventFull.UpdateFormConnect += updateFormConnectFull;
                         managerConnectEventFull.UpdateFormConfig += emptyFullTankFull.UpdateConnect;
                     };
-                    eep.Disappearing += delegate(object s2, EventArgs e2)
+                    editEntryPage.Disappearing += delegate(object s2, EventArgs e2)
                     {
                         managerConnectEventFull.UpdateFormConnect -= updateFormConnectFull;
                         managerConnectEventFull.UpdateFormConfig -= emptyFullTankFull.UpdateConnect;
                     };
                     break;
                 case ConfigurationCellType.SpinnerCalibrC1:
-                    eep = new EditEntryPage();
-                    eep.changeEntryItem = (string newTag) =>
+                    editEntryPage = new EditEntryPage();
+                    editEntryPage.changeEntryItem = (string newTag) =>
                     {
                         uint newUint;
                         if (uint.TryParse(newTag, out newUint))
@@ -192,7 +192,7 @@ namespace DrameTo.ViewModels
                         return false;
                     };
                     var emptyFullTankEmpty = new EmptyFullTankView();
-                    eep.Init(deviceLlsParam.emptyTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
+                    editEntryPage.Init(deviceLlsParam.emptyTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
                         string.Empty, deviceLlsParam.rawFreq.ToString(), string.Empty, true, 6, emptyFullTankEmpty, false);
 
                     ManagerConnectEvent managerConnectEventEmpty = BluetoothService.GetManagerConnectEvent(deviceLls);
@@ -205,17 +205,17 @@ namespace DrameTo.ViewModels
                             DeviceLlsParam deviceLlsParam = e.DeviceBaseParam as DeviceLlsParam;
                             if (deviceLlsParam != null)
                             {
-                                eep.UpdateValue(deviceLlsParam.rawFreq.ToString());
+                                editEntryPage.UpdateValue(deviceLlsParam.rawFreq.ToString());
                                 emptyFullTankEmpty.UpdateValue(e.IsConnect, deviceLlsParam);
                             }
                         }
                     };
-                    eep.Appearing += delegate (object s1, EventArgs e1)
+                    editEntryPage.Appearing += delegate (object s1, EventArgs e1)
                     {
                         managerConnectEventEmpty.UpdateFormConnect += updateFormConnectEmpty;
                         managerConnectEventEmpty.UpdateFormConfig += emptyFullTankEmpty.UpdateConnect;
                     };
-                    eep.Disappearing += delegate (object s2, EventArgs e2)
+                    editEntryPage.Disappearing += delegate (object s2, EventArgs e2)
                     {
                         managerConnectEventEmpty.UpdateFormConnect -= updateFormConnectEmpty;
                         managerConnectEventEmpty.UpdateFormConfig -= emptyFullTankEmpty.UpdateConnect;
@@ -228,11 +228,11 @@ namespace DrameTo.ViewModels
                 case ConfigurationCellType.SpinnerArrNetTimeOut:
                     break;
                 case ConfigurationCellType.SpinnerNetAddr:
-                    esp = new EditStepperPage();
+                    editStepperPage = new EditStepperPage();
                     // The network address is limited to 1 to 254, so the cast to byte cannot
                     // overflow.
-                    esp.Init(deviceLlsParam.addr, configurationCell.NameCell, 1, 254, AGResources.StringDescNetworkAddress, true);
-                    esp.changeStepperItem = (int newTag) =>
+                    editStepperPage.Init(deviceLlsParam.addr, configurationCell.NameCell, 1, 254, AGResources.StringDescNetworkAddress, true);
+                    editStepperPage.changeStepperItem = (int newTag) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.addr = (byte)newTag;
@@ -240,19 +240,19 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerAveragingTime:
-                    esp = new EditStepperPage();
+                    editStepperPage = new EditStepperPage();
                     // The same averagingTime field has two meanings. In mode 0 it is an interval
                     // from 1 to 200. Otherwise it is a weight factor from 10 to 99, and the
                     // description text is left empty.
                     if (deviceLlsParam.typeAveraging == 0)
                     {
-                        esp.Init(deviceLlsParam.averagingTime, configurationCell.NameCell, 1, 200, AGResources.StringDescAveragingInterval, true);
+                        editStepperPage.Init(deviceLlsParam.averagingTime, configurationCell.NameCell, 1, 200, AGResources.StringDescAveragingInterval, true);
                     }
                     else
                     {
-                        esp.Init(deviceLlsParam.averagingTime, configurationCell.NameCell, 10, 99, string.Empty, true);
+                        editStepperPage.Init(deviceLlsParam.averagingTime, configurationCell.NameCell, 10, 99, string.Empty, true);
                     }
-                    esp.changeStepperItem = (int newTag) =>
+                    editStepperPage.changeStepperItem = (int newTag) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.averagingTime = newTag;
@@ -260,8 +260,8 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerArrayBtId:
-                    eep = new EditEntryPage();
-                    eep.changeEntryItem = (string newTag) =>
+                    editEntryPage = new EditEntryPage();
+                    editEntryPage.changeEntryItem = (string newTag) =>
                     {
                         // The identifier is limited to 7 characters, the length of the array it is
                         // stored in. Input of 8 or more characters falls through to return false
@@ -300,13 +300,13 @@ namespace DrameTo.ViewModels
                         }
                         return false;
                     };
-                    eep.Init(deviceLlsParam.GetStringBtId(), Xamarin.Forms.Keyboard.Text, textPlaceholderColor, AGResources.StringIdentifier, configurationCell.NameCell, 
+                    editEntryPage.Init(deviceLlsParam.GetStringBtId(), Xamarin.Forms.Keyboard.Text, textPlaceholderColor, AGResources.StringIdentifier, configurationCell.NameCell, 
                         string.Empty, string.Empty, AGResources.StringDescIdentifier, false, 7, null, true);
                     break;
                 case ConfigurationCellType.SpinnerModeAutoIssue:
-                    ecl = new EditCheckListPage();
-                    ecl.Init(TKLSStringConst.ArrayModeAutoIssue, deviceLlsParam.modeAutoIssue, configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage = new EditCheckListPage();
+                    editCheckListPage.Init(TKLSStringConst.ArrayModeAutoIssue, deviceLlsParam.modeAutoIssue, configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.modeAutoIssue = (byte)nameCheck.Tag;
@@ -314,9 +314,9 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerIntervalIssue:
-                    esp = new EditStepperPage();
-                    esp.Init(deviceLlsParam.intervalIssue, configurationCell.NameCell, 1, 120, AGResources.StringDescAutoTransferInverval, true);
-                    esp.changeStepperItem = (int newTag) =>
+                    editStepperPage = new EditStepperPage();
+                    editStepperPage.Init(deviceLlsParam.intervalIssue, configurationCell.NameCell, 1, 120, AGResources.StringDescAutoTransferInverval, true);
+                    editStepperPage.changeStepperItem = (int newTag) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.intervalIssue = newTag;
@@ -324,9 +324,9 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerBaudRate:
-                    ecl = new EditCheckListPage();
-                    ecl.Init(TKLSStringConst.ArrayBaudRate, (int)deviceLlsParam.baudRate, configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage = new EditCheckListPage();
+                    editCheckListPage.Init(TKLSStringConst.ArrayBaudRate, (int)deviceLlsParam.baudRate, configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.baudRate = (uint)nameCheck.Tag;
@@ -334,11 +334,11 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerProtocol:
-                    ecl = new EditCheckListPage();
+                    editCheckListPage = new EditCheckListPage();
                     // Firmware 1.60 and later is offered a different set of Modbus formats.
                     var arrayFormatModbus = individualSensorSettings.CheckFW(TypePrefixFw.TKLS, 160) ? TKLSStringConst.ArrayFormatModbus_1_60 : TKLSStringConst.ArrayFormatModbus;
-                    ecl.Init(arrayFormatModbus, deviceLlsParam.protocol, configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage.Init(arrayFormatModbus, deviceLlsParam.protocol, configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.protocol = (byte)nameCheck.Tag;
@@ -346,8 +346,8 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerArrayPin:
-                    eep = new EditEntryPage();
-                    eep.changeEntryItem = (string newTag) =>
+                    editEntryPage = new EditEntryPage();
+                    editEntryPage.changeEntryItem = (string newTag) =>
                     {
                         // The PIN must be exactly 4 characters, and each must be a letter or a
                         // digit.
@@ -368,13 +368,13 @@ namespace DrameTo.ViewModels
                         }
                         return false;
                     };
-                    eep.Init(deviceLlsParam.GetStringBtPin(), Xamarin.Forms.Keyboard.Text, textPlaceholderColor, AGResources.StringPIN, configurationCell.NameCell,
+                    editEntryPage.Init(deviceLlsParam.GetStringBtPin(), Xamarin.Forms.Keyboard.Text, textPlaceholderColor, AGResources.StringPIN, configurationCell.NameCell,
                         string.Empty, string.Empty, string.Empty, false, 4, null, true);
                     break;
                 case ConfigurationCellType.SpinnerOutFreqMode:
-                    ecl = new EditCheckListPage();
-                    ecl.Init(TKLSStringConst.ArrayTypeOutputSignal, deviceLlsParam.outFreqMode, configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage = new EditCheckListPage();
+                    editCheckListPage.Init(TKLSStringConst.ArrayTypeOutputSignal, deviceLlsParam.outFreqMode, configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.outFreqMode = (byte)nameCheck.Tag;
@@ -382,8 +382,8 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerFullTankFreq:
-                    eep = new EditEntryPage();
-                    eep.changeEntryItem = (string newTag) =>
+                    editEntryPage = new EditEntryPage();
+                    editEntryPage.changeEntryItem = (string newTag) =>
                     {
                         if (int.TryParse(newTag, out int val))
                         {
@@ -398,12 +398,12 @@ namespace DrameTo.ViewModels
                         }
                         return false;
                     };
-                    eep.Init(deviceLlsParam.freqFullTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
+                    editEntryPage.Init(deviceLlsParam.freqFullTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
                         string.Empty, string.Empty, AGResources.StringFrequencyRange, false, 4, null, true);
                     break;
                 case ConfigurationCellType.SpinnerEmptyTankFreq:
-                    eep = new EditEntryPage();
-                    eep.changeEntryItem = (string newTag) =>
+                    editEntryPage = new EditEntryPage();
+                    editEntryPage.changeEntryItem = (string newTag) =>
                     {
                         if (int.TryParse(newTag, out int val))
                         {
@@ -419,13 +419,13 @@ namespace DrameTo.ViewModels
                         }
                         return false;
                     };
-                    eep.Init(deviceLlsParam.freqEmptyTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
+                    editEntryPage.Init(deviceLlsParam.freqEmptyTank.ToString(), Xamarin.Forms.Keyboard.Numeric, textPlaceholderColor, string.Empty, configurationCell.NameCell, 
                         string.Empty, string.Empty, AGResources.StringFrequencyRange, false, 4, null, true);
                     break;
                 case ConfigurationCellType.SpinnerFormat:
-                    ecl = new EditCheckListPage();
-                    ecl.Init(TKLSStringConst.ArrayFormatIndications, deviceLlsParam.outFormat, configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage = new EditCheckListPage();
+                    editCheckListPage.Init(TKLSStringConst.ArrayFormatIndications, deviceLlsParam.outFormat, configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.outFormat = (byte)nameCheck.Tag;
@@ -433,11 +433,11 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerRangeOutEmpty:
-                    esp = new EditStepperPage();
+                    editStepperPage = new EditStepperPage();
                     // The level bounds 0 to 65535 match ushort, so the cast keeps the value
                     // unchanged.
-                    esp.Init(deviceLlsParam.rangeOutEmpty, configurationCell.NameCell, 0, 65535, string.Empty, true);
-                    esp.changeStepperItem = (int newTag) =>
+                    editStepperPage.Init(deviceLlsParam.rangeOutEmpty, configurationCell.NameCell, 0, 65535, string.Empty, true);
+                    editStepperPage.changeStepperItem = (int newTag) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.rangeOutEmpty = (ushort)newTag;
@@ -445,9 +445,9 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerRangeOutFull:
-                    esp = new EditStepperPage();
-                    esp.Init(deviceLlsParam.rangeOutFull, configurationCell.NameCell, 0, 65535, string.Empty, true);
-                    esp.changeStepperItem = (int newTag) =>
+                    editStepperPage = new EditStepperPage();
+                    editStepperPage.Init(deviceLlsParam.rangeOutFull, configurationCell.NameCell, 0, 65535, string.Empty, true);
+                    editStepperPage.changeStepperItem = (int newTag) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.rangeOutFull = (ushort)newTag;
@@ -455,9 +455,9 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerDiapasonOut:
-                    ecl = new EditCheckListPage();
-                    ecl.Init(TKLSStringConst.ArrayRange, deviceLlsParam.rangeOut, configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage = new EditCheckListPage();
+                    editCheckListPage.Init(TKLSStringConst.ArrayRange, deviceLlsParam.rangeOut, configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.rangeOut = (byte)nameCheck.Tag;
@@ -465,10 +465,10 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerOldAdvertising:
-                    ecl = new EditCheckListPage();
+                    editCheckListPage = new EditCheckListPage();
                     // The boolean flag maps to list index 0 or 1 and back through Convert.
-                    ecl.Init(TKLSStringConst.ArrayFormatAdvertising, Convert.ToInt32(deviceLlsParam.oldAdvertising), configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage.Init(TKLSStringConst.ArrayFormatAdvertising, Convert.ToInt32(deviceLlsParam.oldAdvertising), configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.oldAdvertising = Convert.ToBoolean(nameCheck.Tag);
@@ -476,9 +476,9 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerPinEnabled:
-                    ecl = new EditCheckListPage();
-                    ecl.Init(TKLSStringConst.ArrayYesNo, Convert.ToInt32(deviceLlsParam.pinEnabled), configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage = new EditCheckListPage();
+                    editCheckListPage.Init(TKLSStringConst.ArrayYesNo, Convert.ToInt32(deviceLlsParam.pinEnabled), configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.pinEnabled = Convert.ToBoolean(nameCheck.Tag);
@@ -486,9 +486,9 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerTypeAveraging:
-                    ecl = new EditCheckListPage();
-                    ecl.Init(TKLSStringConst.ArrayTypeAveraging, deviceLlsParam.typeAveraging, configurationCell.NameCell, string.Empty);
-                    ecl.changeCheckItem = (NameCheck nameCheck) =>
+                    editCheckListPage = new EditCheckListPage();
+                    editCheckListPage.Init(TKLSStringConst.ArrayTypeAveraging, deviceLlsParam.typeAveraging, configurationCell.NameCell, string.Empty);
+                    editCheckListPage.changeCheckItem = (NameCheck nameCheck) =>
                     {
                         deviceLlsParam.NeedUpdateAdd(configurationCell.bUpdate);
                         deviceLlsParam.typeAveraging = (byte)nameCheck.Tag;
@@ -525,8 +525,8 @@ namespace DrameTo.ViewModels
                     };
                     break;
                 case ConfigurationCellType.SpinnerPassword:
-                    eep = new EditEntryPage();
-                    eep.changeEntryItem = (string newTag) =>
+                    editEntryPage = new EditEntryPage();
+                    editEntryPage.changeEntryItem = (string newTag) =>
                     {
                         // Any rejected password removes the pending update flag. A password
                         // accepted earlier and then replaced by an invalid entry is therefore not
@@ -554,21 +554,21 @@ namespace DrameTo.ViewModels
                         return false;
                     };
                     // The password entry always starts empty. The current password is never shown.
-                    eep.Init(string.Empty, Xamarin.Forms.Keyboard.Text, textPlaceholderColor, AGResources.StringPassword, configurationCell.NameCell, 
+                    editEntryPage.Init(string.Empty, Xamarin.Forms.Keyboard.Text, textPlaceholderColor, AGResources.StringPassword, configurationCell.NameCell, 
                         string.Empty, string.Empty, AGResources.StringPasswordDesc, false, 8, null, true);
                     break;
             }
-            if (ecl != null)
+            if (editCheckListPage != null)
             {
-                return ecl;
+                return editCheckListPage;
             }
-            if (eep != null)
+            if (editEntryPage != null)
             {
-                return eep;
+                return editEntryPage;
             }
-            if (esp != null)
+            if (editStepperPage != null)
             {
-                return esp;
+                return editStepperPage;
             }
             return null;
         }
