@@ -18,7 +18,6 @@ using XamarinLibraryTkls.CoreTkls.Classes;
 using Rg.Plugins.Popup.Extensions;
 using XamarinLibraryNfc.CoreTkwl;
 using DrameTo.PopupPages;
-using XamarinLibraryTkls.CoreTkls.Classes;
 using System.Threading.Tasks;
 using DrameTo.MainMenu;
 using Xamarin.Essentials;
