@@ -25,7 +25,7 @@ namespace DrameTo.MyElements
         private Animation pulseAnimationLevel = new Animation();
 
         // Цвета.
-        private Color colorY = (Color)Application.Current.Resources["ColorFullEmptyNoStable"];
+        private Color colorR = (Color)Application.Current.Resources["ColorFullEmptyNoStable"];
         private Color colorG = (Color)Application.Current.Resources["ColorFullEmptyStable"];
 
         public EmptyFullTankView()
@@ -36,8 +36,8 @@ namespace DrameTo.MyElements
             lCaptionLevelFirst2.Text = AGResources.StringOfSensor.ToUpper();
             lCaptionLevelFirst3.Text = AGResources.StringLevelIs.ToUpper();
             lCaptionLevelFirst4.Text = AGResources.StringNotStable.ToUpper();
-            lCaptionLevelFirst3.TextColor = colorY;
-            lCaptionLevelFirst4.TextColor = colorY;
+            lCaptionLevelFirst3.TextColor = colorR;
+            lCaptionLevelFirst4.TextColor = colorR;
 
             // Fades in over the first half of each cycle and out over the second.
             pulseAnimationLevel.Add(0.0, 0.5, new Animation(
@@ -100,8 +100,8 @@ namespace DrameTo.MyElements
                         AnimationLevel(true);
 
                         lCaptionLevelFirst4.Text = AGResources.StringNotStable.ToUpper();
-                        lCaptionLevelFirst3.TextColor = colorY;
-                        lCaptionLevelFirst4.TextColor = colorY;
+                        lCaptionLevelFirst3.TextColor = colorR;
+                        lCaptionLevelFirst4.TextColor = colorR;
                     }
                     // The jumping reading becomes the new reference and counting starts over.
                     levelValueFilter = val;
@@ -122,8 +122,8 @@ namespace DrameTo.MyElements
                 AnimationLevel(true);
 
                 lCaptionLevelFirst4.Text = AGResources.StringNotStable.ToUpper();
-                lCaptionLevelFirst3.TextColor = colorY;
-                lCaptionLevelFirst4.TextColor = colorY;
+                lCaptionLevelFirst3.TextColor = colorR;
+                lCaptionLevelFirst4.TextColor = colorR;
             }
         }
 
