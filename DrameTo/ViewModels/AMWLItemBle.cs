@@ -46,11 +46,11 @@ namespace DrameTo.ViewModels
             // three cells then keep their previous values.
             if (null != deviceAngleParam)//deviceAngleParam != null update cells
             {
-                string tempStrTagId = deviceAngleParam.GetStringBtId();
+                string stringBtId = deviceAngleParam.GetStringBtId();
 
                 // An empty identifier shows the same dash placeholder the cell starts with, never
                 // a blank cell.
-                configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellBtId, (tempStrTagId.Length > 0) ? tempStrTagId : "-------");
+                configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellBtId, (stringBtId.Length > 0) ? stringBtId : "-------");
 
                 // The raw output mode number is mapped to its display text through the AMWL output
                 // mode table.

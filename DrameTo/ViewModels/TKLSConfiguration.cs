@@ -644,9 +644,9 @@ namespace DrameTo.ViewModels
                 }
                 if (listConfigurationCellItem.Contains(configurationCellBtId))
                 {
-                    var tempBtId = deviceLlsParam.GetStringBtId();
+                    var btIdString = deviceLlsParam.GetStringBtId();
                     // An empty identifier or PIN is shown as dashes instead of a blank value.
-                    configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellBtId, (tempBtId.Length > 0) ? tempBtId : "-------");
+                    configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellBtId, (btIdString.Length > 0) ? btIdString : "-------");
                 }
                 if (listConfigurationCellItem.Contains(configurationCellPinEnabled))
                 {
@@ -658,8 +658,8 @@ namespace DrameTo.ViewModels
                 }
                 if (listConfigurationCellItem.Contains(configurationCellPin))
                 {
-                    var tempPin = deviceLlsParam.GetStringBtPin();
-                    configurationCellPin = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellPin, (tempPin.Length > 0) ? tempPin : "----");
+                    var btPinString = deviceLlsParam.GetStringBtPin();
+                    configurationCellPin = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem, configurationCellPin, (btPinString.Length > 0) ? btPinString : "----");
                 }
             }
         }
