@@ -151,7 +151,7 @@ namespace DrameTo.ViewModels
 
             // Anything other than a DeviceLlsParam leaves every cell at its constructor
             // placeholder; nothing here is cleared or reset.
-            if (deviceBaseParam is DevicesParam.DeviceLlsParam deviceFrParam)
+            if (deviceBaseParam is DevicesParam.DeviceLlsParam deviceLlsParam)
             {
 
                 // UpdateValueCell takes the list and returns the item, so each field is reassigned
@@ -160,35 +160,35 @@ namespace DrameTo.ViewModels
                   configurationCellVrFw, individualSensorSettings.GetStringNumberFW());
             
                 configurationCellFullTank = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                    configurationCellFullTank, deviceFrParam.fullTank.ToString());
+                    configurationCellFullTank, deviceLlsParam.fullTank.ToString());
                 configurationCellEmptyTank = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                    configurationCellEmptyTank, deviceFrParam.emptyTank.ToString());
+                    configurationCellEmptyTank, deviceLlsParam.emptyTank.ToString());
                 // An empty identifier falls back to the same dashes the cell starts with, so a
                 // sensor that reports none looks the same as one not read yet.
-                string stringBtId = deviceFrParam.GetStringBtId();
+                string stringBtId = deviceLlsParam.GetStringBtId();
                 configurationCellBtId = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
                    configurationCellBtId, stringBtId.Length > 0 ? stringBtId : "-------");
 
                 // The minimum output level takes rangeOutEmpty and the maximum takes rangeOutFull,
                 // pairing the output range with the empty and full tank ends.
                 configurationCellMinLevel = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                   configurationCellMinLevel, deviceFrParam.rangeOutEmpty.ToString());
+                   configurationCellMinLevel, deviceLlsParam.rangeOutEmpty.ToString());
                 configurationCellMaxLevel = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                   configurationCellMaxLevel, deviceFrParam.rangeOutFull.ToString());
+                   configurationCellMaxLevel, deviceLlsParam.rangeOutFull.ToString());
 
 
 
                 // The label is switched before the value is written, so the cell that carries the
                 // new value already carries the matching name. A typeAveraging of 0 means the
                 // number is an interval; any other value shows it as a weight factor.
-                configurationCellIntervalAveraging.NameCell = (deviceFrParam.typeAveraging == 0) ? DrameTo.Resource.AGResources.StringAveragingInterval : DrameTo.Resource.AGResources.StringWeightFactorPr;
+                configurationCellIntervalAveraging.NameCell = (deviceLlsParam.typeAveraging == 0) ? DrameTo.Resource.AGResources.StringAveragingInterval : DrameTo.Resource.AGResources.StringWeightFactorPr;
 
                 configurationCellIntervalAveraging = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                   configurationCellIntervalAveraging, deviceFrParam.averagingTime.ToString());
+                   configurationCellIntervalAveraging, deviceLlsParam.averagingTime.ToString());
                 // The numeric output format is shown as the matching text from
                 // ArrayFormatIndications rather than as a number.
                 configurationCellFormatIndications = ConfigurationCellItem.UpdateValueCell(listConfigurationCellItem,
-                   configurationCellFormatIndications, TKLSStringConst.SearchByTag(TKLSStringConst.ArrayFormatIndications, deviceFrParam.outFormat));
+                   configurationCellFormatIndications, TKLSStringConst.SearchByTag(TKLSStringConst.ArrayFormatIndications, deviceLlsParam.outFormat));
             }
 
         }
