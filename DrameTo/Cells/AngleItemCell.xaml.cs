@@ -17,10 +17,10 @@ namespace DrameTo.Cells
 
 		void ViewCell_BindingContextChanged(object sender, EventArgs e)
 		{
-			if (BindingContext is DeviceAngle baseDeviceBle)
+			if (BindingContext is DeviceAngle deviceAngle)
 			{
 				// Any nonzero Error shows the error icon.
-				if (baseDeviceBle.Error == 0)
+				if (deviceAngle.Error == 0)
 				{
 					image.Source = Application.Current.Resources["AmwlOk"] as ImageSource;
 				}
@@ -29,7 +29,7 @@ namespace DrameTo.Cells
 					image.Source = Application.Current.Resources["AmwlError"] as ImageSource;
 				}
 
-				if (baseDeviceBle.IsConnectable)
+				if (deviceAngle.IsConnectable)
 				{
 					imageAirStatus.Source = Application.Current.Resources["AirConnectable"] as ImageSource;
 				}

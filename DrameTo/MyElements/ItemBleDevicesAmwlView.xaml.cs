@@ -42,7 +42,7 @@ namespace DrameTo.MyElements
             };
         }
 
-        public void SetInfo(Classes.CalculationDrawParam calculationDrawParam, DeviceBaseParam deviceBaseParam, sbyte deviceLlsError)
+        public void SetInfo(Classes.CalculationDrawParam calculationDrawParam, DeviceBaseParam deviceBaseParam, sbyte deviceError)
         {
             // Other parameter types leave every label unchanged.
             if (deviceBaseParam is DeviceAngleParam param)

@@ -99,7 +99,7 @@ namespace DrameTo.ViewModels
             }
         }
 
-        internal override BaseEditPage ItemTapped(ConfigurationCellItem configurationCell, BaseDeviceBle deviceLls, IndividualSensorSettings individualSensorSettings)
+        internal override BaseEditPage ItemTapped(ConfigurationCellItem configurationCell, BaseDeviceBle deviceBle, IndividualSensorSettings individualSensorSettings)
         {
             // Reads a color from the application resource dictionary. The key must exist there.
             Color cTextPlaceholderColor = (Color)Application.Current.Resources["TextPlaceholderColor"];
@@ -171,7 +171,7 @@ namespace DrameTo.ViewModels
                     {
                         // A password is accepted only if CheckValidPassword agrees for this
                         // device's serial number and it encodes to exactly 8 UTF-8 bytes.
-                        if (CheckValidPassword(newTag, deviceLls.SerialNumberLLS))
+                        if (CheckValidPassword(newTag, deviceBle.SerialNumberLLS))
                         {
                             try
                             {
