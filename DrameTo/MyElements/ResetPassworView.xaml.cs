@@ -55,12 +55,12 @@ namespace DrameTo.MyElements
 
                 if (hash != null)
                 {
-                    byte[] ba = hash.ToArray();
+                    byte[] hashArray = hash.ToArray();
 
                     // The hash is copied into an array first because the converter takes a byte
                     // array; an empty sequence gives whatever the converter returns for zero
                     // bytes.
-                    view.entryHash.Text = PRINERAConfigConst.BytesToHexString(ba);
+                    view.entryHash.Text = PRINERAConfigConst.BytesToHexString(hashArray);
                 }
                 else
                 {
@@ -144,13 +144,13 @@ namespace DrameTo.MyElements
                 // The entry caps input at 32 characters, so a full code is exactly 16 bytes as two
                 // hex digits each; any other decoded length, or a null result, is rejected with
                 // the invalid-code alert and the command is not run.
-                byte[] ba = PRINERAConfigConst.HexStringToBytes(entryResetText.Text);
+                byte[] resetCode = PRINERAConfigConst.HexStringToBytes(entryResetText.Text);
 
-                if (ba != null && ba.Length == 16)
+                if (resetCode != null && resetCode.Length == 16)
                 {
                     if (ResetPassword != null)
                     {
-                        ResetPassword.Execute(new ResetPasswordArgs(ba));
+                        ResetPassword.Execute(new ResetPasswordArgs(resetCode));
                     }
                 }
                 else
