@@ -18,8 +18,8 @@ namespace DrameTo.SKControls
         SKRect sourceAngle;
         SKRect sourceSpot;
 
-        int roll0;
-        int tangage0;
+        int currentRoll;
+        int currentTangage;
 
         private const int offsetCenterX = 0;
         private const int offsetCenterY = 0;
@@ -118,7 +118,7 @@ namespace DrameTo.SKControls
                 e.Surface.Canvas.DrawBitmap(bitmapAngle, sourceAngle, targetAngle);
 
                 // The spot is drawn only when both angles are within -90..90.
-                if (bitmapSpot != null && roll0 >= -90 && roll0 <= 90 && tangage0>=-90 && tangage0<=90)
+                if (bitmapSpot != null && currentRoll >= -90 && currentRoll <= 90 && currentTangage>=-90 && currentTangage<=90)
                 {
                     float halfSpotHeight = bitmapSpot.Height * stretchCoef / 2f;
                     float halfSpotWidth = bitmapSpot.Width * stretchCoef / 2f;
@@ -132,8 +132,8 @@ namespace DrameTo.SKControls
                     // top edge, because top is less than bottom. Example: with a stretch of 1 and
                     // a centre of 200, left is -50 and right is 450, so roll 45 gives 500*45/180 +
                     // 200 = 325.
-                    float spotX = (right - left) * roll0 / 180f + (right + left) / 2f;
-                    float spotY = (top - bottom) * tangage0 / 180f + (top + bottom) / 2f;
+                    float spotX = (right - left) * currentRoll / 180f + (right + left) / 2f;
+                    float spotY = (top - bottom) * currentTangage / 180f + (top + bottom) / 2f;
 
                     targetAngle = new SKRect(spotX - halfSpotWidth, spotY - halfSpotHeight, spotX + halfSpotWidth, spotY + halfSpotHeight);
                     e.Surface.Canvas.DrawBitmap(bitmapSpot, sourceSpot, targetAngle);
@@ -153,10 +153,10 @@ namespace DrameTo.SKControls
         /// </summary>
         internal bool SetAngle(int roll,int tangage)
         {
-            if (roll0 != roll || tangage0 != tangage)
+            if (currentRoll != roll || currentTangage != tangage)
             {
-                roll0 = roll;
-                tangage0 = tangage;
+                currentRoll = roll;
+                currentTangage = tangage;
                 InvalidateSurface();
                 return true;
             }

@@ -31,7 +31,7 @@ namespace DrameTo.SKControls
         SKRect source;
 
         int percent = 0;
-        int percent0 = 0;
+        int lastPercent = 0;
 
         public TankControl()
         {
@@ -118,14 +118,14 @@ namespace DrameTo.SKControls
 
         /// <summary>
         /// The value is always stored, but the surface is repainted only when it differs from the
-        /// last one. Because percent0 starts at 0, a first call with 0 returns false.
+        /// last one. Because lastPercent starts at 0, a first call with 0 returns false.
         /// </summary>
         internal bool SetPercentLevel(int percent)
         {
             this.percent = percent;
-            if (percent0 != percent)
+            if (lastPercent != percent)
             {
-                percent0 = percent;
+                lastPercent = percent;
                 InvalidateSurface();
                 return true;
             }
