@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using XamarinLibrary;
 using XamarinLibraryTkls;
 using XamarinLibraryTkls.Devices;
+using XamarinLibraryTkls.DevicesParam;
+using TklsConsts;
 using DrameTo.Resource;
 
 namespace DrameTo.PopupPages
@@ -242,34 +244,34 @@ namespace DrameTo.PopupPages
                             // strDescription it already had but is still added to the list.
                             switch(param.type)
                             {
-                                case 0:
+                                case DeviceLlsParam.PARAM_ADDR:
                                     param.strDescription = AGResources.StringChangingAddressTo+" "+param.newValue;
                                     break;
-                                case 1:
+                                case DeviceLlsParam.PARAM_PROTOCOL:
                                     param.strDescription = AGResources.StringChangingProtocolTo + " " + param.newValue;
                                     break;
-                                case 35:
+                                case DeviceLlsParam.PARAM_RANGE_OUT:
                                     param.strDescription = AGResources.StringChangingRangeTo + " " + param.newValue;
                                     break;
                                 case 33:
                                     param.strDescription = AGResources.StringChangingInclinometerCalibration;
                                     break;
-                                case 2:
+                                case DeviceLlsParam.PARAM_BAUD_RATE:
                                     param.strDescription = AGResources.StringChangingBaudrateTo + " " + param.newValue;
                                     break;
-                                case 3:
+                                case DeviceLlsParam.PARAM_FULL_TANK:
                                     param.strDescription = AGResources.StringChangingFullTankCalibrationTo + " " + param.newValue;
                                     break;
-                                case 4:
+                                case DeviceLlsParam.PARAM_EMPTY_TANK:
                                     param.strDescription = AGResources.StringChangingEmptyTankCalibrationTo + " " + param.newValue;
                                     break;
-                                case 5:
+                                case DeviceLlsParam.PARAM_AVERAGING_TIME:
                                     param.strDescription = AGResources.StringChangingAveravingPeriodTo + " " + param.newValue;
                                     break;
                                 case 6:
                                     param.strDescription = AGResources.StringChangingFlagsTo + " " + param.newValue;
                                     break;
-                                case 14:
+                                case DeviceLlsParam.PARAM_TYPE_AVERAGING:
                                     param.strDescription = AGResources.StringChangingAveragingTypeTo + " " + param.newValue;
                                     break;
                                 case 23:
@@ -278,22 +280,22 @@ namespace DrameTo.PopupPages
                                 case 24:
                                     param.strDescription = param.newValue;
                                     break;
-                                case 16:
+                                case DeviceLlsParam.PARAM_FREQ_FULL_TANK:
                                     param.strDescription = AGResources.StringChangingOutputFrequencyFullTankTo + " " + param.newValue;
                                     break;
-                                case 17:
+                                case DeviceLlsParam.PARAM_FREQ_EMPTY_TANK:
                                     param.strDescription = AGResources.StringChangingOutputFrequencyEmptyTankTo + " " + param.newValue;
                                     break;
-                                case 34:
+                                case DeviceLlsParam.PARAM_OUT_FREQ_MODE:
                                     param.strDescription = AGResources.StringChangingModeFrequencyOutputTo + " " + param.newValue;
                                     break;
-                                case 18:
+                                case TKLSConfigConst.PARAM_SET_PASS:
                                     param.strDescription = AGResources.StringChangingPassword;
                                     break;
-                                case 41:
+                                case DeviceLlsParam.PARAM_AUTO_ISSUE:
                                     param.strDescription = AGResources.StringChangingAutoTransferMode+" "+param.newValue;
                                     break;
-                                case 26:
+                                case DeviceLlsParam.PARAM_OUT_FORMAT:
                                     param.strDescription = AGResources.StringChangingOutputFormatTo + " " + param.newValue;
                                     break;
                                 case 42:
@@ -302,13 +304,13 @@ namespace DrameTo.PopupPages
                                 case 43:
                                     param.strDescription = AGResources.StringChangingWetTankCalibrationTo + " " + param.newValue;
                                     break;
-                                case 44:
+                                case TKLSConfigConst.PARAM_BLUETOOTH_ID:
                                     param.strDescription = AGResources.StringChangingBTIdentifierTo + " " + param.newValue;
                                     break;
-                                case 47:
+                                case TKLSConfigConst.PARAM_BT_PIN:
                                     param.strDescription = AGResources.StringChangingPin;
                                     break;
-                                case 46:
+                                case DeviceLlsParam.PARAM_RANGE_OUT_LEVELS:
                                     param.strDescription = AGResources.StringChangingRangeOutputData + " " + param.newValue;
                                     break;
                                 case 48:
