@@ -71,9 +71,8 @@ namespace DrameTo
             // This runs on return from the calibration actions page. A table it read from the
             // device is shown first, and then the child reference is cleared so either button can
             // open a page again.
-            if (_childPage is ActionTareTablePage)
+            if (_childPage is ActionTareTablePage page)
             {
-                ActionTareTablePage page = ((ActionTareTablePage)_childPage);
                 if (page.readTareTable != null)
                 {
                     tareTableView.Init(page.readTareTable, true);
@@ -142,10 +141,8 @@ namespace DrameTo
         /// <param name="e"></param>
         private void UpdateFormConnect(object sender, UpdateConnectEventArgs e)
         {
-            if (e.IsConnect && e.DeviceBaseParam is XamarinLibraryTkls.DevicesParam.DeviceLlsParam)
+            if (e.IsConnect && e.DeviceBaseParam is XamarinLibraryTkls.DevicesParam.DeviceLlsParam deviceLlsParam)
             {
-                var deviceLlsParam = (XamarinLibraryTkls.DevicesParam.DeviceLlsParam)e.DeviceBaseParam;
-
                 tareTableView.FilledFuel = 0;
 
                 // простая фильтрация
