@@ -91,7 +91,7 @@ namespace DrameTo
             {
                 // Throws if the application resources lack "TextPlaceholderColor", because the
                 // indexer and the cast do not check.
-                Color textPlaceholder = (Color)Application.Current.Resources["TextPlaceholderColor"];
+                Color placeholderColor = (Color)Application.Current.Resources["TextPlaceholderColor"];
                 EditEntryPage editEntryPage = null;
                 EditCheckListPage editCheckListPage = null;
                 EditStepperPage editStepperPage = null;
@@ -125,7 +125,7 @@ namespace DrameTo
                         };
                         // The last argument of 5 lines up with the 10000 upper bound, which has
                         // five digits.
-                        editEntryPage.Init(autoTareParam.tank.ToString(), Keyboard.Numeric, textPlaceholder, string.Empty,
+                        editEntryPage.Init(autoTareParam.tank.ToString(), Keyboard.Numeric, placeholderColor, string.Empty,
                             $"{configurationCell.NameCell}" , string.Empty, string.Empty, string.Empty, false, 5);
                         break;
                     case ConfigurationCellType.cellEntryNumberCalibrationPoints: //numberVertices
@@ -175,7 +175,7 @@ namespace DrameTo
                             }
                             return false;
                         };
-                        editEntryPage.Init(autoTareParam.volume.ToString(), Keyboard.Numeric, textPlaceholder, string.Empty,
+                        editEntryPage.Init(autoTareParam.volume.ToString(), Keyboard.Numeric, placeholderColor, string.Empty,
                             $"{configurationCell.NameCell}", string.Empty, string.Empty, string.Empty, false, 5);
                         break;
                     case ConfigurationCellType.cellEntryVZOPulsesPerLitre: //VZO
@@ -205,7 +205,7 @@ namespace DrameTo
                         };
                         // The last argument of 6 allows a value up to 999 plus a separator and two
                         // decimals.
-                        editEntryPage.Init((autoTareParam.paramVZO/100.0).ToString(CultureInfo.CurrentCulture), Keyboard.Numeric, textPlaceholder, string.Empty,
+                        editEntryPage.Init((autoTareParam.paramVZO/100.0).ToString(CultureInfo.CurrentCulture), Keyboard.Numeric, placeholderColor, string.Empty,
                             $"{configurationCell.NameCell}", string.Empty, string.Empty, string.Empty, false, 6);
                         break;
                     case ConfigurationCellType.CellEntryValuesForAutoSubstitution:

@@ -72,7 +72,7 @@ namespace DrameTo
             // so rapid double taps do not push two pages.
             if (_childEditPage == null && configurationCell != null)
             {
-                Color entryCallbackInputTextColor = (Color)Application.Current.Resources["TextPlaceholderColor"];
+                Color placeholderColor = (Color)Application.Current.Resources["TextPlaceholderColor"];
 
                 EditCheckListPage editCheckListPage = null;
                 EditEntryPage editEntryPage = null;
@@ -144,7 +144,7 @@ namespace DrameTo
 
                         // Init runs after changeEntryItem is assigned, whereas the check-list and
                         // stepper editors get their callback after Init.
-                        editEntryPage.Init(manualTareParam.StepTareLits.ToString(), Keyboard.Numeric, entryCallbackInputTextColor,
+                        editEntryPage.Init(manualTareParam.StepTareLits.ToString(), Keyboard.Numeric, placeholderColor,
                                                string.Empty, configurationCell.NameCell, string.Empty, string.Empty, string.Empty, false, 5, null, true);
                         break;
                     case ConfigurationCellType.Stepper:
