@@ -44,13 +44,13 @@ namespace DrameTo
                     {
                         if (_isConnect)
                         {
-                            ResultLoadFw reLoadFw = resLoadFw.Result;
-                            if (reLoadFw != null && !reLoadFw.IsError)
+                            ResultLoadFw resultLoadFw = resLoadFw.Result;
+                            if (resultLoadFw != null && !resultLoadFw.IsError)
                             {
                                 // The image and its description are stored before the transfer
                                 // starts, because UpdateLoadFwDevice reads both for every piece
                                 // the sensor asks for.
-                                _loadingArrayFw = reLoadFw.ArrayFw;
+                                _loadingArrayFw = resultLoadFw.ArrayFw;
                                 _loadingFw = _releaseFw;
                                 BluetoothService.SendReleaseFw(_deviceBle, _releaseFw.VersionFw, _releaseFw.LenghtFw, _releaseFw.CrcFw,
                                     _releaseFw.TimeT);
@@ -58,7 +58,7 @@ namespace DrameTo
                             }
                             else
                             {
-                                App.LoggingService.Error($"Load error: {reLoadFw?.Message ?? "NULL"}");
+                                App.LoggingService.Error($"Load error: {resultLoadFw?.Message ?? "NULL"}");
                                 ManagerUserDialogs.UserDialogsInstanceAlert("Error when installing the software.", Resource.AGResources.StringError);
                                 vwLoading.IsVisible = false;
                             }
@@ -83,10 +83,10 @@ namespace DrameTo
                             {
                                 if (_isConnect)
                                 {
-                                    ResultLoadFw reLoadFw = resLoadFw.Result;
-                                    if (reLoadFw != null && !reLoadFw.IsError)
+                                    ResultLoadFw resultLoadFw = resLoadFw.Result;
+                                    if (resultLoadFw != null && !resultLoadFw.IsError)
                                     {
-                                        _loadingArrayFw = reLoadFw.ArrayFw;
+                                        _loadingArrayFw = resultLoadFw.ArrayFw;
                                         _loadingFw = _betaFw;
                                         BluetoothService.SendBetaFw(_deviceBle, _betaFw.VersionFw, _betaFw.LenghtFw,
                                             _betaFw.CrcFw, _betaFw.TimeT);
@@ -94,7 +94,7 @@ namespace DrameTo
                                     }
                                     else
                                     {
-                                        App.LoggingService.Error($"Load error: {reLoadFw?.Message ?? "NULL"}");
+                                        App.LoggingService.Error($"Load error: {resultLoadFw?.Message ?? "NULL"}");
                                         ManagerUserDialogs.UserDialogsInstanceAlert("Error when installing the software.", Resource.AGResources.StringError);
                                         vwLoading.IsVisible = false;
                                     }
