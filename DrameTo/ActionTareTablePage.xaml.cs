@@ -79,8 +79,8 @@ namespace DrameTo {
                                 // The file is written first, and its full path, returned in
                                 // Message, is what gets attached to the email. The continuation
                                 // runs on the UI scheduler because it shows dialogs.
-                                SaveTareTable(NameFile, writeTareTable, _individualSensorSettings).ContinueWith((res) => {
-                                    var result = res.Result;
+                                SaveTareTable(NameFile, writeTareTable, _individualSensorSettings).ContinueWith((resSave) => {
+                                    var result = resSave.Result;
                                     if(!result.IsError) {
                                         try {
                                             emailMessenger.SendEmail(iBasePlatformTkls.SendEmail(promptResult.Text, AGResources.StringCalibrationTable, result.Message, String.Empty));
@@ -109,8 +109,8 @@ namespace DrameTo {
                     var typeCalibrationTable = writeTareTable[0].typeValueTableTare;
                     var NameFile = DateTime.Now.ToString("yyyy.MM.dd") + "_" + _deviceBle.NameLLS + (typeCalibrationTable == TypeValueTableTare.ADC ? "_ADC.txt" : "_FRQ.txt");
 
-                    SaveTareTable(NameFile, writeTareTable, _individualSensorSettings).ContinueWith((res) => {
-                        var result = res.Result;
+                    SaveTareTable(NameFile, writeTareTable, _individualSensorSettings).ContinueWith((resSave) => {
+                        var result = resSave.Result;
                         if(result.IsError) {
                             ManagerUserDialogs.UserDialogsInstanceAlert(result.Message, AGResources.StringError);
                             App.LoggingService.Error("SaveTareTable: " + result.Message);
@@ -124,8 +124,8 @@ namespace DrameTo {
             };
 
             this.bReadWithFile.callback = () => {
-                ReadListTareTable().ContinueWith((res) => {
-                    var result = res.Result;
+                ReadListTareTable().ContinueWith((resReadList) => {
+                    var result = resReadList.Result;
                     if(result.IsError) {
                         ManagerUserDialogs.UserDialogsInstanceAlert(result.Message, AGResources.StringError);
                     } else {
@@ -134,15 +134,15 @@ namespace DrameTo {
                             // name from DataFile.
                             var popupList = new SelectPopupList<DataFile>(AGResources.StringListCalibrationTables, Color.Black, result.iListFiles, "Name", AGResources.StringCancel, null);
                             popupList.resultItemSelect = (dataFile) => {
-                                ReadFileTareTable(dataFile.Path).ContinueWith((resF) => {
-                                    var resultF = resF.Result;
-                                    if(resultF.IsError) {
-                                        ManagerUserDialogs.UserDialogsInstanceAlert(resultF.Message, AGResources.StringError);
+                                ReadFileTareTable(dataFile.Path).ContinueWith((resReadFile) => {
+                                    var resultReadFile = resReadFile.Result;
+                                    if(resultReadFile.IsError) {
+                                        ManagerUserDialogs.UserDialogsInstanceAlert(resultReadFile.Message, AGResources.StringError);
                                     } else {
                                         // A table loaded from a file replaces readTareTable in the
                                         // same way as a table read from the sensor. The page then
                                         // closes, and the result is available in that field.
-                                        readTareTable = resultF.array;
+                                        readTareTable = resultReadFile.array;
                                         // A file holds the values of its own type only, so the manual
                                         // calibration takes that type and shows them, not zeros.
                                         var manualTareParam = SettingsClass.GetManualTareParam();
