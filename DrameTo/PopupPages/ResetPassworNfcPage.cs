@@ -54,7 +54,7 @@ namespace DrameTo.PopupPages
             closing.HeightRequest = 40;
             closing.callback = () =>
             {
-                ClosingPopupList();
+                ClosingResetPassworNfc();
                 PopupNavigation.Instance.PopAsync();
             };
             var grid = new Grid { Padding = new Thickness(5, 12, 5, 5), ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } }, RowDefinitions = { new RowDefinition { Height = new GridLength(0, GridUnitType.Auto) } } };
@@ -95,7 +95,7 @@ namespace DrameTo.PopupPages
         {
             // Raising ClosePopup before the base handler lets listeners react on every back-button
             // close, just as with Cancel.
-            ClosingPopupList();
+            ClosingResetPassworNfc();
             return base.OnBackButtonPressed();
         }
         private void _managerNfcEvent_ResultResetPassword(object sender, TklsConsts.ELoaderCmd e)
@@ -111,7 +111,7 @@ namespace DrameTo.PopupPages
                 {
                     // Listeners are told before the popup is removed, and only after the user
                     // dismisses the alert.
-                    ClosingPopupList();
+                    ClosingResetPassworNfc();
                     PopupNavigation.Instance.PopAsync();
                 });
             }
@@ -140,7 +140,7 @@ namespace DrameTo.PopupPages
             }
         }
 
-        private void ClosingPopupList()
+        private void ClosingResetPassworNfc()
         {
             ClosePopup?.Invoke(this, EventArgs.Empty);
         }
